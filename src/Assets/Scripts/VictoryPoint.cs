@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class VictoryPoint
+{
+	public string mapArea;
+	public int value;
+}

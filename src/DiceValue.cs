@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class DiceValue : MonoBehaviour
+{
+    public Defines.DiceSide value;
+}

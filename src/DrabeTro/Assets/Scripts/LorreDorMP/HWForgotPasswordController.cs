@@ -1,0 +1,49 @@
+using LitJson;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class HWForgotPasswordController : MonoBehaviour
+{
+    private HWMultiplayerManager multiplayerManager;
+
+    public InputField usernameInput;
+
+    private EventSystem system;
+
+    private void Start()
+    {
+        multiplayerManager = GameObject.Find("LorreDorMP").GetComponent<HWMultiplayerManager>();
+    }
+
+    public void Show()
+    {
+        base.gameObject.GetComponent<Visible>().SetVisible(true);
+    }
+
+    public void Hide()
+    {
+        base.gameObject.GetComponent<Visible>().SetVisible(false);
+    }
+
+    public void ForgotPassword()
+    {
+        base.gameObject.GetComponent<CanvasGroup>().interactable = false;
+        WWWForm wWWForm = new WWWForm();
+        wWWForm.AddField("username", usernameInput.text);
+        StartCoroutine(NetworkController.Send("login/forgotten", wWWForm, ForgotPasswordCallback));
+    }
+
+    public void ForgotPasswordCallback(LitJson.JsonData jsonResult)
+    {
+        base.gameObject.GetComponent<CanvasGroup>().interactable = true;
+        if ((int)jsonResult["success"] != 1)
+        {
+            multiplayerManager.ShowError(jsonResult["error"].ToString());
+            return;
+        }
+        multiplayerManager.ShowInfo(jsonResult["msg"].ToString());
+        Hide();
+        multiplayerManager.loginPanel.Show();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class UnitReplace
+{
+    public MapUnit oldUnit;
+
+    public MapUnit newUnit;
+}

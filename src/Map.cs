@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Map : MonoBehaviour
+{
+    private void Start()
+    {
+    }
+}

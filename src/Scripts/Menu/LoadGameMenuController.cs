@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class LoadGameMenuController : MonoBehaviour
+{
+	public GameObject mainMenuPanel;
+
+
+	public void Init()
+	{
+	}
+
+    public void Cancel()
+    {
+		gameObject.GetComponent<Visible>().SetVisible(false);
+        mainMenuPanel.GetComponent<Visible>().SetVisible(true);
+    }
+}
