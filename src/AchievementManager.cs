@@ -18,5 +18,6 @@ public class AchievementManager : MonoBehaviour {
     public static readonly string declarationOfIndependence = "declaration_of_independence";
 
     public static void Unlock(string achievement) {
+        Social.ReportProgress(achievement, 100.0, success => Debug.Log("Achievement " + achievement + " reported: " + success));
     }
 }

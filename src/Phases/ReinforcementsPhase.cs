@@ -84,7 +84,7 @@ public class ReinforcementsPhase : BasePhase
                     {
                         MapArea mapArea = gc.GetMapArea(spawnAreaList[i]);
 
-                        if (!requiresControl && mapArea.GetUnitTypeCount(player.side == Defines.Side.American ? Defines.Side.American : Defines.Side.Indian) == 0)
+                        if (!requiresControl && mapArea.GetUnitTypeCount(player.side == Defines.Side.American ? Defines.Side.American : Defines.Side.British) == 0)
                         {
                         }
                         else if (mapArea.controlledBy != player.side)

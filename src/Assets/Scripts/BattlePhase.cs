@@ -137,7 +137,7 @@ public class BattlePhase : BasePhase
         // Pick.
         if (stage == Defines.BattlePhaseStage.Pick)
         {
-            if (gs.scenario.victoryType == Defines.VictoryType.MapControl)
+            if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl)
             {
                 gs.UpdateColonyControl();
             }
@@ -834,7 +834,7 @@ public class BattlePhase : BasePhase
         StartCoroutine(AssignHitToUnit(side, unitType, true));
     }
 
-    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase)
+    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase = true)
     {
         assigningHit = true;
         

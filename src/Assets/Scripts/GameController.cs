@@ -429,7 +429,7 @@ public class GameController : MonoBehaviour
                 gameState.scenario.flags[j].Init(gameState);
             }
             cameraController.GetCameraLOD().UpdateLodObjects();
-            if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+            if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
             {
                 gameState.UpdateColonyControl();
             }
@@ -506,7 +506,7 @@ public class GameController : MonoBehaviour
             }
 
             gameState.SetupCurrentPhase(false);
-            if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+            if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
             {
                 gameState.UpdateColonyControl();
             }
@@ -553,7 +553,7 @@ public class GameController : MonoBehaviour
                 {
                     if (gameState.players[j].side != gameState.mpCurrentSide && !gameState.mpGameEnded)
                     {
-                        if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+                        if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
                         {
                             gameState.players[j].ai = colonyAI;
                         }
@@ -576,7 +576,7 @@ public class GameController : MonoBehaviour
                     gameState.scenario.flags[j].Init(gameState);
                 }
                 cameraController.GetCameraLOD().UpdateLodObjects();
-                if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+                if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
                 {
                     gameState.UpdateColonyControl();
                 }
@@ -656,7 +656,7 @@ public class GameController : MonoBehaviour
                     gameState.CheckVictoryPointCapture(Defines.Faction.PatriotMilitia);
                 }
 
-                if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+                if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
                 {
                     gameState.UpdateColonyControl();
                 }
@@ -689,7 +689,7 @@ public class GameController : MonoBehaviour
         cancelButton.SetActive(false);
     }
 
-    public void SetHelpText(string helpText, string helpText2)
+    public void SetHelpText(string helpText, string helpText2 = "")
     {
         this.helpText.text = helpText;
         if (helpText2.Length == 0)
@@ -708,7 +708,7 @@ public class GameController : MonoBehaviour
         this.helpText2.text = helpText2;
     }
 
-    public void ShowArmyCreateDialog(MapArea selectedMapArea, int movementLimit, bool requireOwnFaction)
+    public void ShowArmyCreateDialog(MapArea selectedMapArea, int movementLimit, bool requireOwnFaction = false)
     {
         GameState gameState = GameState.currentGameState;
         Player currentPlayer = gameState.GetCurrentPlayer();
@@ -978,7 +978,7 @@ public class GameController : MonoBehaviour
     public void UpdateMapControlColors()
     {
         GameState gameState = GameState.currentGameState;
-        if (gameState.scenario.victoryType == Defines.VictoryType.Colony)
+        if (gameState.scenario.victoryType == Defines.VictoryType.ColonyControl)
         {
             if (colonyViewEnabled)
             {
@@ -1348,7 +1348,7 @@ public class GameController : MonoBehaviour
         float maxUnitMoveTime = 0.0f;
         bool shortWalkDone = false;
 
-        if (cardSubType != Defines.CardSubType.Normal)
+        if (cardSubType != Defines.CardSubType.LandMovement)
         {
             if (sourceMapArea.boatPath == null || targetMapArea.boatPath == null)
             {
@@ -1356,7 +1356,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        if (cardSubType == Defines.CardSubType.Normal || shortWalkDone)
+        if (cardSubType == Defines.CardSubType.LandMovement || shortWalkDone)
         {
             List<MapArea> mapAreas = GetMapAreas();
             List<MapArea> shortestRoute = Pathfinding.Find(sourceMapArea, targetMapArea, shortWalkDone ? Defines.MovementType.Land : Defines.MovementType.Both, mapAreas.ToArray(), side);

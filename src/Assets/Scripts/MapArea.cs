@@ -191,7 +191,7 @@ public class MapArea : MonoBehaviour, IComparable
 		}
 	}
 
-	public void SetHighlighted(bool highlight, Color highlightColor, bool pulse)
+	public void SetHighlighted(bool highlight, Color highlightColor, bool pulse = false)
 	{
 		if (!isUsed) return;
 
@@ -606,7 +606,7 @@ public class MapArea : MonoBehaviour, IComparable
 			lastSide = (int) m.side;
 
 			GameObject unitModel = Utils.Instantiate(Resources.Load("Prefabs/MapUnits/" +
-				(gc.unitStyle == Defines.UnitStyle.Cube ? MapUnit.cubePrefabs[(int) m.type] : MapUnit.modelPrefabs[(int) m.type])) as GameObject,
+				(gc.unitStyle == Defines.UnitStyle.Cubes ? MapUnit.cubePrefabs[(int) m.type] : MapUnit.modelPrefabs[(int) m.type])) as GameObject,
 			                                         GameObject.Find("MapUnits").gameObject);
 
 			int position = 0;
@@ -954,7 +954,7 @@ public class MapArea : MonoBehaviour, IComparable
 		return true;
 	}
 	
-	public Vector3 GetPositionByUnitType(Defines.UnitType unitType, int positionType)
+	public Vector3 GetPositionByUnitType(Defines.UnitType unitType, int positionType = 0)
 	{
 		Vector3 unitTypePosition = new Vector3(offsetByUnitType[(int) unitType].x, 0, offsetByUnitType[(int) unitType].z);
 		
@@ -985,7 +985,7 @@ public class MapArea : MonoBehaviour, IComparable
 	/// </summary>
 	/// <returns>The rotation position type.</returns>
 	/// <param name="positionType">Position type.</param>
-	public Quaternion GetRotationPositionType(int positionType)
+	public Quaternion GetRotationPositionType(int positionType = 0)
 	{
 		//front and back move differently
 		if (positionType <= 0)

@@ -108,7 +108,7 @@ public class MapUnit : IComparable
 	/// <param name="side">Side.</param>
 	/// <param name="type">Type.</param>
 	/// <param name="count">Count.</param>
-	public MapUnit(Defines.Side side, Defines.UnitType type, int count)
+	public MapUnit(Defines.Side side, Defines.UnitType type, int count = 1)
 	{
 		this.side = side;
 		this.type = type;

@@ -42,7 +42,7 @@ public class Player
 		bool hasOffensiveCardsInDeck = false;
 		for(int i = 0; i < cardDeck.cards.Count; i++)
 		{
-			if(cardDeck.cards[i].type == Defines.CardType.Offensive)
+			if(cardDeck.cards[i].type == Defines.CardType.Movement)
 			{
 				hasOffensiveCardsInDeck = true;
 				break;
@@ -63,7 +63,7 @@ public class Player
 
 			for(int i = 0; i < cardsInHand.Count; i++)
 			{
-				if(cardsInHand[i].type == Defines.CardType.Offensive)
+				if(cardsInHand[i].type == Defines.CardType.Movement)
 				{
 					hasOffensiveCardsInHand = true;
 					break;

@@ -1902,7 +1902,7 @@ public class ColonyAI : BaseAI
         MovementPhase phase = (MovementPhase) gs.phaseLookup[gs.currentPhase];
         Player player = gs.GetCurrentPlayer();
 
-        if (phase.stage == Defines.MovementPhaseStage.PickCard)
+        if (phase.stage == Defines.MovementPhaseStage.Pick)
         {
             gc.SetHelpSubText("Picking movement card");
 

@@ -340,7 +340,7 @@ public class BaseAI {
         int enemyUnitCount = targetMapArea.GetAdjustedUnitTypeCount(enemySide);
 
         // Victory condition checks
-        if (gs.scenario.victoryType == Defines.VictoryType.HoldMajorityColonies)
+        if (gs.scenario.victoryType == Defines.VictoryType.ColonyControl)
         {
             if (gs.colonyControl[targetMapArea.colony] != player.side)
             {
@@ -400,7 +400,7 @@ public class BaseAI {
                     int index = 0;
                     while (totalArmySize > 3)
                     {
-                        if (mapUnitsClone[index].type == player.faction && mapUnitsClone[index].count <= 1)
+                        if (mapUnitsClone[index].type == (Defines.UnitType)player.faction && mapUnitsClone[index].count <= 1)
                         {
                             // skip leaving last unit
                             index += 1;
@@ -488,7 +488,7 @@ public class BaseAI {
         for (int i = 0; i < army.sourceMapArea.mapUnits.Count; i++)
         {
             MapUnit unit = army.sourceMapArea.mapUnits[i];
-            if (unit.type == player.faction)
+            if (unit.type == (Defines.UnitType)player.faction)
             {
                 int addCountPlayerFaction = UnityEngine.Random.Range(Math.Max(1, (int)Math.Floor((double)(unit.count * minPercentage))), (int)Math.Floor((double)(unit.count * maxPercentage)) + 1);
                 if (maxUnits != null)
@@ -508,7 +508,7 @@ public class BaseAI {
         for (int i = 0; i < army.sourceMapArea.mapUnits.Count; i++)
         {
             MapUnit unit = army.sourceMapArea.mapUnits[i];
-            if (unit.type != player.faction)
+            if (unit.type != (Defines.UnitType)player.faction)
             {
                 int addCount = 0;
                 if (maxUnits != null)
@@ -592,7 +592,7 @@ public class BaseAI {
         for (int i = 0; i < useUnitTypeList.Count; i++)
         {
             unitType = useUnitTypeList[i];
-            if(unitType != player.faction)
+            if(unitType != (Defines.UnitType)player.faction)
             {
                 continue;
             }
@@ -670,7 +670,7 @@ public class BaseAI {
         }
     }
     
-    public int GetMovementCardWeight(MovementPhase phase, Card card, Card eventCard)
+    public int GetMovementCardWeight(MovementPhase phase, Card card, Card eventCard = null)
     {
         // Add all movements and determine what card is best for which you will get the highest attack / defense ratio
         Player player = gs.GetCurrentPlayer();

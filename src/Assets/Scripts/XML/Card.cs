@@ -71,7 +71,7 @@ public class Card
 
 		// movement card
 		if (type == Defines.CardType.Movement) {
-			if (subType == Defines.CardSubType.Generic) {
+			if (subType == Defines.CardSubType.LandMovement) {
 				card = Utils.Instantiate2D (Resources.Load ("Prefabs/Cards/MovementCardPrefab") as GameObject, container);
 				cardController = card.GetComponent<CardController> ();
 
@@ -257,7 +257,7 @@ public class Card
 				result += "armies ";
 			}
 
-			if (subType == Defines.CardSubType.Generic) {
+			if (subType == Defines.CardSubType.LandMovement) {
 				if (movementCount == 1) {
 					result += "up to " + movementCount + " land area each.";
 				} else {

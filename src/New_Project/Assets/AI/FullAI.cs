@@ -664,7 +664,7 @@ public class FullAI : BaseAI {
             }
             for (int i = 0; i < hitsToAssign; i++) {
                 yield return new WaitForSeconds(aiDelay);
-                yield return phase.StartCoroutine(AssignHitToUnit((oppositeSide == Defines.Side.Attacker) ? Defines.Side.Attacker : Defines.Side.Defender));
+                yield return phase.StartCoroutine(AssignHitToUnit((oppositeSide == Defines.Side.American) ? Defines.Side.American : Defines.Side.British));
             }
             phase.UpdatePhase();
         } else if (phase.stage == Defines.BattlePhaseStage.CommandDecision) {

@@ -1,0 +1,173 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Turns typed commands into what a player's hands do, and prints what the screen shows.
+public class Commands
+{
+	public const string Help = "commands: press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | wait [seconds] | show | quit";
+	private const float SettleSeconds = 5f;
+	private readonly TextWriter output;
+
+	public Commands(TextWriter output)
+	{
+		this.output = output;
+		Engine.RunUntilIdle(SettleSeconds);
+	}
+
+	public void Execute(string line)
+	{
+		string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return;
+		try
+		{
+			switch (words[0])
+			{
+				case "press": Press(Find(words[1]), words[2].Split(' ', 2)); break;
+				case "set": Set(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
+				case "click": Click(Find(words[1])); break;
+				case "key": Engine.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
+				case "wait":
+					if (words.Length > 1) Engine.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
+					else Engine.RunUntilIdle(3600f);
+					break;
+				case "show": Show(); return;
+				case "quit": Application.Quit(); return;
+				default: output.WriteLine(Help); return;
+			}
+			Engine.RunUntilIdle(SettleSeconds);
+		}
+		catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is InvalidOperationException || e is FormatException)
+		{
+			output.WriteLine("! " + e.Message);
+		}
+	}
+
+	// A named object of the scene, active or not ("Panel/Child" paths too).
+	public static GameObject Find(string name)
+	{
+		GameObject found = Engine.AllObjects.FirstOrDefault(go => go.name == name || PathOf(go).EndsWith("/" + name) || PathOf(go) == name);
+		if (found == null) throw new ArgumentException("no object named " + name);
+		return found;
+	}
+
+	private static void Press(GameObject target, string[] methodAndArg)
+	{
+		RequireUsable(target);
+		foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())
+		{
+			MethodInfo method = behaviour.GetType().GetMethods().FirstOrDefault(m => m.Name == methodAndArg[0] && m.GetParameters().Length == methodAndArg.Length - 1);
+			if (method == null) continue;
+			object[] args = method.GetParameters().Select(p => Convert(methodAndArg[1], p.ParameterType)).ToArray();
+			object result = method.Invoke(behaviour, args);
+			if (result is IEnumerator routine) behaviour.StartCoroutine(routine);
+			return;
+		}
+		throw new ArgumentException(target.name + " has no method " + methodAndArg[0]);
+	}
+
+	private static void Set(GameObject target, string value)
+	{
+		RequireUsable(target);
+		Selectable selectable = target.GetComponent<Selectable>();
+		if (selectable != null && !selectable.interactable) throw new InvalidOperationException(target.name + " is locked");
+		if (selectable is Toggle toggle) toggle.isOn = (bool)Convert(value, typeof(bool));
+		else if (selectable is Slider slider) slider.value = (float)Convert(value, typeof(float));
+		else if (selectable is InputField input) input.text = value;
+		else if (selectable is Dropdown dropdown)
+		{
+			int index = dropdown.options.FindIndex(o => string.Equals(o.text, value, StringComparison.OrdinalIgnoreCase));
+			dropdown.value = index >= 0 ? index : (int)Convert(value, typeof(int));
+		}
+		else throw new ArgumentException(target.name + " has no value to set");
+	}
+
+	private static void Click(GameObject target)
+	{
+		Engine.Click(target);
+		Engine.RunFrames(2);
+	}
+
+	private static object Convert(string value, Type type)
+	{
+		if (type == typeof(string)) return value;
+		if (type == typeof(bool)) return value == "1" || value.Equals("on", StringComparison.OrdinalIgnoreCase) || value.Equals("true", StringComparison.OrdinalIgnoreCase);
+		if (type.IsEnum) return Enum.Parse(type, value, true);
+		if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+		{
+			GameObject go = Find(value);
+			return type == typeof(GameObject) ? go : (object)go.GetComponent(type);
+		}
+		return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+	}
+
+	// A player can only use what the screen shows.
+	private static void RequireUsable(GameObject target)
+	{
+		if (!target.activeInHierarchy) throw new InvalidOperationException(target.name + " is not shown");
+		for (Transform t = target.transform; t != null; t = t.parent)
+		{
+			CanvasGroup group = t.GetComponent<CanvasGroup>();
+			if (group != null && (!group.interactable || group.alpha == 0f)) throw new InvalidOperationException(target.name + " is not shown");
+		}
+	}
+
+	public static string PathOf(GameObject go)
+	{
+		return go.transform.parent == null ? go.name : PathOf(go.transform.parent.gameObject) + "/" + go.name;
+	}
+
+	private static bool Shown(GameObject go)
+	{
+		CanvasGroup group = go.GetComponent<CanvasGroup>();
+		return go.activeSelf && (group == null || group.alpha > 0f);
+	}
+
+	private void Show()
+	{
+		foreach (GameObject root in Engine.SceneRoots) ShowObject(root, "");
+		GameScreen.Show(output);
+	}
+
+	private void ShowObject(GameObject go, string indent)
+	{
+		if (!Shown(go)) return;
+		string line = Describe(go);
+		if (line != null) output.WriteLine(indent + go.name + ": " + line);
+		if (go.GetComponent<Visible>() != null) output.WriteLine(indent + go.name + " buttons: " + string.Join(", ", Buttons(go)));
+		foreach (Transform child in go.transform) ShowObject(child.gameObject, indent + (line != null ? "  " : ""));
+	}
+
+	// The methods a panel's buttons can call.
+	private static string[] Buttons(GameObject go)
+	{
+		string[] messages = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init" };
+		return go.GetComponents<MonoBehaviour>().Where(b => !(b is Visible))
+			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+			.Where(m => !m.IsSpecialName && !messages.Contains(m.Name) && m.GetParameters().Length == 0)
+			.Select(m => m.Name).ToArray();
+	}
+
+	private static string Describe(GameObject go)
+	{
+		Text text = go.GetComponent<Text>();
+		if (text != null) return string.IsNullOrEmpty(text.text) ? null : text.text;
+		Selectable selectable = go.GetComponent<Selectable>();
+		string locked = selectable != null && !selectable.interactable ? " (locked)" : "";
+		if (selectable is Toggle toggle) return (toggle.isOn ? "[x]" : "[ ]") + locked;
+		if (selectable is Slider slider) return slider.value.ToString(CultureInfo.InvariantCulture) + " of " + slider.minValue + ".." + slider.maxValue + locked;
+		if (selectable is InputField input) return "\"" + input.text + "\"" + locked;
+		if (selectable is Dropdown dropdown) return dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString();
+		if (selectable is Button) return "(button)" + locked;
+		Image image = go.GetComponent<Image>();
+		if (image != null && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) return "<" + image.sprite.name + ">";
+		UniWebView webView = go.GetComponent<UniWebView>();
+		if (webView != null && webView.shown) return "web page " + webView.url;
+		return null;
+	}
+}

@@ -1,0 +1,5 @@
+public class UnitController
+{
+	// Height at which unit models travel over the map.
+	public static float modelYMoveInterval = 0.5f;
+}
