@@ -10,7 +10,7 @@ using UnityEngine.UI;
 // Turns typed commands into what a player's hands do, and prints what the screen shows.
 public class Commands
 {
-	public const string Help = "commands: press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | wait [seconds] | show | quit";
+	public const string Help = "commands: press <button> | press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | wait [seconds] | show | quit";
 	private const float SettleSeconds = 5f;
 	private readonly TextWriter output;
 
@@ -28,7 +28,10 @@ public class Commands
 		{
 			switch (words[0])
 			{
-				case "press": Press(Find(words[1]), words[2].Split(' ', 2)); break;
+				case "press":
+					if (words.Length == 2) PressButton(Find(words[1]));
+					else Press(Find(words[1]), words[2].Split(' ', 2));
+					break;
 				case "set": Set(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
 				case "click": Click(Find(words[1])); break;
 				case "key": Engine.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
@@ -56,6 +59,14 @@ public class Commands
 		return found;
 	}
 
+	private static void PressButton(GameObject target)
+	{
+		RequireUsable(target);
+		Button button = Get<Button>(target);
+		if (button == null) throw new ArgumentException(target.name + " is not a button");
+		button.onClick.Invoke();
+	}
+
 	private static void Press(GameObject target, string[] methodAndArg)
 	{
 		RequireUsable(target);
@@ -74,8 +85,7 @@ public class Commands
 	private static void Set(GameObject target, string value)
 	{
 		RequireUsable(target);
-		Selectable selectable = target.GetComponent<Selectable>();
-		if (selectable != null && !selectable.interactable) throw new InvalidOperationException(target.name + " is locked");
+		Selectable selectable = Get<Selectable>(target);
 		if (selectable is Toggle toggle) toggle.isOn = (bool)Convert(value, typeof(bool));
 		else if (selectable is Slider slider) slider.value = (float)Convert(value, typeof(float));
 		else if (selectable is InputField input) input.text = value;
@@ -110,11 +120,19 @@ public class Commands
 	private static void RequireUsable(GameObject target)
 	{
 		if (!target.activeInHierarchy) throw new InvalidOperationException(target.name + " is not shown");
+		Selectable selectable = Get<Selectable>(target);
+		if (selectable != null && !selectable.interactable) throw new InvalidOperationException(target.name + " is locked");
 		for (Transform t = target.transform; t != null; t = t.parent)
 		{
-			CanvasGroup group = t.GetComponent<CanvasGroup>();
+			CanvasGroup group = Get<CanvasGroup>(t.gameObject);
 			if (group != null && (!group.interactable || group.alpha == 0f)) throw new InvalidOperationException(target.name + " is not shown");
 		}
+	}
+
+	// A component the object has; unlike GetComponent, a placeholder does not make one up.
+	private static T Get<T>(GameObject go) where T : Component
+	{
+		return go.GetComponents<T>().FirstOrDefault();
 	}
 
 	public static string PathOf(GameObject go)
@@ -124,8 +142,8 @@ public class Commands
 
 	private static bool Shown(GameObject go)
 	{
-		CanvasGroup group = go.GetComponent<CanvasGroup>();
-		return go.activeSelf && (group == null || group.alpha > 0f);
+		CanvasGroup group = Get<CanvasGroup>(go);
+		return go.activeSelf && !go.isPlaceholder && (group == null || group.alpha > 0f);
 	}
 
 	private void Show()
@@ -139,7 +157,7 @@ public class Commands
 		if (!Shown(go)) return;
 		string line = Describe(go);
 		if (line != null) output.WriteLine(indent + go.name + ": " + line);
-		if (go.GetComponent<Visible>() != null) output.WriteLine(indent + go.name + " buttons: " + string.Join(", ", Buttons(go)));
+		if (go.GetComponents<Visible>().Length > 0) output.WriteLine(indent + go.name + " buttons: " + string.Join(", ", Buttons(go)));
 		foreach (Transform child in go.transform) ShowObject(child.gameObject, indent + (line != null ? "  " : ""));
 	}
 
@@ -147,7 +165,7 @@ public class Commands
 	private static string[] Buttons(GameObject go)
 	{
 		string[] messages = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init" };
-		return go.GetComponents<MonoBehaviour>().Where(b => !(b is Visible))
+		return go.GetComponents<MonoBehaviour>().Where(b => !(b is Visible) && b.GetType().Assembly == typeof(Visible).Assembly)
 			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
 			.Where(m => !m.IsSpecialName && !messages.Contains(m.Name) && m.GetParameters().Length == 0)
 			.Select(m => m.Name).ToArray();
@@ -155,18 +173,18 @@ public class Commands
 
 	private static string Describe(GameObject go)
 	{
-		Text text = go.GetComponent<Text>();
+		Text text = Get<Text>(go);
 		if (text != null) return string.IsNullOrEmpty(text.text) ? null : text.text;
-		Selectable selectable = go.GetComponent<Selectable>();
+		Selectable selectable = Get<Selectable>(go);
 		string locked = selectable != null && !selectable.interactable ? " (locked)" : "";
 		if (selectable is Toggle toggle) return (toggle.isOn ? "[x]" : "[ ]") + locked;
 		if (selectable is Slider slider) return slider.value.ToString(CultureInfo.InvariantCulture) + " of " + slider.minValue + ".." + slider.maxValue + locked;
 		if (selectable is InputField input) return "\"" + input.text + "\"" + locked;
 		if (selectable is Dropdown dropdown) return dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString();
 		if (selectable is Button) return "(button)" + locked;
-		Image image = go.GetComponent<Image>();
+		Image image = Get<Image>(go);
 		if (image != null && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) return "<" + image.sprite.name + ">";
-		UniWebView webView = go.GetComponent<UniWebView>();
+		UniWebView webView = Get<UniWebView>(go);
 		if (webView != null && webView.shown) return "web page " + webView.url;
 		return null;
 	}

@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -30,5 +31,54 @@ public static class LayoutKit
 	public static T Child<T>(string name, GameObject parent) where T : Component
 	{
 		return Obj(name, parent, true).AddComponent<T>();
+	}
+
+	// The save slots of a save or load panel (slot 0 is the auto-save): buttons named <prefix>0.., each
+	// with the Save/Time, Save/ScenarioName, Save/Round and NoSave parts SaveGameController fills in.
+	public static GameObject[] SaveSlots(GameObject panel, string prefix, int count, System.Action<int> onClick)
+	{
+		GameObject[] slots = new GameObject[count];
+		for (int i = 0; i < count; i++)
+		{
+			int slot = i;
+			Button button = Child<Button>(prefix + i, panel);
+			button.onClick.AddListener(() => onClick(slot));
+			GameObject save = Obj("Save", button.gameObject, true);
+			Label("Time", save);
+			Label("ScenarioName", save);
+			Label("Round", save);
+			Label("NoSave", button.gameObject, "Empty");
+			slots[i] = button.gameObject;
+		}
+		return slots;
+	}
+
+	// A part of a prefab being built for Engine.RegisterPrefab: a child that stays part of the asset (never in the
+	// scene, never awake; Instantiate copies it with the rest). A RectTransform part under a UI prefab root.
+	// Made through Transform.Find, which gives a placeholder's missing parts to the asset it belongs to.
+	public static GameObject Part(string name, GameObject prefab)
+	{
+		bool wasPlaceholder = prefab.isPlaceholder;
+		prefab.isPlaceholder = true;
+		GameObject part = prefab.transform.Find(name).gameObject;
+		prefab.isPlaceholder = wasPlaceholder;
+		part.isPlaceholder = false;
+		return part;
+	}
+
+	// Drops the placeholders a component's fields got when it woke: references the scene leaves empty
+	// (a phase's selected area, a map area's parent in a path search, ...) are null in Unity.
+	public static void ClearPlaceholders(Component component)
+	{
+		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			GameObject holder = null;
+			object value = field.GetValue(component);
+			if (value is GameObject) holder = (GameObject)value;
+			else if (value is Component) holder = ((Component)value).gameObject;
+			if (holder == null || !holder.isPlaceholder || holder.transform.parent != component.transform) continue;
+			field.SetValue(component, null);
+			Object.DestroyImmediate(holder);
+		}
 	}
 }

@@ -59,6 +59,13 @@ public static class MainMenuLayout
 
 		LoadGameMenuController loadGame = Hidden<LoadGameMenuController>("LoadGamePanel", canvas);
 		loadGame.mainMenuPanel = mainMenu.gameObject;
+		SaveGameController loadSlots = loadGame.gameObject.AddComponent<SaveGameController>();
+		loadSlots.loadingPanel = loading;
+		loadSlots.newGameParams = newGameParams;
+		loadSlots.saveSlots = SaveSlots(loadGame.gameObject, "LoadSlot", 4, loadSlots.Load);
+		loadSlots.saveIncompatiblePanel = Obj("SaveIncompatiblePanel", canvas, true);
+		Label("Text", loadSlots.saveIncompatiblePanel, "This save was made by another version of the game and cannot be loaded.");
+		loadSlots.saveIncompatiblePanel.SetActive(false);
 
 		SettingsMenuController settings = Hidden<SettingsMenuController>("SettingsPanel", canvas);
 		settings.mainMenuPanel = mainMenu.gameObject;
@@ -95,7 +102,7 @@ public static class MainMenuLayout
 		mainMenu.desktopBrowser.SetActive(false);
 
 		paramsObject.SetActive(true);
-		foreach (Transform panel in canvas.transform) panel.gameObject.SetActive(panel.gameObject != mainMenu.gameManual && panel.name != "MobileBrowser" && panel.name != "DesktopBrowser");
+		foreach (Transform panel in canvas.transform) panel.gameObject.SetActive(panel.gameObject != mainMenu.gameManual && panel.gameObject != loadSlots.saveIncompatiblePanel && panel.name != "MobileBrowser" && panel.name != "DesktopBrowser");
 		canvas.SetActive(true);
 	}
 

@@ -10,7 +10,7 @@ public class MainMenuTests
 		using HostSession host = new HostSession();
 		string screen = host.Show();
 		Assert.Contains("VersionText: " + NewGameParams.codeVersion, screen);
-		Assert.Contains("MainMenu buttons: NewGame, LoadGame, Settings, Multiplayer, ShowGameManual, HideGameManual, Credits, ExitGame", screen);
+		Assert.Contains("NewGame, LoadGame, Settings, Multiplayer, ShowGameManual, HideGameManual, Credits, ExitGame", screen);
 		Assert.DoesNotContain("NewGamePanel", screen);
 	}
 

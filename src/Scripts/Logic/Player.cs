@@ -26,6 +26,7 @@ public class Player
 	{
 		this.gc = gc;
 		this.ai = ai;
+		this.aiType = (ai != null ? ai.GetType().Name : null);
 		this.isAI = (ai != null ? true : false);
 		this.side = side;
 		this.faction = faction;

@@ -7,6 +7,7 @@ public class LoadGameMenuController : MonoBehaviour
 
 	public void Init()
 	{
+		gameObject.GetComponent<SaveGameController>().RefreshSlots(true);
 	}
 
     public void Cancel()

@@ -31,10 +31,10 @@ namespace UnityEngine
 			get
 			{
 				StringBuilder body = new StringBuilder();
-				foreach (KeyValuePair<string, string> field in fields)
+				foreach (KeyValuePair<string, string> pair in fields)
 				{
 					if (body.Length > 0) body.Append('&');
-					body.Append(Uri.EscapeDataString(field.Key)).Append('=').Append(Uri.EscapeDataString(field.Value));
+					body.Append(Uri.EscapeDataString(pair.Key)).Append("=").Append(Uri.EscapeDataString(pair.Value));
 				}
 				return Encoding.UTF8.GetBytes(body.ToString());
 			}

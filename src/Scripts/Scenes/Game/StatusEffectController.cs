@@ -15,6 +15,7 @@ public class StatusEffectController : MonoBehaviour
 		"Allow Move After Battle",
 		"Patriots Ignore Flee",
 		"Fleeing Loyalists Become Patriots",
+		"Extra Movement",
 	};
 	
 	public static string[] statusEffectInfo =
@@ -24,6 +25,7 @@ public class StatusEffectController : MonoBehaviour
 		"An army in 1 area that won a battle may move to an adjacent area. This may result in another battle.",
 		"During all battles this turn, Patriots ignore Flee results.",
 		"All Loyalists that flee in all battles this turn are replaced with Patriots, which stay in the battle.",
+		"Plus 1 movement to all armies moved this turn. This card cannot be played with Warship Movement.",
 	};
 	
 }

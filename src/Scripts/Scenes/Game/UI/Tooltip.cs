@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class Tooltip : MonoBehaviour
+{
+	public string tip;
+}

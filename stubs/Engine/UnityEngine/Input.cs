@@ -1,0 +1,116 @@
+// Stand-in for UnityEngine.Input: keys, mouse buttons and axes that the host sets for a frame (Engine.PressKey, Engine.Click); no touches.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		// What one frame's input holds; the host queues frames, each Step applies the next one.
+		internal class InputFrame
+		{
+			public HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
+			public HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
+			public HashSet<int> mouseDown = new HashSet<int>();
+			public HashSet<int> mouseUp = new HashSet<int>();
+			public bool pointerSet;
+			public GameObject pointer;
+		}
+
+		internal static List<InputFrame> queued = new List<InputFrame>();
+		static InputFrame current = new InputFrame();
+		static bool pointerFromQueue;
+		static Dictionary<string, float> axes = new Dictionary<string, float>();
+
+		public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0f);
+
+		public static Vector2 mouseScrollDelta { get; set; }
+
+		public static int touchCount { get { return 0; } }
+
+		public static Touch GetTouch(int index)
+		{
+			return new Touch { fingerId = index, phase = TouchPhase.Ended };
+		}
+
+		public static bool GetKeyDown(KeyCode key) { return current.keysDown.Contains(key) || IsMouse(key, current.mouseDown); }
+		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
+		public static bool GetKeyUp(KeyCode key) { return current.keysUp.Contains(key) || IsMouse(key, current.mouseUp); }
+
+		public static bool GetMouseButtonDown(int button) { return current.mouseDown.Contains(button); }
+		public static bool GetMouseButton(int button) { return current.mouseDown.Contains(button); }
+		public static bool GetMouseButtonUp(int button) { return current.mouseUp.Contains(button); }
+
+		public static float GetAxis(string axisName)
+		{
+			float v;
+			return axes.TryGetValue(axisName, out v) ? v : 0f;
+		}
+
+		// For the host: an axis value that holds until set again.
+		public static void SetAxis(string axisName, float value)
+		{
+			axes[axisName] = value;
+		}
+
+		static bool IsMouse(KeyCode key, HashSet<int> buttons)
+		{
+			return key >= KeyCode.Mouse0 && key <= KeyCode.Mouse2 && buttons.Contains(key - KeyCode.Mouse0);
+		}
+
+		internal static InputFrame QueueFrame(int index)
+		{
+			while (queued.Count <= index) queued.Add(new InputFrame());
+			return queued[index];
+		}
+
+		internal static void BeginFrame()
+		{
+			if (queued.Count == 0)
+			{
+				current = new InputFrame();
+				if (pointerFromQueue) Engine.PointerTarget = null;
+				pointerFromQueue = false;
+				return;
+			}
+			current = queued[0];
+			queued.RemoveAt(0);
+			if (current.pointerSet)
+			{
+				Engine.PointerTarget = current.pointer;
+				pointerFromQueue = true;
+			}
+		}
+
+		internal static void Clear()
+		{
+			queued.Clear();
+			current = new InputFrame();
+			pointerFromQueue = false;
+			axes.Clear();
+			mousePosition = new Vector3(960f, 540f, 0f);
+			mouseScrollDelta = Vector2.zero;
+		}
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+	public struct Touch
+	{
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+	}
+
+	public enum KeyCode
+	{
+		None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Delete = 127,
+		UpArrow = 273, DownArrow, RightArrow, LeftArrow,
+		F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
+		RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
+		Mouse0 = 323, Mouse1, Mouse2
+	}
+}
