@@ -21,8 +21,6 @@ public static class GameLayout
 		NewGameParams newGameParams = paramsObject != null ? paramsObject.GetComponent<NewGameParams>() : null;
 
 		GameObject gcObject = Root(GameController.gameObjectName);
-		GameController gc = gcObject.AddComponent<GameController>();
-		gc.newGameParams = newGameParams;
 
 		GameObject phases = Root("Phases");
 		phases.AddComponent<AdditionalUnitsPhase>();
@@ -30,21 +28,20 @@ public static class GameLayout
 		phases.AddComponent<MovementPhase>();
 		phases.AddComponent<BattlePhase>();
 
-		gc.cameraController = BuildCamera();
+		CameraController camera = BuildCamera();
 
-		// The board.
+		// The board. Its areas start before GameController, whose Start places the scenario's units on them.
 		GameObject map = Root("Map");
 		map.AddComponent<Map>();
-		gc.mapAreaContainer = Obj("MapAreas", map);
-		List<MapArea> mapAreas = BuildBoard(gc.mapAreaContainer);
-		gc.fled = SpecialArea("Fled");
-		gc.reinforcements = SpecialArea("Reinforcements");
+		GameObject mapAreaContainer = Obj("MapAreas", map);
+		List<MapArea> mapAreas = BuildBoard(mapAreaContainer);
+		MapArea fled = SpecialArea("Fled");
+		MapArea reinforcements = SpecialArea("Reinforcements");
 		Root("MapUnits");
-		gc.mapOverlays = Root("MapOverlays", true);
+		GameObject mapOverlays = Root("MapOverlays", true);
 		// The unit counts over the board are what the board listing shows; hidden from the screen's texts.
-		gc.mapOverlays.AddComponent<CanvasGroup>().alpha = 0f;
-		gc.flagContainer = Root("Flags");
-		gc.flagPrefab = Resources.Load("Prefabs/Flag") as GameObject;
+		mapOverlays.AddComponent<CanvasGroup>().alpha = 0f;
+		GameObject flags = Root("Flags");
 		BuildFlagSpawns();
 		BuildSpriteManager();
 
@@ -52,8 +49,17 @@ public static class GameLayout
 		dice.transform.position = new Vector3(0f, 50f, 0f);
 		DiceContainerController diceContainer = dice.AddComponent<DiceContainerController>();
 		diceContainer.diceHolder = Obj("DiceHolder", dice);
-		gc.diceContainer = dice;
 
+		GameController gc = gcObject.AddComponent<GameController>();
+		gc.newGameParams = newGameParams;
+		gc.cameraController = camera;
+		gc.mapAreaContainer = mapAreaContainer;
+		gc.fled = fled;
+		gc.reinforcements = reinforcements;
+		gc.mapOverlays = mapOverlays;
+		gc.flagContainer = flags;
+		gc.flagPrefab = Resources.Load("Prefabs/Flag") as GameObject;
+		gc.diceContainer = dice;
 		BuildCanvas(gc, newGameParams);
 		SetColors(gc);
 		gc.shootSmoke = Resources.Load("Prefabs/Particles/ShootSmoke") as GameObject;
@@ -152,6 +158,8 @@ public static class GameLayout
 	{
 		GameObject spriteManager = Root(SpriteManager.gameObjectName);
 		spriteManager.AddComponent<SpriteManager>();
+		// The templates the scripts copy from; not on the screen.
+		spriteManager.AddComponent<CanvasGroup>().alpha = 0f;
 		GameObject unitTypes = Obj("UnitTypes", spriteManager, true);
 		foreach (Defines.UnitType type in Enum.GetValues(typeof(Defines.UnitType)))
 		{
@@ -315,6 +323,7 @@ public static class GameLayout
 		gc.currentArmyPanel.SetActive(false);
 
 		FledCounterController fledCounter = Child<FledCounterController>("FledCounter", canvas);
+		Label("Title", fledCounter.gameObject, "Fled units");
 		foreach (string counter in new[] { "CA", "PM", "NA", "LM", "Hessians" }) Label(counter, fledCounter.gameObject, "0");
 
 		gc.battlePanel = BuildBattlePanel(canvas, fledCounter.gameObject);

@@ -86,6 +86,7 @@ public static class MainMenuLayout
 
 		MultiplayerMenuController multiplayer = Hidden<MultiplayerMenuController>("MultiplayerPanel", canvas);
 		multiplayer.mainMenuPanel = mainMenu.gameObject;
+		MultiplayerLayout.Build(multiplayer.gameObject, dlcManager, loading);
 
 		mainMenu.newGamePanel = newGame.gameObject;
 		mainMenu.loadGamePanel = loadGame.gameObject;
@@ -107,7 +108,7 @@ public static class MainMenuLayout
 	}
 
 	// A panel of the canvas that starts hidden.
-	private static T Hidden<T>(string name, GameObject canvas) where T : MonoBehaviour
+	internal static T Hidden<T>(string name, GameObject canvas) where T : MonoBehaviour
 	{
 		GameObject panel = Panel(name, canvas);
 		panel.AddComponent<Visible>().SetVisible(false);

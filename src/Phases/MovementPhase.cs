@@ -99,7 +99,9 @@ public class MovementPhase : BasePhase
             return;
         }
 
-        gc.SaveEnabled(stage == Defines.MovementPhaseStage.Pick || (stage == Defines.MovementPhaseStage.CreateArmy && selectedMapArea == null));
+        bool choosing = stage == Defines.MovementPhaseStage.Pick || (stage == Defines.MovementPhaseStage.CreateArmy && selectedMapArea == null);
+        gc.SaveEnabled(choosing);
+        gc.UndoEnabled(choosing && (lastCardUsed != null || lastMoveArmyEvent != null));
         gc.AllyCardsEnabled(true);
         gc.endPhaseButton.interactable = false;
         gc.endPhaseButtonGlow.SetActive(false);
@@ -427,7 +429,6 @@ public class MovementPhase : BasePhase
         if (!player.isAI)
         {
             gc.currentArmyPanel.SetActive(false);
-            gc.UndoEnabled(lastMoveArmyEvent != null);
         }
 
         stage = Defines.MovementPhaseStage.CreateArmy;
@@ -520,11 +521,6 @@ public class MovementPhase : BasePhase
         {
             lastCardUsed = card;
         }
-        if (!currentPlayer.isAI)
-        {
-            gc.UndoEnabled(lastCardUsed != null);
-        }
-
         //a computer player goes on by itself after its movement card (it may play event cards first)
         if (updatePhase && !(currentPlayer.isAI && card.type == Defines.CardType.Movement))
         {

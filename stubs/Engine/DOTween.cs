@@ -81,7 +81,7 @@ namespace DG.Tweening
 			position += dt;
 			bool done = false;
 			float d = Duration;
-			if (position >= d)
+			if (position >= d - 0.0001f) // a little slack for the sum of float frame steps
 			{
 				completedLoops++;
 				if (loops >= 0 && completedLoops >= loops)

@@ -135,6 +135,10 @@ public class Scenario
 			flags[i].Init(gs);
 		}
 		GameState.currentGameState.gc.cameraController.GetCameraLOD().UpdateLodObjects();
+		if(victoryType == Defines.VictoryType.ColonyControl)
+		{
+			gs.UpdateColonyControl();
+		}
 
 		if(victoryType == Defines.VictoryType.VictoryPoints)
 		{

@@ -49,6 +49,7 @@ namespace UnityEngine
 		private byte[] resultBytes;
 		private string resultError;
 		private volatile bool done;
+		private readonly Task task;
 
 		public WWW(string url) : this(url, (WWWForm)null) { }
 
@@ -61,7 +62,7 @@ namespace UnityEngine
 				request.Content = new ByteArrayContent(form.data);
 				request.Content.Headers.TryAddWithoutValidation("Content-Type", form.headers["Content-Type"]);
 			}
-			Task.Run(async () =>
+			task = Task.Run(async () =>
 			{
 				try
 				{
@@ -89,7 +90,9 @@ namespace UnityEngine
 
 		public bool isDone { get { return done; } }
 
-		public override bool keepWaiting { get { return !done; } }
+		// Frames run on simulated time, faster than the network: a coroutine waiting on the request holds its frame
+		// until the answer is in (at most 30 real seconds), as if the answer came while Unity's frames went by.
+		public override bool keepWaiting { get { task.Wait(TimeSpan.FromSeconds(30)); return !done; } }
 
 		public string error { get { return done ? resultError : null; } }
 

@@ -11,8 +11,14 @@ public class MultiplayerMenuController : MonoBehaviour
 
     public void Init ()
     {
+        HWMultiplayerManager multiplayerManager = GameObject.Find ("LorreDorMP").GetComponent <HWMultiplayerManager> ();
         if (NetworkData.id == -1)
         {
+            multiplayerManager.Init ();
+        }
+        else
+        {
+            multiplayerManager.gameListPanel.Show ();
         }
     }
 

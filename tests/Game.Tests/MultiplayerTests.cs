@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The server stand-in on a free loopback port for the multiplayer tests; the game points at it through GAME_SERVER_URL.
+public class ServerFixture : IDisposable
+{
+	private readonly Process server;
+	public readonly string url;
+
+	public ServerFixture()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		// The server is built beside the tests: stubs/Server/bin/<configuration>/<framework>/.
+		string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "Game.Tests"), Path.Combine("stubs", "Server")), "Server.dll");
+		ProcessStartInfo start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true };
+		start.ArgumentList.Add(dll);
+		start.ArgumentList.Add("--port");
+		start.ArgumentList.Add(port.ToString());
+		server = Process.Start(start);
+		ManualResetEventSlim listening = new ManualResetEventSlim();
+		server.OutputDataReceived += (sender, line) => listening.Set();
+		server.BeginOutputReadLine();
+		Assert.True(listening.Wait(TimeSpan.FromSeconds(30)), "the server stand-in did not start");
+		url = "http://127.0.0.1:" + port + "/";
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+	}
+
+	public void Dispose()
+	{
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
+		server.Kill();
+		server.Dispose();
+	}
+}
+
+public class MultiplayerTests : IClassFixture<ServerFixture>
+{
+	private static readonly HttpClient client = new HttpClient();
+	private readonly ServerFixture server;
+
+	public MultiplayerTests(ServerFixture server)
+	{
+		this.server = server;
+		NetworkData.id = -1;
+		NetworkData.key = "";
+	}
+
+	// What another player's client sends: a form post with that player's id and key.
+	private JsonElement Post(string path, params object[] nameValues)
+	{
+		Dictionary<string, string> form = new Dictionary<string, string> { { "clientversion", HWMultiplayerManager.clientVersion.ToString() } };
+		for (int i = 0; i < nameValues.Length; i += 2) form[nameValues[i].ToString()] = nameValues[i + 1].ToString();
+		HttpResponseMessage response = client.PostAsync(server.url + path, new FormUrlEncodedContent(form)).Result;
+		return JsonDocument.Parse(response.Content.ReadAsStringAsync().Result).RootElement;
+	}
+
+	private object[] Other(string name)
+	{
+		JsonElement account = Post("login/register", "username", name, "password", "pw", "displayname", name + " D");
+		return new object[] { "userid", account.GetProperty("id").GetInt32(), "key", account.GetProperty("key").GetString() };
+	}
+
+	private int Create(object[] player, int scenario, int side, int versionsBehind = 0)
+	{
+		return Post("games/create", player.Concat(new object[] { "gametypeid", scenario, "side", side, "clientversion", HWMultiplayerManager.clientVersion - versionsBehind }).ToArray()).GetProperty("gameid").GetInt32();
+	}
+
+	private void Join(object[] player, int gameId, int startSide)
+	{
+		Post("games/join", player.Concat(new object[] { "gameid", gameId, "startside", startSide }).ToArray());
+	}
+
+	private static object[] Me()
+	{
+		return new object[] { "userid", NetworkData.id, "key", NetworkData.key };
+	}
+
+	// Opens the Multiplayer panel and makes a new account there: the player is logged in and sees the game list.
+	private static void Register(HostSession host, string name)
+	{
+		host.Do("press MainMenu Multiplayer");
+		host.Do("press LoginNewAccountButton");
+		host.Do("set AccountUsername " + name);
+		host.Do("set AccountPassword secret");
+		host.Do("set AccountDisplayName " + name + " D");
+		host.Do("press AccountCreateButton");
+	}
+
+	[Fact]
+	public void CreateAccount()
+	{
+		using HostSession host = new HostSession();
+		host.Do("press MainMenu Multiplayer");
+		Assert.Contains("HWLoginPanel buttons:", host.Show());
+		Register(host, "ann");
+		string screen = host.Show();
+		Assert.Contains("ListLoggedInAs: Logged in as: ann", screen);
+		Assert.DoesNotContain("HWLoginPanel", screen);
+		Assert.NotEqual(-1, NetworkData.id);
+	}
+
+	[Fact]
+	public void LogInRemembersTheFieldsAndAWrongPasswordShowsTheError()
+	{
+		string dataDir;
+		using (HostSession host = new HostSession())
+		{
+			dataDir = host.dataDir;
+			Register(host, "bea");
+		}
+		NetworkData.id = -1;
+		using (HostSession host = new HostSession(dataDir))
+		{
+			host.Do("press MainMenu Multiplayer");
+			host.Do("set LoginUsername bea");
+			host.Do("set LoginPassword wrong");
+			host.Do("press LoginButton");
+			string screen = host.Show();
+			Assert.Contains("MessageTitle: Error", screen);
+			Assert.Contains("MessageText: Invalid username or password.", screen);
+			host.Do("press MessageOkButton");
+			host.Do("set LoginPassword secret");
+			host.Do("set LoginRememberMe on");
+			host.Do("press LoginButton");
+			Assert.Contains("Logged in as: bea", host.Show());
+		}
+		NetworkData.id = -1;
+		using (HostSession host = new HostSession(dataDir))
+		{
+			host.Do("press MainMenu Multiplayer");
+			string screen = host.Show();
+			Assert.Contains("LoginUsername: \"bea\"", screen);
+			Assert.Contains("LoginPassword: \"secret\"", screen);
+		}
+	}
+
+	[Fact]
+	public void ForgottenPasswordShowsTheServersMessage()
+	{
+		Other("cid");
+		using HostSession host = new HostSession();
+		host.Do("press MainMenu Multiplayer");
+		host.Do("press LoginForgotPasswordButton");
+		host.Do("set ForgotUsername cid");
+		host.Do("press ForgotSendButton");
+		string screen = host.Show();
+		Assert.Contains("MessageText: A password reminder has been sent to the e-mail address of cid.", screen);
+		Assert.Contains("HWLoginPanel buttons:", screen);
+	}
+
+	[Fact]
+	public void GameListShowsThePlayersGamesAndCancelsAWaitingOne()
+	{
+		using HostSession host = new HostSession();
+		Register(host, "dan");
+		int waiting = Create(Me(), 2, 1);
+		int mine = Create(Other("dan2"), 0, 0);
+		Join(Me(), mine, 1);
+		int theirs = Create(Other("dan3"), 1, 1);
+		Join(Me(), theirs, 1);
+		host.Do("press ListRefreshButton");
+		string screen = host.Show();
+		Assert.Contains("Game" + waiting + ": #" + waiting + "\n  Scenario: Siege of Quebec\n  Ranked: No\n  Opponent: -\n  Round: -\n  Status: Waiting\n  CancelButton: (button)\n", screen);
+		Assert.Contains("Game" + mine + ": #" + mine + "\n  Scenario: 1775\n  Ranked: No\n  Opponent: dan2 D\n  Round: 0\n  Status: Your Turn #" + mine + "\n  PlayButton: (button)\n", screen);
+		Assert.Contains("Game" + theirs + ": #" + theirs + "\n  Scenario: 1775 (Short)\n  Ranked: No\n  Opponent: dan3 D\n  Round: 0\n  Status: Their Turn #" + theirs + "\n  PlayButton: (button) (locked)\n", screen);
+
+		host.Do("press Game" + waiting + "/ButtonContainer/CancelButton");
+		screen = host.Show();
+		Assert.Contains("MessageText: Game Cancelled", screen);
+		Assert.DoesNotContain("Game" + waiting + ":", screen);
+		Assert.Contains("Game" + mine + ":", screen);
+	}
+
+	[Fact]
+	public void CreateAGameThatASecondAccountSeesAndJoins()
+	{
+		int southern = Create(Other("eve2"), 3, 0);
+		int gameId;
+		using (HostSession host = new HostSession())
+		{
+			Register(host, "eve");
+			host.Do("press ListCreateGameButton");
+			host.Do("set CreateQuebec on");
+			host.Do("set CreateBritish on");
+			host.Do("press CreateButton");
+			string screen = host.Show();
+			Assert.Contains("MessageText: Game Created Successfully!", screen);
+			Assert.Contains("Scenario: Siege of Quebec", screen);
+			gameId = UnityEngine.Object.FindObjectOfType<HWActiveGameData>().gameId;
+		}
+		NetworkData.id = -1;
+		using (HostSession host = new HostSession())
+		{
+			Register(host, "fay");
+			host.Do("press ListJoinGameButton");
+			string screen = host.Show();
+			Assert.Contains("OpenGame" + gameId + ": #" + gameId + "\n  Scenario: Siege of Quebec\n  Opponent: eve D\n  JoinButton: (button)\n", screen);
+			Assert.Contains("OpenGame" + southern + ": #" + southern + "\n  Scenario: Southern Theatre\n  Opponent: eve2 D\n  JoinButton: (button) (locked)\n", screen);
+
+			host.Do("press OpenGame" + gameId + "/ButtonContainer/JoinButton");
+			screen = host.Show();
+			Assert.Contains("MessageText: Game Joined Successfully!", screen);
+			Assert.Contains("Game" + gameId + ": #" + gameId + "\n  Scenario: Siege of Quebec\n  Ranked: No\n  Opponent: eve D\n", screen);
+		}
+	}
+
+	[Fact]
+	public void AGameOfAnOlderClientVersionIsRefusedAndCancelled()
+	{
+		using HostSession host = new HostSession();
+		Register(host, "gus");
+		int old = Create(Other("gus2"), 0, 0, 1);
+		Join(Me(), old, 1);
+		host.Do("press ListRefreshButton");
+		Assert.Contains("Status: Your Turn #" + old, host.Show());
+
+		host.Do("press Game" + old + "/ButtonContainer/PlayButton");
+		string screen = host.Show();
+		Assert.Contains("MessageText: Sorry, selected multiplayer game is no longer compatible with the latest game update.", screen);
+		Assert.DoesNotContain("Game" + old + ":", screen);
+	}
+
+	// The player whose turn it is opens the game and plays on; the board as the screen shows it.
+	private static HostSession Play(object[] player, int gameId)
+	{
+		NetworkData.id = (int)player[1];
+		NetworkData.key = (string)player[3];
+		HostSession host = new HostSession();
+		host.Do("press MainMenu Multiplayer");
+		host.Do("press Game" + gameId + "/ButtonContainer/PlayButton");
+		host.Do("wait");
+		return host;
+	}
+
+	private static string Board(string screen)
+	{
+		return Regex.Match(screen, "board:\n(  .*\n)*").Value.Replace(" *", "");
+	}
+
+	// Play, as far as the Game scene goes for now: the first player starts the new game on their side and plays until the
+	// other side's turn sends the game and brings back the main menu; the other account goes on from exactly that state.
+	[Fact]
+	public void PlaySendsTheTurnAndTheOtherAccountGoesOnFromThatState()
+	{
+		object[] american = Other("hal"), british = Other("hal2");
+		int gameId = Create(american, 1, 1);
+		Join(british, gameId, 1);
+		string board = null, screen;
+		using (HostSession host = Play(american, gameId))
+		{
+			host.Do("press ScenarioInfoPanel OnClose");
+			Assert.Matches("FactionText: (Patriot Militia|Continental Army)", host.Show());
+			for (int i = 0; i < 4 && !(screen = host.Show()).Contains("MainMenu buttons:"); i++)
+			{
+				board = Board(screen);
+				host.Do("press EndPhaseButton");
+			}
+			Assert.Contains("MainMenu buttons:", host.Show());
+		}
+		using (HostSession host = Play(british, gameId))
+		{
+			screen = host.Show();
+			Assert.Matches("FactionText: (British Regulars|Loyalist Militia)", screen);
+			Assert.Contains("RoundText: Round: 0", screen);
+			Assert.Equal(board, Board(screen));
+			Assert.Null(UnityEngine.Debug.lastError);
+			Assert.All(GameState.currentGameState.players.Where(p => p.side == Defines.Side.American), p => Assert.True(p.isAI && p.ai is ColonyAI));
+		}
+	}
+}
