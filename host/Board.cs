@@ -111,7 +111,7 @@ public static class Board
 		return Neighbours(landBorders, name);
 	}
 
-	// One sea joins every coastal area (and the St. Lawrence the two Quebec towns) to every other, so a boat card
+	// One sea (with the St. Lawrence up to Montreal) joins every coastal area to every other, so a boat card
 	// reaches any coast in one move.
 	public static List<string> WaterNeighbours(BoardArea area)
 	{

@@ -50,6 +50,12 @@ public static class GameLayout
 		DiceContainerController diceContainer = dice.AddComponent<DiceContainerController>();
 		diceContainer.diceHolder = Obj("DiceHolder", dice);
 
+		// The fled counters listen to Fled from their Start, before GameController's Start fills it from a save.
+		GameObject canvas = Root("Canvas", true);
+		FledCounterController fledCounter = Child<FledCounterController>("FledCounter", canvas);
+		Label("Title", fledCounter.gameObject, "Fled units");
+		foreach (string counter in new[] { "CA", "PM", "NA", "LM", "Hessians" }) Label(counter, fledCounter.gameObject, "0");
+
 		GameController gc = gcObject.AddComponent<GameController>();
 		gc.newGameParams = newGameParams;
 		gc.cameraController = camera;
@@ -60,9 +66,8 @@ public static class GameLayout
 		gc.flagContainer = flags;
 		gc.flagPrefab = Resources.Load("Prefabs/Flag") as GameObject;
 		gc.diceContainer = dice;
-		BuildCanvas(gc, newGameParams);
+		BuildCanvas(gc, canvas, fledCounter.gameObject, newGameParams);
 		SetColors(gc);
-		gc.shootSmoke = Resources.Load("Prefabs/Particles/ShootSmoke") as GameObject;
 		gc.sliderDivider = Resources.Load("Prefabs/UI/SliderDivider") as GameObject;
 
 		foreach (GameObject root in roots) root.SetActive(true);
@@ -108,7 +113,6 @@ public static class GameLayout
 			mapArea.hasCity = area.hasCity;
 			mapArea.cityName = area.city;
 			mapArea.unitTrayOffset = area.position;
-			mapArea.defaultMaterial = new Material { name = area.name };
 			if (area.coastal)
 			{
 				LeanTweenPath path = Obj(area.name + "BoatPath", boatPaths).AddComponent<LeanTweenPath>();
@@ -198,9 +202,8 @@ public static class GameLayout
 
 	// ---- UI ----
 
-	private static void BuildCanvas(GameController gc, NewGameParams newGameParams)
+	private static void BuildCanvas(GameController gc, GameObject canvas, GameObject fledCounter, NewGameParams newGameParams)
 	{
-		GameObject canvas = Root("Canvas", true);
 		gc.canvas = canvas.AddComponent<Canvas>();
 		gc.canvasScaler = canvas.AddComponent<CanvasScaler>();
 		gc.uiCenter = Obj("UICenter", canvas, true);
@@ -322,11 +325,7 @@ public static class GameLayout
 		Obj("CurrentArmyUnitContainer", gc.currentArmyPanel, true);
 		gc.currentArmyPanel.SetActive(false);
 
-		FledCounterController fledCounter = Child<FledCounterController>("FledCounter", canvas);
-		Label("Title", fledCounter.gameObject, "Fled units");
-		foreach (string counter in new[] { "CA", "PM", "NA", "LM", "Hessians" }) Label(counter, fledCounter.gameObject, "0");
-
-		gc.battlePanel = BuildBattlePanel(canvas, fledCounter.gameObject);
+		gc.battlePanel = BuildBattlePanel(canvas, fledCounter);
 		gc.gameOverPanel = BuildGameOverPanel(canvas);
 
 		gc.loadingPanel = Hidden<LoadingController>("LoadingPanel", canvas);
@@ -384,7 +383,6 @@ public static class GameLayout
 		battle.defenderAnchor = Obj("BritishSide", panel, true);
 		battle.americanPanelPrefab = Resources.Load("Prefabs/UI/AmericanBattleSidePanel") as GameObject;
 		battle.britishPanelPrefab = Resources.Load("Prefabs/UI/BritishBattleSidePanel") as GameObject;
-		battle.battleUnitPrefab = Resources.Load("Prefabs/UI/BattleUnit") as GameObject;
 		battle.hitSelector = Obj("HitSelector", panel, true);
 		battle.hitSelectorContainer = Obj("HitSelectorContainer", battle.hitSelector, true);
 		battle.hitSelectorPrefab = Resources.Load("Prefabs/UI/HitSelectorIcon") as GameObject;
@@ -405,7 +403,9 @@ public static class GameLayout
 		gameOver.americanColonyCount = Label("AmericanScore", panel);
 		gameOver.britishColonyCount = Label("BritishScore", panel);
 		gameOver.americanStatsContainer = Obj("AmericanStats", panel, true).transform;
+		Label("Side", gameOver.americanStatsContainer.gameObject, "American");
 		gameOver.britishStatsContainer = Obj("BritishStats", panel, true).transform;
+		Label("Side", gameOver.britishStatsContainer.gameObject, "British");
 		gameOver.statRowPrefab = Resources.Load("Prefabs/UI/StatRow") as GameObject;
 		return panel;
 	}
@@ -483,8 +483,8 @@ public static class GameLayout
 		{
 			go.AddComponent<RectTransform>();
 			StatRowController row = go.AddComponent<StatRowController>();
-			row.statName = Part("Name", go).AddComponent<Text>();
-			row.statValue = Part("Value", go).AddComponent<Text>();
+			row.statName = Part("Stat", go).AddComponent<Text>();
+			row.statValue = Part("Count", go).AddComponent<Text>();
 		});
 	}
 

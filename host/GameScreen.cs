@@ -20,10 +20,19 @@ public static class GameScreen
 		output.WriteLine("fled: " + string.Join(", ", gs.gc.fled.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords())));
 		Player player = gs.GetCurrentPlayer();
 		output.WriteLine("hand of " + player.faction.ToString().ToWords() + (player.isAI ? " (computer)" : "") + ":");
-		foreach (Card card in player.cardsInHand)
+		// The cards on screen are the hand's copies (press them as CardHand/<name>).
+		foreach (CardController cc in player.activeCardObjects.Select(o => o.GetComponent<CardController>()))
 		{
-			CardController cc = gs.gc.GetCardController(card.uid);
-			output.WriteLine("  " + card.uid + (cc.highlighted ? " *" : "") + ": " + cc.uiTitle.text + " - " + cc.uiInfo.text);
+			output.WriteLine("  " + cc.name + (cc.highlighted ? " *" : "") + (player.selectedCard == cc.gameObject ? " (selected)" : "") + ": " + Describe(cc.card));
 		}
+		if (player.activeCardObjects.Count == 0)
+		{
+			foreach (Card card in player.cardsInHand) output.WriteLine("  " + card.uid + ": " + Describe(card));
+		}
+	}
+
+	private static string Describe(Card card)
+	{
+		return card.type == Defines.CardType.Movement ? card.ToString() : card.title + " - " + card.info;
 	}
 }

@@ -40,7 +40,7 @@ public static class Defines
     public enum AICamera { Normal, FarZoom, NoZoom, Static }
     public enum CameraStyle { Perspective, TopDown }
     public enum Phase { AdditionalUnits, Reinforcements, Movement, Battle }
-    public enum ReinforcementsPhaseStage { Pick, EventCards, PlaceReinforcements, Spawn, RedistributeCreateArmy, RedistributeMoveArmy }
+    public enum ReinforcementsPhaseStage { PlaceReinforcements, Spawn, RedistributeCreateArmy, RedistributeMoveArmy }
     public enum MovementPhaseStage { Pick, CreateArmy, MoveArmy }
     public enum BattlePhaseStage { Pick, RollDice, AssignHits, CommandDecision, FollowUpCreateArmy, FollowUpMoveArmy }
     public enum CardType { Movement, Event }

@@ -1574,7 +1574,7 @@ public class ColonyAI : BaseAI
         Player player = gs.GetCurrentPlayer();
         ReinforcementsPhase phase = (ReinforcementsPhase) gs.phaseLookup[gs.currentPhase];
 
-        if (phase.stage == Defines.ReinforcementsPhaseStage.EventCards)
+        if (phase.stage == Defines.ReinforcementsPhaseStage.PlaceReinforcements)
         {
             // Play Spawn first...
             List<Card> reinforcementEventCards = GetEventCardList(Defines.Phase.Reinforcements);

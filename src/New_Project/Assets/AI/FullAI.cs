@@ -189,7 +189,7 @@ public class FullAI : BaseAI {
     public override IEnumerator ProcessReinforcementsPhase() {
         Player player = gs.GetCurrentPlayer();
         ReinforcementsPhase phase = (ReinforcementsPhase)gs.phaseLookup[gs.currentPhase];
-        if (phase.stage == Defines.ReinforcementsPhaseStage.Pick) {
+        if (phase.stage == Defines.ReinforcementsPhaseStage.PlaceReinforcements) {
             // Event card                
             List<Card> reinforcementEventCards = GetEventCardList(Defines.Phase.Reinforcements);
             for (int i = 0; i < reinforcementEventCards.Count; i++) {

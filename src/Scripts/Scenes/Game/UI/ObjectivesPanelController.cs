@@ -7,11 +7,7 @@ public class ObjectivesPanelController : MonoBehaviour
 
 	public void Show()
 	{
-		GameState gs = GameState.currentGameState;
-		if (victoryConditions != null && gs != null && gs.scenario != null)
-		{
-			victoryConditions.text = gs.scenario.victoryConditions;
-		}
+		victoryConditions.text = GameState.currentGameState.scenario.victoryConditions;
 		gameObject.SetActive(true);
 	}
 
