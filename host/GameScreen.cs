@@ -14,7 +14,7 @@ public static class GameScreen
 			if (!area.isUsed) continue;
 			string units = string.Join(", ", area.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords()));
 			string moving = string.Join(", ", area.movingUnits.Select(u => u.count + " " + u.type.ToString().ToWords()));
-			output.WriteLine("  " + area.name + (area.highlighted ? " *" : "") + " (" + area.colony.ToString().ToWords() + ", " + area.controlledBy + ")"
+			output.WriteLine("  " + area.name + (area.highlighted ? " *" : "") + " (" + area.colony.ToString().ToWords() + ", " + gs.colonyControl[area.colony] + ")"
 				+ (units.Length > 0 ? ": " + units : "") + (moving.Length > 0 ? "; moving: " + moving : ""));
 		}
 		output.WriteLine("fled: " + string.Join(", ", gs.gc.fled.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords())));
