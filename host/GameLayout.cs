@@ -7,7 +7,7 @@ using Object = UnityEngine.Object;
 
 // The Game scene: the board, the objects the scripts find by name, GameController's references, the UI panels,
 // and the prefabs whose parts the scripts use (dice, flag, battle panels, army sliders).
-public static class GameLayout
+public static partial class GameLayout
 {
 	// The scene's root objects, built inactive and woken together at the end once their references are set.
 	private static List<GameObject> roots = new List<GameObject>();
