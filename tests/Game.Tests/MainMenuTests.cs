@@ -73,7 +73,7 @@ public class MainMenuTests
 		host.Do("press NewGamePanel ShowSouthernDLC");
 		screen = host.Show();
 		Assert.Contains("Title: Southern Theatre", screen);
-		Assert.Contains("for " + Stores.Store.GetPrice(DLCManager.dlcSouthernScenario), screen);
+		Assert.Contains("purchase this DLC for $2.99", screen);
 
 		host.Do("press DLCPanel BuyNow");
 		Assert.False(Stores.Store.IsPurchased(DLCManager.dlcSouthernScenario));

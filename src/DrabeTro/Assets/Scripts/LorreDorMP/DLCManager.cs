@@ -27,6 +27,12 @@ public class DLCManager : MonoBehaviour
 
     public event Action OnPurchaseCompleted;
 
+    // Offers the products to the store.
+    private void Awake()
+    {
+        Store.RegisterProduct(dlcSouthernScenario, "$2.99", "USD");
+    }
+
     public string GetPrice(string sku)
     {
         return Store.GetPrice(sku);
