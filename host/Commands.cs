@@ -181,9 +181,10 @@ public class Commands
 		if (selectable is Slider slider) return slider.value.ToString(CultureInfo.InvariantCulture) + " of " + slider.minValue + ".." + slider.maxValue + locked;
 		if (selectable is InputField input) return "\"" + input.text + "\"" + locked;
 		if (selectable is Dropdown dropdown) return dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : dropdown.value.ToString();
-		if (selectable is Button) return "(button)" + locked;
 		Image image = Get<Image>(go);
-		if (image != null && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name)) return "<" + image.sprite.name + ">";
+		string sprite = image != null && image.sprite != null && !string.IsNullOrEmpty(image.sprite.name) ? "<" + image.sprite.name + ">" : null;
+		if (selectable is Button) return "(button)" + locked + (sprite != null ? " " + sprite : "");
+		if (sprite != null) return sprite;
 		UniWebView webView = Get<UniWebView>(go);
 		if (webView != null && webView.shown) return "web page " + webView.url;
 		return null;

@@ -68,9 +68,12 @@ public static partial class GameLayout
 		gc.diceContainer = dice;
 		BuildCanvas(gc, canvas, fledCounter.gameObject, newGameParams);
 		SetColors(gc);
+		BuildPanels(gc, canvas, camera);
 		gc.sliderDivider = Resources.Load("Prefabs/UI/SliderDivider") as GameObject;
+		BuildHumanTurnParts(gc);
 
 		foreach (GameObject root in roots) root.SetActive(true);
+		HideCityNames(gc);
 
 		// Scene references the Unity scene leaves empty.
 		foreach (BasePhase phase in phases.GetComponents<BasePhase>()) ClearPlaceholders(phase);
@@ -472,12 +475,14 @@ public static partial class GameLayout
 			go.AddComponent<RectTransform>();
 			go.AddComponent<Button>();
 			go.AddComponent<HitSelectorIconController>().buttonImage = go.AddComponent<Image>();
+			go.AddComponent<CopyNamer>();
 		});
 		Engine.RegisterPrefab("Prefabs/UI/BattleSelectorIcon", go =>
 		{
 			go.AddComponent<RectTransform>();
 			go.AddComponent<Button>();
 			go.AddComponent<BattleSelectorIconController>().tooltip = go.AddComponent<Tooltip>();
+			go.AddComponent<CopyNamer>();
 		});
 		Engine.RegisterPrefab("Prefabs/UI/StatRow", go =>
 		{
@@ -539,12 +544,15 @@ public static partial class GameLayout
 		controller.unitsOnArea = Part("UnitsOnArea", go).AddComponent<Text>();
 		controller.unitsToMove = Part("UnitsToMove", go).AddComponent<Text>();
 		sliderObject.AddComponent<SliderWiring>();
+		sliderObject.AddComponent<CopyNamer>();
 	}
 
 	private static void BuildBattleSidePanel(GameObject go)
 	{
 		go.AddComponent<RectTransform>();
 		BattleSidePanel side = go.AddComponent<BattleSidePanel>();
+		// Its pips are summed up by the screen's battle listing (GameScreen), not listed one by one.
+		go.AddComponent<CanvasGroup>().alpha = 0f;
 		int types = Enum.GetValues(typeof(Defines.UnitType)).Length;
 		side.battleDiceContainerByUnitType = new GameObject[types];
 		side.reserveContainerByUnitType = new GameObject[types];
@@ -586,7 +594,7 @@ public class TutorialPanel : MonoBehaviour
 {
 	public void OnOk()
 	{
-		Time.timeScale = 1f;
+		GameObject.Find(GameController.gameObjectName).GetComponent<GameController>().SetTimeScale(1f);
 		gameObject.SetActive(false);
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
@@ -17,13 +18,15 @@ public static class GameScreen
 			output.WriteLine("  " + area.name + (area.highlighted ? " *" : "") + " (" + area.colony.ToString().ToWords() + ", " + gs.colonyControl[area.colony] + ")"
 				+ (units.Length > 0 ? ": " + units : "") + (moving.Length > 0 ? "; moving: " + moving : ""));
 		}
+		ShowBattle(output, gs);
 		output.WriteLine("fled: " + string.Join(", ", gs.gc.fled.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords())));
 		Player player = gs.GetCurrentPlayer();
 		output.WriteLine("hand of " + player.faction.ToString().ToWords() + (player.isAI ? " (computer)" : "") + ":");
 		// The cards on screen are the hand's copies (press them as CardHand/<name>).
 		foreach (CardController cc in player.activeCardObjects.Select(o => o.GetComponent<CardController>()))
 		{
-			output.WriteLine("  " + cc.name + (cc.highlighted ? " *" : "") + (player.selectedCard == cc.gameObject ? " (selected)" : "") + ": " + Describe(cc.card));
+			output.WriteLine("  " + cc.name + (cc.highlighted ? " *" : "") + (player.selectedCard == cc.gameObject ? " (selected)" : "") + ": " + Describe(cc.card)
+				+ (cc.uiInfo.text.Length > 0 && cc.card.type != Defines.CardType.Movement ? " [" + cc.uiInfo.text + "]" : ""));
 		}
 		if (player.activeCardObjects.Count == 0)
 		{
@@ -33,6 +36,31 @@ public static class GameScreen
 
 	private static string Describe(Card card)
 	{
-		return card.type == Defines.CardType.Movement ? card.ToString() : card.title + " - " + card.info;
+		string kind = card.isTruce ? "Truce, " : card.type == Defines.CardType.Event ? "Event, " : "";
+		string text = card.type == Defines.CardType.Movement ? card.ToString() : card.title + " - " + card.info;
+		return "(" + kind + card.phase.ToString().ToWords() + " phase) " + text;
+	}
+
+	// The battle panel: both sides' units, the last roll of this battle, hits to assign and command decisions left.
+	private static void ShowBattle(TextWriter output, GameState gs)
+	{
+		BattlePhase battle = (BattlePhase)gs.phaseLookup[Defines.Phase.Battle];
+		if (!gs.gc.battlePanel.activeInHierarchy || battle.selectedMapArea == null) return;
+		output.WriteLine("battle in " + battle.selectedMapArea.name + " (" + battle.attackerSide + " attacking), " + battle.currentSide + " to act:");
+		foreach (Defines.Side side in new[] { battle.attackerSide, battle.defenderSide })
+		{
+			output.WriteLine("  " + side + ": " + string.Join(", ", battle.selectedMapArea.mapUnits.Where(u => u.side == side).Select(u => u.count + " " + u.type.ToString().ToWords())));
+		}
+		int start = gs.events.FindLastIndex(e => e is BattleEvent);
+		BattleDiceResultEvent roll = gs.events.Skip(start).OfType<BattleDiceResultEvent>().LastOrDefault();
+		if (roll != null)
+		{
+			output.WriteLine("  last roll (" + roll.sourceSide + "): " + string.Join(", ", roll.diceResults.Select(d => d.unitType.ToString().ToWords() + " " + d.diceSide.ToString().ToWords())));
+		}
+		if (battle.stage == Defines.BattlePhaseStage.AssignHits && battle.hitsToAssign > 0) output.WriteLine("  hits to assign: " + battle.hitsToAssign);
+		foreach (KeyValuePair<Defines.UnitType, int> decision in battle.commandDecisions)
+		{
+			output.WriteLine("  command decisions: " + decision.Value + " " + decision.Key.ToString().ToWords());
+		}
 	}
 }

@@ -647,8 +647,7 @@ public class GameState
 
         if (isMultiplayer)
         {
-            Player player = GetCurrentPlayer();
-            if (player.side == Defines.Side.American)
+            if (gc.newGameParams.mpSide == Defines.Side.American)
             {
                 if (wonAsAmerican == true) AchievementManager.Unlock(AchievementManager.multiplayerWin);
             }

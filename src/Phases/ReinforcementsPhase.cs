@@ -547,6 +547,7 @@ public class ReinforcementsPhase : BasePhase
 
         mapArea.AddMapUnit(lastMapUnitPlaced[0]);
 
+        lastUnitPlacedEvent.Clear();
         lastUnitPlacedEvent.Add(new UnitPlacedEvent(player.faction, lastMapUnitPlaced[0].type, 1, mapArea));
 
         gs.AddEvent(lastUnitPlacedEvent[0]);

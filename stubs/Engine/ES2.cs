@@ -132,7 +132,8 @@ public class ES2Reader : IDisposable
 	public void Dispose() { }
 }
 
-// Writes an object graph by reflection: every instance field except [NonSerialized] ones and delegates.
+// Writes an object graph by reflection: the public and [SerializeField] instance fields, as Unity and
+// Easy Save's generated types do, except [NonSerialized] ones and delegates.
 // A value whose runtime type differs from the declared one carries "$type"; a UnityEngine.Object is
 // written as {"$ref": name, "$type": type} and found again by name on read (null if it is not found;
 // an instantiated "(Clone)" cannot be told apart by name, so it is written as null).
@@ -346,7 +347,8 @@ internal static class ES2Serializer
 		{
 			foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (!field.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(field.FieldType))
+				if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+					&& !field.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(field.FieldType))
 				{
 					yield return field;
 				}

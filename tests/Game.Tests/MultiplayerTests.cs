@@ -240,6 +240,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		NetworkData.id = (int)player[1];
 		NetworkData.key = (string)player[3];
 		HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
 		host.Do("press MainMenu Multiplayer");
 		host.Do("press Game" + gameId + "/ButtonContainer/PlayButton");
 		host.Do("wait");
@@ -251,8 +252,8 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		return Regex.Match(screen, "board:\n(  .*\n)*").Value.Replace(" *", "");
 	}
 
-	// Play, as far as the Game scene goes for now: the first player starts the new game on their side and plays until the
-	// other side's turn sends the game and brings back the main menu; the other account goes on from exactly that state.
+	// The player whose turn it is starts the new game on their side and plays until the other side's turn sends the game
+	// and brings back the main menu; the other account goes on from exactly that state, the absent side played by its AI.
 	[Fact]
 	public void PlaySendsTheTurnAndTheOtherAccountGoesOnFromThatState()
 	{
@@ -279,6 +280,118 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			Assert.Equal(board, Board(screen));
 			Assert.Null(UnityEngine.Debug.lastError);
 			Assert.All(GameState.currentGameState.players.Where(p => p.side == Defines.Side.American), p => Assert.True(p.isAI && p.ai is ColonyAI));
+		}
+	}
+
+	// The turn that ends the game is sent as the final one: its player sees the result at once, the other account when
+	// it opens the game; then the game leaves both lists. The round is set to the scenario's last before that turn.
+	[Fact]
+	public void TheFinalTurnIsSentAndBothAccountsSeeTheResult()
+	{
+		object[] american = Other("ida"), british = Other("ida2");
+		int gameId = Create(american, 1, 1);
+		Join(british, gameId, 1);
+		using (HostSession host = Play(american, gameId))
+		{
+			host.Do("press ScenarioInfoPanel OnClose");
+			host.Do("press EndPhaseButton");
+			host.Do("press EndPhaseButton");
+		}
+		using (HostSession host = Play(british, gameId))
+		{
+			GameState.currentGameState.round = GameState.currentGameState.scenario.gameMaxTurn;
+			host.Do("press EndPhaseButton");
+			host.Do("press EndPhaseButton");
+			Assert.Contains("Result: American Victory!", host.Show());
+		}
+		Assert.Equal(2, Post("games/current", american).GetProperty("gamelist")[0].GetProperty("State").GetInt32());
+		using (HostSession host = Play(american, gameId))
+		{
+			string screen = host.Show();
+			Assert.Contains("Result: American Victory!", screen);
+			Assert.Contains("AmericanScore: 7", screen);
+			Assert.Null(UnityEngine.Debug.lastError);
+		}
+		Assert.Equal(0, Post("games/current", american).GetProperty("gamelist").GetArrayLength());
+		Assert.Equal(0, Post("games/current", british).GetProperty("gamelist").GetArrayLength());
+	}
+
+	// Seeds the draw of the next round's order (EndGameRound shuffles the factions in their enum order) so that it
+	// starts with an American faction followed by a British one.
+	private static void DrawAmericanThenBritish()
+	{
+		for (int seed = 0; ; seed++)
+		{
+			List<Defines.Faction> order = Enum.GetValues<Defines.Faction>().ToList();
+			UnityEngine.Random.InitState(seed);
+			order.Shuffle();
+			if (order[0] >= Defines.Faction.ContinentalArmy && order[1] <= Defines.Faction.LoyalistMilitia)
+			{
+				UnityEngine.Random.InitState(seed);
+				return;
+			}
+		}
+	}
+
+	// In round 1 the American attacks Boston with three units: the British side, played by its AI on the American's
+	// machine, rolls and decides with no British input; the British account then goes on from the board left behind.
+	[Fact]
+	public void TheAbsentSidesBattleDecisionsAreTakenByItsAI()
+	{
+		object[] american = Other("jo"), british = Other("jo2");
+		int gameId = Create(american, 1, 1);
+		Join(british, gameId, 1);
+		UnityEngine.Random.InitState(1);
+		using (HostSession host = Play(american, gameId))
+		{
+			host.Do("press ScenarioInfoPanel OnClose");
+			host.Do("press EndPhaseButton");
+			host.Do("press EndPhaseButton");
+		}
+		using (HostSession host = Play(british, gameId))
+		{
+			host.Do("press EndPhaseButton");
+			DrawAmericanThenBritish();
+			host.Do("press EndPhaseButton");
+		}
+		string board;
+		using (HostSession host = Play(american, gameId))
+		{
+			GameState gs = GameState.currentGameState;
+			Assert.All(gs.players.Where(p => p.side == Defines.Side.British), p => Assert.True(p.isAI && p.ai is ColonyAI));
+			for (int i = 0; i < 20 && gs.gc.GetMapAreas().Any(a => a.highlighted); i++)
+			{
+				host.Do("click " + gs.gc.GetMapAreas().First(a => a.highlighted).name);
+			}
+			host.Do("press EndPhaseButton");
+			Card card = gs.GetCurrentPlayer().cardsInHand.First(c => c.subType == Defines.CardSubType.LandMovement && !c.isTruce);
+			host.Do("press CardHand/" + card.uid + "(Clone) OnCardClick");
+			host.Do("press CardHand/" + card.uid + "(Clone) OnTickClick");
+			host.Do("click WesternMassachusetts");
+			host.Do("set " + gs.GetCurrentPlayer().faction + "Slider 3");
+			host.Do("press CreateButton");
+			host.Do("click Boston");
+			host.Do("press EndPhaseButton");
+			host.Do("press BattleBoston");
+			for (int i = 0; i < 20 && gs.gc.helpText.text != "All battles resolved"; i++)
+			{
+				string shown = host.Show();
+				host.Do(shown.Contains("RollDiceButton: (button)\n") ? "press RollDiceButton" : shown.Contains("CommandDecisionDoneButton: (button)\n") ? "press CommandDecisionDoneButton" : "wait 1");
+			}
+			Assert.Equal("All battles resolved", gs.gc.helpText.text);
+			Assert.Contains(gs.events, e => e is BattleDiceResultEvent roll && roll.sourceSide == Defines.Side.British);
+			Assert.Contains(gs.events, e => e is BattleHitEvent hit && hit.sourceSide == Defines.Side.British);
+			board = Board(host.Show());
+			host.Do("press EndPhaseButton");
+			Assert.Contains("MainMenu buttons:", host.Show());
+		}
+		using (HostSession host = Play(british, gameId))
+		{
+			string screen = host.Show();
+			Assert.Contains("RoundText: Round: 1", screen);
+			Assert.Matches("FactionText: (British Regulars|Loyalist Militia)", screen);
+			Assert.Equal(board, Board(screen));
+			Assert.Null(UnityEngine.Debug.lastError);
 		}
 	}
 }

@@ -834,7 +834,7 @@ public class BattlePhase : BasePhase
         StartCoroutine(AssignHitToUnit(side, unitType, true));
     }
 
-    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase = true)
+    public IEnumerator AssignHitToUnit(Defines.Side side, Defines.UnitType unitType, bool updatePhase = false)
     {
         assigningHit = true;
         

@@ -985,6 +985,10 @@ public class GameController : MonoBehaviour
                 for (int i = 0; i < Enum.GetNames(typeof(Defines.Colony)).Length; i++)
                 {
                     Defines.Colony currentColony = (Defines.Colony)i;
+                    if (!colonyData.ContainsKey(currentColony))
+                    {
+                        continue;
+                    }
                     List<MapArea> mapAreas = colonyData[currentColony].mapAreas;
 
                     for (int j = 0; j < mapAreas.Count; j++)

@@ -60,8 +60,9 @@ public class BattleSidePanel : MonoBehaviour {
     }
 
     public void ShowHitSelector() {
+        MapArea battleMapArea = ((BattlePhase) GameState.currentGameState.phaseLookup[Defines.Phase.Battle]).selectedMapArea;
         foreach (var kv in reserveCountByUnitType) {
-            if (kv.Value > 0) {
+            if (battleMapArea.GetUnitTypeCount(kv.Key, side) > 0) {
                 var hitSelectorObject = Utils.Instantiate2D(battlePanelController.hitSelectorPrefab,
                     battlePanelController.hitSelectorContainer);
                 var hitSelectorController = hitSelectorObject.GetComponent<HitSelectorIconController>();

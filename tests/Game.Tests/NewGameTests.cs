@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+using Xunit;
+
+public class NewGameTests
+{
+	const int Human = 0, Easy = 1, Hard = 3;
+
+	// A new game from the main menu, with tutorials seen, the computer at its fastest and a fixed seed.
+	static HostSession NewGame(string scenario, int seed, bool skipDice, params int[] playerTypes)
+	{
+		HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
+		host.Do("press MainMenu Settings");
+		host.Do("set SkipDiceRolling " + (skipDice ? "on" : "off"));
+		host.Do("set SkipAnimations on");
+		host.Do("set AISpeed Fastest");
+		host.Do("set AICamera Static");
+		host.Do("press SettingsPanel Back");
+		UnityEngine.Random.InitState(seed);
+		host.StartGame(scenario, playerTypes);
+		return host;
+	}
+
+	// Lets the game run until the game-over panel shows, and returns the screen.
+	static string PlayToTheEnd(HostSession host)
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			host.Do("wait 300");
+			string screen = host.Show();
+			if (screen.Contains("Result: ")) return screen;
+		}
+		throw new Exception("the game did not end:\n" + host.Show());
+	}
+
+	static string Line(string screen, string label)
+	{
+		return screen.Split('\n').First(l => l.StartsWith(label)).Substring(label.Length).Trim();
+	}
+
+	[Theory]
+	[InlineData("Scenario1775", "1775 Campaign Scenario")]
+	[InlineData("Scenario1775Short", "1775 Short Scenario")]
+	[InlineData("ScenarioQuebec", "Siege of Quebec")]
+	public void ANewGameShowsItsScenarioUnitsCardsAndFlags(string toggle, string name)
+	{
+		using HostSession host = NewGame(toggle, 1, true, Human, Easy, Human, Easy);
+		GameState gs = GameState.currentGameState;
+		string screen = host.Show();
+		Assert.Contains("ScenarioName: " + name, screen);
+		Assert.Contains("History: " + gs.scenario.history, screen);
+		Assert.Contains("VictoryConditions: " + gs.scenario.victoryConditions, screen);
+		Assert.True(gs.scenario.history.Length > 20 && gs.scenario.victoryConditions.Length > 20);
+
+		foreach (UnitPlacement placement in gs.scenario.unitPlacements)
+		{
+			MapArea area = gs.gc.GetMapArea(placement.mapArea);
+			foreach (MapUnit unit in placement.mapUnits)
+			{
+				Assert.Equal(unit.count, area.GetUnitTypeCount(unit.type, unit.side));
+			}
+		}
+		foreach (Player player in gs.players)
+		{
+			Assert.True(player.cardsInHand.Count >= 3, player.faction + " holds " + player.cardsInHand.Count + " cards");
+			Assert.Contains(player.cardsInHand, c => c.type == Defines.CardType.Movement);
+			Assert.Equal(player.faction != Defines.Faction.BritishRegulars && player.faction != Defines.Faction.ContinentalArmy, player.isAI);
+		}
+		// Each flag shows the side that holds its colony (1775) or its victory-point area (Quebec).
+		List<KeyValuePair<Defines.Side, FlagData>> flags = gs.flagByColony.Select(f => KeyValuePair.Create(gs.colonyControl[f.Key], f.Value))
+			.Concat(gs.flagByMapArea.Select(f => KeyValuePair.Create(f.Key.controlledBy, f.Value))).ToList();
+		Assert.Equal(gs.scenario.flags.Count, flags.Count);
+		Assert.Contains(flags, f => f.Key != Defines.Side.Neutral);
+		foreach (KeyValuePair<Defines.Side, FlagData> flag in flags)
+		{
+			Material expected = flag.Key == Defines.Side.American ? flag.Value.flagUS : flag.Key == Defines.Side.British ? flag.Value.flagGB : flag.Value.flagNeutral;
+			Assert.Same(expected, flag.Value.flagCloth.GetComponent<Renderer>().material);
+		}
+	}
+
+	[Fact]
+	public void ClosingTheScenarioPanelStartsTheRoundAndAComputerPlayerPlaysItsPhases()
+	{
+		using HostSession host = NewGame("Scenario1775", 2, true, Easy, Easy, Easy, Easy);
+		GameState gs = GameState.currentGameState;
+		// Pressed here and not through the host, which would let the game run on before the next line.
+		HostSession.Find<ScenarioInfoPanelController>("ScenarioInfoPanel").OnClose();
+		Engine.RunFrames(1);
+		string screen = host.Show();
+		Assert.Contains("Round: 0", screen);
+		Assert.Contains("FactionText: " + gs.playerOrder[0].ToString().ToWords(), screen);
+		Assert.Equal(4, gs.playerOrder.Distinct().Count());
+		Defines.Faction firstOfRound0 = gs.playerOrder[0];
+
+		// Round 0 is the Additional Units phase of each player; then the first player of round 1 plays its three phases.
+		List<string> seen = new List<string>();
+		for (int frame = 0; frame < 20000 && !(gs.round == 1 && gs.playerOrderIndex == 1); frame++)
+		{
+			string now = gs.round + " " + gs.playerOrder[Math.Min(gs.playerOrderIndex, 3)] + " " + gs.currentPhase;
+			if (seen.Count == 0 || seen[seen.Count - 1] != now) seen.Add(now);
+			Engine.RunFrames(1);
+		}
+		Defines.Faction first = gs.playerOrder[0];
+		Assert.Equal(1, gs.round);
+		Assert.Contains("0 " + firstOfRound0 + " AdditionalUnits", seen);
+		Assert.Contains("0 " + gs.playerOrder.Last() + " AdditionalUnits", seen);
+		Assert.Contains("1 " + first + " Reinforcements", seen);
+		Assert.Contains("1 " + first + " Movement", seen);
+		Assert.Contains("1 " + first + " Battle", seen);
+		Assert.Equal(gs.playerOrder[1].ToString().ToWords(), Line(host.Show(), "FactionText:"));
+		Assert.Equal(0, Debug.errorCount);
+	}
+
+	[Theory]
+	[InlineData("Scenario1775Short", 2, Easy)]
+	[InlineData("ScenarioQuebec", 1, Easy)]
+	[InlineData("Scenario1775", 1, Easy)]
+	public void FourComputerPlayersPlayTheGameToItsEnd(string scenario, int seed, int level)
+	{
+		using HostSession host = NewGame(scenario, seed, true, level, level, level, level);
+		host.Do("press ScenarioInfoPanel OnClose");
+		string screen = PlayToTheEnd(host);
+		GameState gs = GameState.currentGameState;
+		// A fixed end at its round; a variable end once a side has played both truce cards, or at the last round.
+		bool truce = gs.players.GroupBy(p => p.side).Any(side => side.Count(p => p.truceCardPlayed) == 2);
+		if (gs.scenario.gameEndType == Defines.GameEndType.Fixed) Assert.Equal(gs.scenario.gameEndTurn, gs.round);
+		else Assert.True(gs.round == gs.scenario.gameMaxTurn || (gs.round >= gs.scenario.gameEndTurn && truce));
+
+		int american = int.Parse(Line(screen, "AmericanScore:")), british = int.Parse(Line(screen, "BritishScore:"));
+		string result = american > british ? "American Victory!" : british > american ? "British Victory!" : "Draw!";
+		Assert.Equal(result, Line(screen, "Result:"));
+		Assert.Contains("Side: American", screen);
+		Assert.Contains("Side: British", screen);
+		Assert.Contains("Stat: Battles Won", screen);
+		Assert.Contains(gs.events, e => e is BattleHitEvent);
+		Assert.Contains(gs.events, e => e is GameResultEvent);
+		Assert.Equal(0, Debug.errorCount);
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void BattlesEndInRealRolls(bool skipDice)
+	{
+		using HostSession host = NewGame("Scenario1775Short", 3, skipDice, Easy, Easy, Easy, Easy);
+		host.Do("press ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		List<DiceResult> rolls = new List<DiceResult>();
+		for (int i = 0; i < 200 && rolls.Count < 12; i++)
+		{
+			host.Do("wait 10");
+			rolls = gs.events.OfType<BattleDiceResultEvent>().SelectMany(e => e.diceResults).ToList();
+		}
+		Assert.True(rolls.Count >= 12, "only " + rolls.Count + " dice rolled");
+		foreach (DiceResult roll in rolls) Assert.Contains(roll.diceSide, Dice.diceValueLookupByUnitType[roll.unitType]);
+		Assert.True(rolls.Select(r => r.diceSide).Distinct().Count() > 1);
+		Assert.Contains(gs.events, e => e is BattleResultEvent);
+		Assert.Equal(0, Debug.errorCount);
+	}
+
+	[Theory]
+	[InlineData(Defines.Side.American, true)]
+	[InlineData(Defines.Side.British, false)]
+	public void AHuman1775WinAgainstTheComputerReportsItsAchievement(Defines.Side winner, bool reported)
+	{
+		using HostSession host = NewGame("Scenario1775", 4, true, Easy, Easy, Human, Easy);
+		host.Do("press ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		Social.reported.Clear();
+		gs.colonyCountValue[(int)winner] = 9;
+		gs.colonyCountValue[1 - (int)winner] = 3;
+		gs.EndGame();
+		Assert.Equal(reported, Social.reported.Any(r => r.Key == AchievementManager.americanWin && r.Value == 100.0));
+		Assert.DoesNotContain(Social.reported, r => r.Key == AchievementManager.britishWin);
+	}
+}

@@ -1,0 +1,273 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+using Xunit;
+
+// The Game scene's buttons and panels beside the phases: side panels, key U, in-game settings, tutorials,
+// turn and fled counters, the camera and the music.
+public class PanelTests
+{
+	// A short game of four human players, the tutorials already seen, at the first player's turn.
+	private static HostSession StartHumanGame()
+	{
+		HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
+		host.StartGame("Scenario1775Short", 0, 0, 0, 0);
+		host.Do("press ScenarioInfoPanel OnClose");
+		return host;
+	}
+
+	[Theory]
+	[InlineData("ObjectivesButton", "ObjectivesPanel", "Objectives")]
+	[InlineData("EventHistoryButton", "EventHistoryPanel", "Event history")]
+	[InlineData("AllyCardsButton", "AllyCardsPanel", "Ally cards")]
+	[InlineData("CityNamesButton", "CityNames", "City names")]
+	[InlineData("ToggleCardsButton", "CardHandContainer", "Cards")]
+	public void EachSideButtonOpensAndClosesItsPanel(string button, string panel, string sprite)
+	{
+		using HostSession host = StartHumanGame();
+		bool shown = Commands.Find(panel).activeSelf;
+		Assert.Contains(button + ": (button) <" + sprite + (shown ? " on>" : " off>"), host.Show());
+		host.Do("press " + button);
+		Assert.Equal(!shown, Commands.Find(panel).activeSelf);
+		Assert.Contains(button + ": (button) <" + sprite + (shown ? " off>" : " on>"), host.Show());
+		host.Do("press " + button);
+		Assert.Equal(shown, Commands.Find(panel).activeSelf);
+	}
+
+	[Fact]
+	public void PanelsShowTheirContent()
+	{
+		using HostSession host = StartHumanGame();
+		GameState gs = GameState.currentGameState;
+		host.Do("press ObjectivesButton");
+		Assert.Contains("VictoryConditions: " + gs.scenario.victoryConditions, host.Show());
+		host.Do("press CityNamesButton");
+		Assert.Contains("CityNameBoston: Boston", host.Show());
+		// Scaled with the camera's zoom.
+		Assert.True(Commands.Find("CityNameBoston").transform.localScale.x < 1f);
+
+		// The ally's hand, as copies of its cards.
+		host.Do("press AllyCardsButton");
+		Defines.Faction[] allyOf = { Defines.Faction.LoyalistMilitia, Defines.Faction.BritishRegulars, Defines.Faction.PatriotMilitia, Defines.Faction.ContinentalArmy };
+		Player ally = gs.players[(int)allyOf[(int)gs.GetCurrentPlayer().faction]];
+		string[] shownCards = Commands.Find("AllyCardsContainer").transform.Cast<Transform>().Select(t => t.name).ToArray();
+		Assert.Equal(ally.cardsInHand.Select(c => c.uid + "(Clone)"), shownCards);
+	}
+
+	[Fact]
+	public void EventHistoryShowsTheNewestFiftyNewestFirstWhileOpen()
+	{
+		using HostSession host = StartHumanGame();
+		host.Do("press EventHistoryButton");
+		for (int i = 1; i <= 60; i++) GameState.currentGameState.AddEvent(new DebugEvent("event " + i));
+		string[] lines = HostSession.Find<Text>("EventHistoryText").text.TrimEnd('\n').Split('\n');
+		Assert.Equal(50, lines.Length);
+		Assert.Equal("Debug: event 60", lines[0]);
+		Assert.Equal("Debug: event 11", lines[49]);
+	}
+
+	[Fact]
+	public void ColonyViewColoursAreasByColonyAndBack()
+	{
+		using HostSession host = StartHumanGame();
+		MapArea boston = HostSession.Find<MapArea>("Boston");
+		Color32? control = boston.currentClearColor;
+		host.Do("press ToggleColonyViewButton");
+		Assert.Equal(ColonyData.colonyColors[Defines.Colony.Massachusetts], boston.currentClearColor);
+		Assert.Equal("Colony view off", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
+		host.Do("press ToggleColonyViewButton");
+		Assert.Equal(control, boston.currentClearColor);
+		Assert.Equal("Colony view on", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
+	}
+
+	[Fact]
+	public void KeyUHidesAndShowsTheUIAndTheMapOverlays()
+	{
+		using HostSession host = StartHumanGame();
+		host.Do("key U");
+		Assert.False(Commands.Find("Canvas").activeSelf);
+		Assert.False(Commands.Find("MapOverlays").activeSelf);
+		Assert.DoesNotContain("EndPhaseButton", host.Show());
+		host.Do("key U");
+		Assert.True(Commands.Find("Canvas").activeSelf);
+		Assert.True(Commands.Find("MapOverlays").activeSelf);
+	}
+
+	[Fact]
+	public void InGameSettingsLoadSetTheMixerSaveAndQuit()
+	{
+		using HostSession host = StartHumanGame();
+		PlayerPrefs.SetInt(Defines.Setting.MasterVolume.ToString(), 40);
+		host.Do("press SettingsButton");
+		string screen = host.Show();
+		Assert.Contains("MasterVolume: 40 of 0..100", screen);
+		Assert.Contains("MasterVolumeValue: 40", screen);
+		Assert.Contains("PanSpeed: 5 of 1..10", screen);
+		Assert.Contains("SettingsButton: (button) (locked)", screen);
+
+		host.Do("set MusicVolume 25");
+		AudioMixer mixer = HostSession.Find<InGameSettingsController>("InGameSettingsPanel").audioMixer;
+		mixer.GetFloat("MusicVolume", out float music);
+		Assert.Equal(-60f, music);
+		host.Do("set ZoomSpeed 8");
+		host.Do("set CameraStyle TopDown");
+		host.Do("press InGameSettingsPanel SaveAndHide");
+		Assert.Equal(25, PlayerPrefs.GetInt(Defines.Setting.MusicVolume.ToString()));
+		Assert.Equal(8, PlayerPrefs.GetInt(Defines.Setting.ZoomSpeed.ToString()));
+		Assert.Equal(Defines.CameraStyle.TopDown, HostSession.Find<CameraController>("CameraController").cameraStyle);
+		Assert.DoesNotContain("InGameSettingsPanel buttons", host.Show());
+
+		host.Do("press SettingsButton");
+		host.Do("press InGameSettingsPanel QuitToMainMenu");
+		Assert.Null(GameObject.Find(NewGameParams.gameObjectName));
+		Assert.Contains("MainMenu buttons:", host.Show());
+	}
+
+	[Fact]
+	public void ATutorialShowsOncePerKindAcrossGamesAndPausesTheGame()
+	{
+		string dataDir;
+		using (HostSession host = new HostSession())
+		{
+			dataDir = host.dataDir;
+			host.StartGame("Scenario1775Short", 0, 0, 0, 0);
+			host.Do("press ScenarioInfoPanel OnClose");
+			Assert.True(Commands.Find("TutorialPlaceReinforcements").activeSelf);
+			Assert.Equal(0f, Time.timeScale);
+			host.Do("press TutorialPlaceReinforcements OnOk");
+			Assert.Equal(1f, Time.timeScale);
+			Assert.False(Commands.Find("TutorialPlaceReinforcements").activeSelf);
+		}
+		using (HostSession host = new HostSession(dataDir))
+		{
+			host.StartGame("Scenario1775Short", 0, 0, 0, 0);
+			host.Do("press ScenarioInfoPanel OnClose");
+			Assert.False(Commands.Find("TutorialPlaceReinforcements").activeSelf);
+			Assert.Equal(1f, Time.timeScale);
+		}
+	}
+
+	[Fact]
+	public void TurnCounterFollowsThePlayerOrder()
+	{
+		using HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
+		host.StartGame("Scenario1775Short", 1, 1, 1, 1);
+		host.Do("press ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		for (int i = 0; i < 600 && gs.playerOrderIndex < 3; i++) host.Do("wait 1");
+		Assert.Equal(3, gs.playerOrderIndex);
+		for (int i = 0; i < 4; i++)
+		{
+			Assert.Equal(gs.playerOrder[i].ToString().ToWords(), HostSession.Find<Image>("Turn" + (i + 1)).sprite.name);
+		}
+	}
+
+	[Fact]
+	public void FledCountersFollowUnitsFleeingAndReturning()
+	{
+		using HostSession host = StartHumanGame();
+		MapArea fled = GameState.currentGameState.gc.fled;
+		MapUnit militia = new MapUnit(Defines.Side.American, Defines.UnitType.PatriotMilitia, 2);
+		fled.AddMapUnit(militia);
+		Assert.Contains("PM: 2", host.Show());
+		fled.RemoveMapUnit(new MapUnit(Defines.Side.American, Defines.UnitType.PatriotMilitia, 1));
+		Assert.Contains("PM: 1", host.Show());
+	}
+
+	[Fact]
+	public void TapToStartHidesOnAClick()
+	{
+		using HostSession host = StartHumanGame();
+		string faction = GameState.currentGameState.GetCurrentPlayer().faction.ToString().ToWords();
+		Assert.Contains("Text: Tap to start your turn...", host.Show());
+		Assert.Contains("FactionNameText: " + faction, host.Show());
+		host.Do("click Boston");
+		Assert.DoesNotContain("Tap to start your turn", host.Show());
+	}
+
+	[Theory]
+	[InlineData(Defines.AICamera.FarZoom)]
+	[InlineData(Defines.AICamera.Static)]
+	public void TheCameraGoesToAComputerPlayersArea(Defines.AICamera style)
+	{
+		using HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
+		PlayerPrefs.SetString(Defines.Setting.AICamera.ToString(), style.ToString());
+		host.StartGame("Scenario1775Short", 1, 1, 1, 1);
+		host.Do("press ScenarioInfoPanel OnClose");
+		CameraController camera = HostSession.Find<CameraController>("CameraController");
+		GameState gs = GameState.currentGameState;
+		// The first computer player's reinforcements and moves, until its battles (which show each battle's area).
+		MapArea area = null;
+		for (int i = 0; i < 4000 && area == null; i++)
+		{
+			Engine.Step();
+			if (gs.currentPhase == Defines.Phase.Battle) break;
+			area = camera.lastMapAreaMovedTo;
+		}
+		if (style == Defines.AICamera.Static)
+		{
+			Assert.Equal(Defines.Phase.Battle, gs.currentPhase);
+			Assert.Null(area);
+			return;
+		}
+		Assert.NotNull(area);
+		Engine.RunSeconds(camera.lerpSpeedInSeconds);
+		Vector3 expected = new Vector3(Mathf.Clamp(area.transform.position.x, camera.xClamp.x, camera.xClamp.y), 0f,
+			Mathf.Clamp(area.transform.position.z, camera.zClamp.x, camera.zClamp.y));
+		Vector3 orbit = camera.cameraOrbit.position;
+		Assert.True(Vector3.Distance(expected, new Vector3(orbit.x, 0f, orbit.z)) < 1f, area.name + " " + expected + " " + orbit);
+	}
+
+	[Fact]
+	public void TheCameraStaysWithinItsClamps()
+	{
+		using HostSession host = StartHumanGame();
+		CameraController camera = HostSession.Find<CameraController>("CameraController");
+		camera.LerpToPosition(new Vector3(500f, 0f, -500f));
+		host.Do("wait 2");
+		Assert.Equal(camera.xClamp.y, camera.cameraOrbit.position.x);
+		Assert.Equal(camera.zClamp.x, camera.cameraOrbit.position.z);
+	}
+
+	[Fact]
+	public void ABoatMoveIsFollowedByTheCamera()
+	{
+		using HostSession host = StartHumanGame();
+		GameController gc = GameState.currentGameState.gc;
+		Army army = new Army();
+		army.sourceMapArea = HostSession.Find<MapArea>("Boston");
+		army.targetMapArea = HostSession.Find<MapArea>("Halifax");
+		army.AddUnit(new MapUnit(Defines.Side.British, Defines.UnitType.BritishRegulars, 1));
+		CameraController camera = gc.cameraController;
+		GameObject followed = null;
+		bool done = false;
+		gc.StartCoroutine(gc.ProcessMovement(Defines.Side.British, Defines.CardSubType.BoatMovement, army, units => done = true));
+		for (int i = 0; i < 2000 && !done; i++)
+		{
+			Engine.Step();
+			if (camera.followObject != null) followed = camera.followObject;
+		}
+		Assert.True(done);
+		Assert.NotNull(followed);
+		Assert.Null(camera.followObject);
+	}
+
+	[Fact]
+	public void MusicPlaysARandomTrackThenTheNext()
+	{
+		using HostSession host = StartHumanGame();
+		MusicController music = HostSession.Find<MusicController>("Music");
+		AudioSource source = music.audioSource;
+		Assert.True(source.isPlaying);
+		int index = System.Array.IndexOf(music.musicList, source.clip);
+		Assert.True(index >= 0);
+		source.time = source.clip.length - 1f;
+		host.Do("wait 2");
+		Assert.True(source.isPlaying);
+		Assert.Equal(music.musicList[(index + 1) % music.musicList.Length], source.clip);
+	}
+}
