@@ -19,6 +19,11 @@ public static class GameScreen
 				+ (units.Length > 0 ? ": " + units : "") + (moving.Length > 0 ? "; moving: " + moving : ""));
 		}
 		ShowBattle(output, gs);
+		Army army = CurrentArmy(gs);
+		if (gs.gc.currentArmyPanel.activeInHierarchy && army != null)
+		{
+			output.WriteLine("army to move: " + string.Join(", ", army.GetUnits().Select(u => u.count + " " + u.type.ToString().ToWords())));
+		}
 		output.WriteLine("fled: " + string.Join(", ", gs.gc.fled.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords())));
 		Player player = gs.GetCurrentPlayer();
 		output.WriteLine("hand of " + player.faction.ToString().ToWords() + (player.isAI ? " (computer)" : "") + ":");
@@ -32,6 +37,18 @@ public static class GameScreen
 		{
 			foreach (Card card in player.cardsInHand) output.WriteLine("  " + card.uid + ": " + Describe(card));
 		}
+	}
+
+	// The army the current phase is moving (the current army panel).
+	private static Army CurrentArmy(GameState gs)
+	{
+		switch (gs.currentPhase)
+		{
+			case Defines.Phase.Reinforcements: return ((ReinforcementsPhase)gs.phaseLookup[gs.currentPhase]).currentArmy;
+			case Defines.Phase.Movement: return ((MovementPhase)gs.phaseLookup[gs.currentPhase]).currentArmy;
+			case Defines.Phase.Battle: return ((BattlePhase)gs.phaseLookup[gs.currentPhase]).currentArmy;
+		}
+		return null;
 	}
 
 	private static string Describe(Card card)

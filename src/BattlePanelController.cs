@@ -98,7 +98,7 @@ public class BattlePanelController : MonoBehaviour {
         yield return StartCoroutine(panelBySide[currentSide].ProcessFleeResults(selectedMapArea, currentSide, oppositeSide));
     }
 
-    public IEnumerator RemoveBattlePip(Defines.Side currentSide, Defines.DiceSide diceSide, Defines.UnitType? unitType = null, bool replace = false) {
+    public IEnumerator RemoveBattlePip(Defines.Side currentSide, Defines.DiceSide diceSide, Defines.UnitType? unitType = null, bool replace = true) {
         yield return StartCoroutine(panelBySide[currentSide].RemoveBattlePip(currentSide, diceSide, null, replace));
     }
 

@@ -72,7 +72,7 @@ public class HumanTurnTests : IDisposable
 	}
 
 	// The faction (British Regulars unless told) in its Movement phase, reinforcements placed.
-	private void StartBritishMovement(Defines.Faction faction = Defines.Faction.BritishRegulars)
+	private void StartMovement(Defines.Faction faction = Defines.Faction.BritishRegulars)
 	{
 		Start("Scenario1775Short", faction);
 		PlaceAll();
@@ -95,7 +95,7 @@ public class HumanTurnTests : IDisposable
 	// made bigger for a longer fight.
 	private void StartBritishBattle(params string[] cards)
 	{
-		StartBritishMovement();
+		StartMovement();
 		GiveCard("BR02");
 		UseCard("BR02");
 		MoveArmy("Boston", 2, "WesternMassachusetts");
@@ -107,7 +107,7 @@ public class HumanTurnTests : IDisposable
 	// An American faction in its Battle phase with one battle in Boston: its units from Western Massachusetts and more.
 	private void StartAmericanBattle(Defines.Faction faction, string slider, Defines.UnitType type)
 	{
-		StartBritishMovement(faction);
+		StartMovement(faction);
 		GiveCard(faction == Defines.Faction.PatriotMilitia ? "PM02" : "CA02");
 		UseCard(player.cardsInHand[0].uid);
 		MoveArmy("WesternMassachusetts", 2, "Boston", slider);
@@ -117,16 +117,13 @@ public class HumanTurnTests : IDisposable
 	}
 
 	// Fights the open battle by the battle panel's buttons: rolls the dice, assigns each hit to the first unit type
-	// offered, uses a command decision on the first highlighted area once (then finishes them). Returns what the
-	// screen showed on the way.
-	private string Fight()
+	// offered, uses a command decision on the first highlighted area once (then finishes them).
+	private void Fight()
 	{
 		BattlePanelController panel = gs.gc.battlePanel.GetComponent<BattlePanelController>();
-		string shown = "";
 		bool moved = false;
 		for (int i = 0; i < 100 && gs.gc.battlePanel.activeSelf; i++)
 		{
-			shown += session.Show();
 			if (panel.rollDiceButton.activeInHierarchy) Do("press RollDiceButton");
 			else if (panel.hitSelector.activeInHierarchy && panel.hitSelectorContainer.transform.childCount > 0) Do("press " + panel.hitSelectorContainer.transform.GetChild(0).name);
 			else if (panel.commandDecisionDoneButton.activeInHierarchy && !moved && Highlighted().Count > 1)
@@ -138,7 +135,6 @@ public class HumanTurnTests : IDisposable
 			else Do("wait");
 		}
 		Do("wait");
-		return shown + session.Show();
 	}
 
 	// Lets the computer players play until a human's turn (or the game's end), doing what they leave to the human
@@ -308,7 +304,7 @@ public class HumanTurnTests : IDisposable
 	}
 
 	[Fact]
-	public void RedistributeCardMovesUnitsWithinTheColonyAndCancels()
+	public void LoyalistCardsRedistributeWithCancelAndSpawnInAChosenCity()
 	{
 		Start("Scenario1775Short", Defines.Faction.LoyalistMilitia);
 		GiveCard("LM12");
@@ -331,12 +327,21 @@ public class HumanTurnTests : IDisposable
 		Assert.Equal(before + 2, Count("QuebecCity", Defines.UnitType.LoyalistMilitia));
 		Do("press CancelButton");
 		Assert.StartsWith("3 units available.", Help());
+
+		// A spawn card into any one occupied city: all its units go where the player clicks.
+		GiveCard("LM11");
+		UseCard("LM11");
+		Assert.EndsWith("reinforcements to any one City", Help());
+		int halifax = Count("Halifax", Defines.UnitType.LoyalistMilitia);
+		Do("click Halifax");
+		Assert.True(Count("Halifax", Defines.UnitType.LoyalistMilitia) > halifax);
+		Assert.StartsWith("3 units available.", Help());
 	}
 
 	[Fact]
 	public void LandMovementCardMovesArmiesWithCancelAndUndo()
 	{
-		StartBritishMovement();
+		StartMovement();
 		GiveCard("BR02");
 		Assert.Contains("BR02(Clone) *: (Movement phase) Move 2 armies up to 2 land areas each.", session.Show());
 		Do("press CardHand/BR02(Clone) OnCardClick");
@@ -350,6 +355,7 @@ public class HumanTurnTests : IDisposable
 		Do("set BritishRegularsSlider 2");
 		Do("press CreateButton");
 		Assert.Equal("Select where to move the army", Help());
+		Assert.Contains("army to move: 2 British Regulars", session.Show());
 		Do("press CancelButton");
 		Assert.Equal("Select an area to move an army from [2 armies left]", Help());
 
@@ -369,7 +375,7 @@ public class HumanTurnTests : IDisposable
 	[Fact]
 	public void MovementEventCardsAddToAMovementCard()
 	{
-		StartBritishMovement();
+		StartMovement();
 		GiveCard("BR13", "BR14", "BR09");
 		UseCard("BR14");
 		Assert.Contains(Defines.StatusEffect.MoveFriendlyAreasLikeBoats, gs.activeStatusEffects);
@@ -384,7 +390,7 @@ public class HumanTurnTests : IDisposable
 	[Fact]
 	public void WarshipCardCarriesAnArmyAlongTheCoast()
 	{
-		StartBritishMovement();
+		StartMovement();
 		GiveCard("BR09");
 		UseCard("BR09");
 		MoveArmy("Boston", 2, "Charleston");
@@ -395,7 +401,7 @@ public class HumanTurnTests : IDisposable
 	[Fact]
 	public void BoatCardRefusesMoreThanTheBoatLimit()
 	{
-		StartBritishMovement();
+		StartMovement();
 		GiveCard("BR08", "BR09");
 		UseCard("BR08");
 		Do("click Boston");

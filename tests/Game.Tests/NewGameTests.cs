@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Xunit;
 
 public class NewGameTests
 {
-	const int Human = 0, Easy = 1, Hard = 3;
+	const int Human = 0, Easy = 1;
 
 	// A new game from the main menu, with tutorials seen, the computer at its fastest and a fixed seed.
 	static HostSession NewGame(string scenario, int seed, bool skipDice, params int[] playerTypes)
@@ -137,6 +136,7 @@ public class NewGameTests
 		Assert.Contains("Side: British", screen);
 		Assert.Contains("Stat: Battles Won", screen);
 		Assert.Contains(gs.events, e => e is BattleHitEvent);
+		Assert.Equal(4, gs.events.OfType<UnitPlacedEvent>().Select(e => e.sourceFaction).Distinct().Count());
 		Assert.Contains(gs.events, e => e is GameResultEvent);
 		Assert.Equal(0, Debug.errorCount);
 	}
@@ -163,12 +163,12 @@ public class NewGameTests
 	}
 
 	[Theory]
-	[InlineData(Defines.Side.American, true)]
-	[InlineData(Defines.Side.British, false)]
-	public void AHuman1775WinAgainstTheComputerReportsItsAchievement(Defines.Side winner, bool reported)
+	[InlineData(Defines.Side.American, Easy, true)]
+	[InlineData(Defines.Side.British, Easy, false)]
+	[InlineData(Defines.Side.American, Human, false)]
+	public void AHuman1775WinAgainstTheComputerReportsItsAchievement(Defines.Side winner, int britishRegulars, bool reported)
 	{
-		using HostSession host = NewGame("Scenario1775", 4, true, Easy, Easy, Human, Easy);
-		host.Do("press ScenarioInfoPanel OnClose");
+		using HostSession host = NewGame("Scenario1775", 4, true, britishRegulars, Easy, Human, Easy);
 		GameState gs = GameState.currentGameState;
 		Social.reported.Clear();
 		gs.colonyCountValue[(int)winner] = 9;
@@ -176,5 +176,28 @@ public class NewGameTests
 		gs.EndGame();
 		Assert.Equal(reported, Social.reported.Any(r => r.Key == AchievementManager.americanWin && r.Value == 100.0));
 		Assert.DoesNotContain(Social.reported, r => r.Key == AchievementManager.britishWin);
+	}
+
+	[Fact]
+	public void AHumanSideWinningThreeBattlesInATurnReportsItsAchievement()
+	{
+		using HostSession host = NewGame("Scenario1775Short", 5, true, Human, Human, Human, Human);
+		host.Do("press ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		Defines.Side side = gs.GetCurrentPlayer().side, enemy = side == Defines.Side.American ? Defines.Side.British : Defines.Side.American;
+		gs.currentPhase = Defines.Phase.Battle;
+		BattlePhase battle = (BattlePhase)gs.phaseLookup[Defines.Phase.Battle];
+		battle.SetupPhase(false);
+		Social.reported.Clear();
+
+		// A battle lost, then three won: the achievement comes with the third win.
+		List<MapArea> areas = gs.gc.GetMapAreas().Where(a => a.GetUnitTypeCount(enemy) > 0 && a.GetUnitTypeCount(side) == 0).Take(1)
+			.Concat(gs.gc.GetMapAreas().Where(a => a.GetUnitTypeCount(side) > 0 && a.GetUnitTypeCount(enemy) == 0).Take(3)).ToList();
+		for (int i = 0; i < areas.Count; i++)
+		{
+			battle.selectedMapArea = areas[i];
+			Assert.True(battle.CheckResolved());
+			Assert.Equal(i == 3, Social.reported.Any(r => r.Key == AchievementManager.decimate));
+		}
 	}
 }

@@ -60,9 +60,8 @@ public class BattleSidePanel : MonoBehaviour {
     }
 
     public void ShowHitSelector() {
-        MapArea battleMapArea = ((BattlePhase) GameState.currentGameState.phaseLookup[Defines.Phase.Battle]).selectedMapArea;
         foreach (var kv in reserveCountByUnitType) {
-            if (battleMapArea.GetUnitTypeCount(kv.Key, side) > 0) {
+            if (kv.Value > 0) {
                 var hitSelectorObject = Utils.Instantiate2D(battlePanelController.hitSelectorPrefab,
                     battlePanelController.hitSelectorContainer);
                 var hitSelectorController = hitSelectorObject.GetComponent<HitSelectorIconController>();
