@@ -413,7 +413,7 @@ public class FullAI : BaseAI {
                 card = movementCardList[0];
             } else {
                 if ((difficultyRoll < 95 && difficulty == Defines.AIDifficulty.Hard) || (difficultyRoll < 60 && difficulty == Defines.AIDifficulty.Normal)) {
-                    int movementCardsWeight = 0;
+                    int movementCardsWeight = -1;
                     for (int i = 0; i < movementCardList.Count; i++) {
                         Card movementCard = movementCardList[i];
                         int weight = GetMovementCardWeight(phase, movementCard);
