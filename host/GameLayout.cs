@@ -349,24 +349,11 @@ public static partial class GameLayout
 
 		gc.multiplayerSendingPanel = Obj("MultiplayerSendingPanel", canvas, true);
 		gc.multiplayerSendingPanel.SetActive(false);
-		gc.gameManual = Obj("GameManual", canvas, true);
-		gc.gameManual.SetActive(false);
-		gc.mobileBrowser = Obj("MobileBrowser", canvas, true);
-		gc.mobileBrowser.AddComponent<UniWebView>();
-		gc.mobileBrowser.SetActive(false);
-		gc.desktopBrowser = Obj("DesktopBrowser", canvas, true);
-		gc.desktopBrowser.AddComponent<UniWebView>();
-		gc.desktopBrowser.SetActive(false);
+		gc.gameManual = Inactive("GameManual", canvas);
+		gc.mobileBrowser = WebView("MobileBrowser", canvas);
+		gc.desktopBrowser = WebView("DesktopBrowser", canvas);
 
 		BuildTutorials(canvas);
-	}
-
-	// A panel shown and hidden through its Visible component; hidden at the start.
-	private static T Hidden<T>(string name, GameObject parent) where T : MonoBehaviour
-	{
-		GameObject panel = Obj(name, parent, true);
-		panel.AddComponent<Visible>().SetVisible(false);
-		return panel.AddComponent<T>();
 	}
 
 	private static GameObject BuildBattlePanel(GameObject canvas, GameObject fledCounter)

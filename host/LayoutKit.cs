@@ -21,6 +21,29 @@ public static class LayoutKit
 		return go;
 	}
 
+	// A panel shown and hidden through its Visible component; hidden at the start.
+	public static T Hidden<T>(string name, GameObject parent) where T : MonoBehaviour
+	{
+		GameObject panel = Obj(name, parent, true);
+		panel.AddComponent<Visible>().SetVisible(false);
+		return panel.AddComponent<T>();
+	}
+
+	public static GameObject Inactive(string name, GameObject parent)
+	{
+		GameObject go = Obj(name, parent, true);
+		go.SetActive(false);
+		return go;
+	}
+
+	// A web view for the game manual, shown when the manual opens.
+	public static GameObject WebView(string name, GameObject parent)
+	{
+		GameObject go = Inactive(name, parent);
+		go.AddComponent<UniWebView>();
+		return go;
+	}
+
 	public static Text Label(string name, GameObject parent, string text = "")
 	{
 		Text t = Obj(name, parent, true).AddComponent<Text>();

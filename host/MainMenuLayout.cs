@@ -93,26 +93,13 @@ public static class MainMenuLayout
 		mainMenu.mobileSettingsPanel = settings.gameObject;
 		mainMenu.creditsPanel = credits.gameObject;
 		mainMenu.multiplayerPanel = multiplayer.gameObject;
-		mainMenu.gameManual = Obj("GameManual", canvas, true);
-		mainMenu.gameManual.SetActive(false);
-		mainMenu.mobileBrowser = Obj("MobileBrowser", canvas, true);
-		mainMenu.mobileBrowser.AddComponent<UniWebView>();
-		mainMenu.mobileBrowser.SetActive(false);
-		mainMenu.desktopBrowser = Obj("DesktopBrowser", canvas, true);
-		mainMenu.desktopBrowser.AddComponent<UniWebView>();
-		mainMenu.desktopBrowser.SetActive(false);
+		mainMenu.gameManual = Inactive("GameManual", canvas);
+		mainMenu.mobileBrowser = WebView("MobileBrowser", canvas);
+		mainMenu.desktopBrowser = WebView("DesktopBrowser", canvas);
 
 		paramsObject.SetActive(true);
 		foreach (Transform panel in canvas.transform) panel.gameObject.SetActive(panel.gameObject != mainMenu.gameManual && panel.gameObject != loadSlots.saveIncompatiblePanel && panel.name != "MobileBrowser" && panel.name != "DesktopBrowser");
 		canvas.SetActive(true);
-	}
-
-	// A panel of the canvas that starts hidden.
-	internal static T Hidden<T>(string name, GameObject canvas) where T : MonoBehaviour
-	{
-		GameObject panel = Panel(name, canvas);
-		panel.AddComponent<Visible>().SetVisible(false);
-		return panel.AddComponent<T>();
 	}
 
 	private static Toggle ScenarioToggle(string name, GameObject parent, ToggleGroup group, string label, bool isOn)
