@@ -76,11 +76,6 @@ public static partial class GameLayout
 		HideCityNames(gc);
 
 		// Scene references the Unity scene leaves empty.
-		foreach (BasePhase phase in phases.GetComponents<BasePhase>()) ClearPlaceholders(phase);
-		foreach (MapArea mapArea in mapAreas) ClearPlaceholders(mapArea);
-		ClearPlaceholders(gc.fled);
-		ClearPlaceholders(gc.reinforcements);
-		ClearPlaceholders(gc.cameraController);
 		if (newGameParams == null)
 		{
 			// Started without the menu: no NewGameParams, as in Unity.

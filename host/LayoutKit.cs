@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -87,21 +86,5 @@ public static class LayoutKit
 		prefab.isPlaceholder = wasPlaceholder;
 		part.isPlaceholder = false;
 		return part;
-	}
-
-	// Drops the placeholders a component's fields got when it woke: references the scene leaves empty
-	// (a phase's selected area, a map area's parent in a path search, ...) are null in Unity.
-	public static void ClearPlaceholders(Component component)
-	{
-		foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-		{
-			GameObject holder = null;
-			object value = field.GetValue(component);
-			if (value is GameObject) holder = (GameObject)value;
-			else if (value is Component) holder = ((Component)value).gameObject;
-			if (holder == null || !holder.isPlaceholder || holder.transform.parent != component.transform) continue;
-			field.SetValue(component, null);
-			Object.DestroyImmediate(holder);
-		}
 	}
 }
