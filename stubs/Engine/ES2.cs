@@ -133,7 +133,7 @@ public class ES2Reader : IDisposable
 }
 
 // Writes an object graph by reflection: the public and [SerializeField] instance fields, as Unity and
-// Easy Save's generated types do, except [NonSerialized] ones and delegates.
+// Easy Save's generated types do (all fields of a plain [Serializable] class), except [NonSerialized] ones and delegates.
 // A value whose runtime type differs from the declared one carries "$type"; a UnityEngine.Object is
 // written as {"$ref": name, "$type": type} and found again by name on read (null if it is not found;
 // an instantiated "(Clone)" cannot be told apart by name, so it is written as null).
@@ -347,13 +347,19 @@ internal static class ES2Serializer
 		{
 			foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+				if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false) || PlainSerializable(t))
 					&& !field.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(field.FieldType))
 				{
 					yield return field;
 				}
 			}
 		}
+	}
+
+	// A plain [Serializable] class is data: all its fields are written, private ones too.
+	private static bool PlainSerializable(Type type)
+	{
+		return (type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(UnityEngine.Object).IsAssignableFrom(type);
 	}
 
 	private static Type ElementType(Type listType)

@@ -531,6 +531,8 @@ public class HumanTurnTests : IDisposable
 		MoveArmy("Boston", 1, "Portsmouth", "ContinentalArmySlider");
 		Assert.Equal(boston - 1, Count("Boston", Defines.UnitType.ContinentalArmy));
 		Assert.Equal(1, Count("Portsmouth", Defines.UnitType.ContinentalArmy));
+		// The move can't be undone, and the spent card is not given back.
+		Assert.Contains("is locked", session.Do("press UndoButton"));
 	}
 
 	[Fact]

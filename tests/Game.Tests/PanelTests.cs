@@ -119,10 +119,15 @@ public class PanelTests
 		Assert.Equal(Defines.CameraStyle.TopDown, HostSession.Find<CameraController>("CameraController").cameraStyle);
 		Assert.DoesNotContain("InGameSettingsPanel buttons", host.Show());
 
+		GameObject newGameParams = GameObject.Find(NewGameParams.gameObjectName);
 		host.Do("press SettingsButton");
 		host.Do("press InGameSettingsPanel QuitToMainMenu");
-		Assert.Null(GameObject.Find(NewGameParams.gameObjectName));
+		Assert.NotSame(newGameParams, GameObject.Find(NewGameParams.gameObjectName));
 		Assert.Contains("MainMenu buttons:", host.Show());
+		host.StartGame("Scenario1775Short", 0, 0, 0, 0);
+		host.Do("wait");
+		Assert.Contains("ScenarioInfoPanel", host.Show());
+		Assert.Equal(0, Debug.errorCount);
 	}
 
 	[Fact]

@@ -124,11 +124,14 @@ public class SaveLoadTests
 		using (HostSession host = HumanGame(scenario))
 		{
 			dataDir = host.dataDir;
-			// Some of everything a save holds: a placed reinforcement (an event), moving and fled units,
+			// Some of everything a save holds: a placed reinforcement and a moved army (events), moving and fled units,
 			// and a played truce card.
 			GameState gs = GameState.currentGameState;
 			MapArea placed = gs.gc.GetMapAreas().First(a => a.highlighted);
 			host.Do("click " + placed.name);
+			Army moved = new Army { sourceMapArea = placed, targetMapArea = placed.landNeighbours[0].GetComponent<MapArea>() };
+			moved.AddUnit(new MapUnit(Defines.Side.American, Defines.UnitType.ContinentalArmy, 2));
+			gs.AddEvent(new MoveArmyEvent(Defines.Faction.ContinentalArmy, moved));
 			placed.AddMovingUnit(new MapUnit(Defines.Side.British, Defines.UnitType.Hessians, 2));
 			gs.gc.fled.AddMapUnit(new MapUnit(Defines.Side.Neutral, Defines.UnitType.NativeAmericans, 3));
 			gs.players[2].truceCardPlayed = true;
@@ -173,6 +176,7 @@ public class SaveLoadTests
 			Assert.Equal(saved.events.Select(e => e.GetType()), gs.events.Select(e => e.GetType()));
 			Assert.NotEmpty(gs.events);
 			Assert.Equal(history, gs.gc.eventHistoryText.text);
+			Assert.Contains(" moved 2 x ", history);
 			Assert.Equal(0, Debug.errorCount);
 		}
 	}

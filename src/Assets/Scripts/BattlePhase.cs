@@ -57,6 +57,7 @@ public class BattlePhase : BasePhase
         battlesRemaining = 0;
         victories = 0;
         movedUnitsToRemove.Clear();
+        lastCardUsed = null;
 
         if (player.isAI)
         {
@@ -910,6 +911,7 @@ public class BattlePhase : BasePhase
 
         yield return StartCoroutine(battlePanelController.RemoveBattlePip(currentSide, Defines.DiceSide.CommandDecision, commandDecisionUnitType.Value, false));
         yield return StartCoroutine(gc.ProcessMovement(currentSide, Defines.CardSubType.LandMovement, army, ProcessMovementCommandDecisionCallback));
+        gc.UndoEnabled(false);
         
         Defines.UnitType commandDecision = commandDecisionUnitType.Value;
 
@@ -1018,6 +1020,7 @@ public class BattlePhase : BasePhase
         Player currentPlayer = gs.GetCurrentPlayer();
 
         gc.UndoEnabled(false);
+        lastCardUsed = null;
 
         GameObject battlePanel = gc.battlePanel;
         BattlePanelController battlePanelController = battlePanel.GetComponent<BattlePanelController>();
@@ -1118,6 +1121,7 @@ public class BattlePhase : BasePhase
         currentArmy.targetMapArea = targetMapArea;
 
         yield return StartCoroutine(gc.ProcessMovement(currentPlayer.side, Defines.CardSubType.LandMovement, currentArmy, MoveFollowUpUnitsCallback));
+        gc.UndoEnabled(false);
 
         List<MapUnit> mapUnitList = currentArmy.GetUnits();
 

@@ -248,6 +248,7 @@ namespace UnityEngine
 		internal static void LoadScene(AsyncOperation op)
 		{
 			pendingScene = null;
+			ProcessDestroys(); // the frame that asked for the scene ends before it loads
 			Action layout;
 			if (!scenes.TryGetValue(op.sceneName, out layout))
 			{
