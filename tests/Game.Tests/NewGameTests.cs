@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -132,6 +133,13 @@ public class NewGameTests
 		int american = int.Parse(Line(screen, "AmericanScore:")), british = int.Parse(Line(screen, "BritishScore:"));
 		string result = american > british ? "American Victory!" : british > american ? "British Victory!" : "Draw!";
 		Assert.Equal(result, Line(screen, "Result:"));
+		// The board stays listed; in a victory-point scenario its cities' holders add up to the score.
+		Assert.Contains("board:", screen);
+		if (gs.scenario.victoryType == Defines.VictoryType.VictoryPoints)
+		{
+			int Held(string side) => Regex.Matches(screen, @"(\d+) VP, held by " + side + @"\)").Sum(m => int.Parse(m.Groups[1].Value));
+			Assert.Equal((american, british), (Held("American"), Held("British")));
+		}
 		Assert.Contains("Side: American", screen);
 		Assert.Contains("Side: British", screen);
 		Assert.Contains("Stat: Battles Won", screen);
