@@ -10,7 +10,7 @@ using UnityEngine.UI;
 // Turns typed commands into what a player's hands do, and prints what the screen shows.
 public class Commands
 {
-	public const string Help = "commands: press <button> | press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | wait [seconds] | show | quit";
+	public const string Help = "commands: press <button> | press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | scroll <amount> | drag <dx> <dy> | wait [seconds] | show | quit";
 	private const float SettleSeconds = 5f;
 	private readonly TextWriter output;
 
@@ -35,6 +35,8 @@ public class Commands
 				case "set": Set(Find(words[1]), words.Length > 2 ? words[2] : ""); break;
 				case "click": Click(Find(words[1])); break;
 				case "key": Engine.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
+				case "scroll": Input.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
+				case "drag": Input.Drag(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)); break;
 				case "wait":
 					if (words.Length > 1) Engine.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
 					else Engine.RunUntilIdle(3600f);
@@ -161,13 +163,14 @@ public class Commands
 		foreach (Transform child in go.transform) ShowObject(child.gameObject, indent + (line != null ? "  " : ""));
 	}
 
-	// The methods a panel's buttons can call.
+	// The methods a panel's buttons can call; not what only the code calls (messages, Init, a shown panel's Show,
+	// the scene loads that follow a start, the store's callback, the main menu hiding for another panel).
 	private static string[] Buttons(GameObject go)
 	{
-		string[] messages = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init" };
+		string[] notButtons = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init", "Show", "LoadGameScene", "OnPurchaseCompleted", "MainMenuController.Hide" };
 		return go.GetComponents<MonoBehaviour>().Where(b => !(b is Visible) && b.GetType().Assembly == typeof(Visible).Assembly)
 			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
-			.Where(m => !m.IsSpecialName && !messages.Contains(m.Name) && m.GetParameters().Length == 0)
+			.Where(m => !m.IsSpecialName && !notButtons.Contains(m.Name) && !notButtons.Contains(m.DeclaringType.Name + "." + m.Name) && m.GetParameters().Length == 0)
 			.Select(m => m.Name).ToArray();
 	}
 

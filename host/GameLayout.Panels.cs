@@ -57,8 +57,7 @@ public static partial class GameLayout
 		roots.Remove(cameraRoot);
 		roots.Add(cameraRoot);
 
-		BuildInGameSettings(canvas, camera);
-		BuildMusic();
+		BuildMusic(BuildInGameSettings(canvas, camera));
 	}
 
 	// Called once the scene is awake.
@@ -73,7 +72,7 @@ public static partial class GameLayout
 		return button != null ? button : go.AddComponent<Button>();
 	}
 
-	private static void BuildInGameSettings(GameObject canvas, CameraController camera)
+	private static AudioMixer BuildInGameSettings(GameObject canvas, CameraController camera)
 	{
 		InGameSettingsController settings = Hidden<InGameSettingsController>("InGameSettingsPanel", canvas);
 		GameObject panel = settings.gameObject;
@@ -97,6 +96,7 @@ public static partial class GameLayout
 		settings.cameraStyleDropdown.options = Enum.GetNames(typeof(Defines.CameraStyle)).Select(n => new Dropdown.OptionData(n)).ToList();
 		Child<Button>("SaveButton", panel).onClick.AddListener(settings.SaveAndHide);
 		Child<Button>("QuitToMainMenuButton", panel).onClick.AddListener(settings.QuitToMainMenu);
+		return settings.audioMixer;
 	}
 
 	private static Slider SettingSlider(string name, GameObject parent, float min, float max, float value)
@@ -109,12 +109,14 @@ public static partial class GameLayout
 		return slider;
 	}
 
-	// The music: a few tracks, one after another from a random one.
-	private static void BuildMusic()
+	// The music: a few tracks, one after another from a random one, through the mixer's Music group (into Master).
+	private static void BuildMusic(AudioMixer mixer)
 	{
 		GameObject music = Root("Music");
 		MusicController controller = music.AddComponent<MusicController>();
 		controller.audioSource = music.AddComponent<AudioSource>();
+		AudioMixerGroup master = new AudioMixerGroup { name = "Master", audioMixer = mixer, volumeParameter = "MasterVolume" };
+		controller.audioSource.outputAudioMixerGroup = new AudioMixerGroup { name = "Music", audioMixer = mixer, volumeParameter = "MusicVolume", parent = master };
 		controller.musicList = new AudioClip[3];
 		for (int i = 0; i < controller.musicList.Length; i++)
 		{

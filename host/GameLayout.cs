@@ -274,6 +274,7 @@ public static partial class GameLayout
 
 		gc.factionChangeButton = Obj("FactionChangeButton", canvas, true);
 		gc.factionChangeButton.AddComponent<FactionChangeButtonController>();
+		CoverScreen(gc.factionChangeButton);
 		gc.factionChangeButtonText = Label("Text", gc.factionChangeButton);
 		Label("FactionNameText", gc.factionChangeButton);
 		gc.factionChangeButton.SetActive(false);
@@ -405,6 +406,7 @@ public static partial class GameLayout
 			string name = "T" + field.Name.Substring(1);
 			GameObject panel = Obj(name, tutorials.gameObject, true);
 			panel.AddComponent<TutorialPanel>();
+			CoverScreen(panel);
 			Label("Text", panel, name.Substring("Tutorial".Length).ToWords() + " (tutorial)");
 			panel.SetActive(false);
 			field.SetValue(tutorials, panel);
@@ -465,6 +467,17 @@ public static partial class GameLayout
 			go.AddComponent<Button>();
 			go.AddComponent<BattleSelectorIconController>().tooltip = go.AddComponent<Tooltip>();
 			go.AddComponent<CopyNamer>();
+		});
+		// A status effect in play: its icon and name; its description in a help panel, hidden until asked for.
+		Engine.RegisterPrefab("Prefabs/UI/StatusEffect", go =>
+		{
+			go.AddComponent<RectTransform>();
+			StatusEffectController effect = go.AddComponent<StatusEffectController>();
+			effect.iconImage = Part("Icon", go).AddComponent<Image>();
+			effect.nameText = Part("Name", go).AddComponent<Text>();
+			effect.helpPanel = Part("HelpPanel", go);
+			effect.helpPanel.SetActive(false);
+			effect.infoText = Part("Info", effect.helpPanel).AddComponent<Text>();
 		});
 		Engine.RegisterPrefab("Prefabs/UI/StatRow", go =>
 		{

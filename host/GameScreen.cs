@@ -1,21 +1,31 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 
-// What the Game scene shows beside its texts: the board and the cards in hand.
+// What the Game scene shows beside its texts: the camera, the music, the board, and the cards in hand and the ally's while shown.
 public static class GameScreen
 {
 	public static void Show(TextWriter output)
 	{
 		GameState gs = GameState.currentGameState;
-		if (gs == null || gs.gc == null || gs.players == null || gs.GetCurrentPlayer() == null) return;
+		if (gs == null || gs.gc == null || gs.players == null) return;
+		// The camera: its orbit's place over the board (x, z) and the camera's distance along it (the zoom); the music playing.
+		CameraController camera = gs.gc.cameraController;
+		output.WriteLine("camera: position " + new UnityEngine.Vector2(camera.cameraOrbit.position.x, camera.cameraOrbit.position.z) + ", zoom " + camera.mainCamera.transform.localPosition.z.ToString("F1", CultureInfo.InvariantCulture)
+			+ " (" + camera.zoomMin + " to " + camera.zoomMax + ")");
+		MusicController music = UnityEngine.Object.FindObjectOfType<MusicController>();
+		if (music != null) output.WriteLine("music: " + (music.audioSource.isPlaying ? music.audioSource.clip.name : "none") + ", volume " + music.audioSource.effectiveVolume.ToString("0.####", CultureInfo.InvariantCulture));
 		output.WriteLine("board:");
 		foreach (MapArea area in gs.gc.GetMapAreas())
 		{
 			if (!area.isUsed) continue;
 			string units = string.Join(", ", area.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords()));
 			string moving = string.Join(", ", area.movingUnits.Select(u => u.count + " " + u.type.ToString().ToWords()));
-			output.WriteLine("  " + area.name + (area.highlighted ? " *" : "") + " (" + area.colony.ToString().ToWords() + ", " + gs.colonyControl[area.colony] + ")"
+			// A victory-point city names the side holding it; other areas their colony's control.
+			string control = area.victoryPoints > 0 ? area.victoryPoints + " VP, held by " + area.controlledBy : gs.colonyControl[area.colony].ToString();
+			output.WriteLine("  " + area.name + (area.highlighted ? " *" : "") + " (" + area.colony.ToString().ToWords() + ", " + control + ")"
 				+ (units.Length > 0 ? ": " + units : "") + (moving.Length > 0 ? "; moving: " + moving : ""));
 		}
 		ShowBattle(output, gs);
@@ -26,6 +36,13 @@ public static class GameScreen
 		}
 		output.WriteLine("fled: " + string.Join(", ", gs.gc.fled.mapUnits.Select(u => u.count + " " + u.type.ToString().ToWords())));
 		Player player = gs.GetCurrentPlayer();
+		if (player == null) return; // the game is over
+		if (gs.gc.allyCardsPanel.activeInHierarchy)
+		{
+			output.WriteLine("ally cards:");
+			foreach (Card card in gs.gc.allyCardsContainer.GetComponentsInChildren<CardController>().Select(cc => cc.card)) output.WriteLine("  " + card.uid + ": " + Describe(card));
+		}
+		if (!gs.gc.cardHandContainer.activeInHierarchy) return; // the hand is hidden
 		output.WriteLine("hand of " + player.faction.ToString().ToWords() + (player.isAI ? " (computer)" : "") + ":");
 		// The cards on screen are the hand's copies (press them as CardHand/<name>).
 		foreach (CardController cc in player.activeCardObjects.Select(o => o.GetComponent<CardController>()))

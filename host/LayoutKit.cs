@@ -50,6 +50,14 @@ public static class LayoutKit
 		return t;
 	}
 
+	// An overlay: a UI image stretched over the whole screen, which takes every click while it is shown.
+	public static void CoverScreen(GameObject go)
+	{
+		go.AddComponent<Image>();
+		((RectTransform)go.transform).anchorMin = Vector2.zero;
+		((RectTransform)go.transform).anchorMax = Vector2.one;
+	}
+
 	public static T Child<T>(string name, GameObject parent) where T : Component
 	{
 		return Obj(name, parent, true).AddComponent<T>();

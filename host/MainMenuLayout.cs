@@ -43,6 +43,7 @@ public static class MainMenuLayout
 		newGame.southernLockedSprite = new Sprite { name = "locked" };
 		newGame.southernUnlockedSprite = new Sprite { name = "unlocked" };
 		newGame.southernMoreInfoButton = Child<Button>("SouthernMoreInfo", newGame.gameObject);
+		newGame.southernMoreInfoButton.onClick.AddListener(newGame.ShowSouthernDLC);
 		// Player types: 0 Human, 1 Easy, 2 Normal, 3 Hard.
 		newGame.armyBritishRegulars = PlayerSlider("BritishRegulars", newGame.gameObject, Defines.AIDifficulty.Normal);
 		newGame.armyLoyalistMilitia = PlayerSlider("LoyalistMilitia", newGame.gameObject, Defines.AIDifficulty.Normal);

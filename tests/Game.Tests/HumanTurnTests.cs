@@ -481,6 +481,7 @@ public class HumanTurnTests : IDisposable
 		StartBritishBattle("BR11");
 		UseCard("BR11");
 		Assert.Contains(Defines.StatusEffect.FreeAttackRoll, gs.activeStatusEffects);
+		Assert.Contains("\nName: Free Attack Roll", session.Show().Replace("\r", ""));
 		Do("press BattleWesternMassachusetts");
 		Assert.Equal("Free attack roll for: British", gs.gc.helpText2.text);
 		LoadDice(Defines.UnitType.BritishRegulars, Defines.DiceSide.Hit);

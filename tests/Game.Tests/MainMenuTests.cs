@@ -68,9 +68,10 @@ public class MainMenuTests
 		Assert.Contains("ScenarioSouthern: [ ] (locked)", screen);
 		Assert.Contains("SouthernImage: <locked>", screen);
 		Assert.Contains("SouthernMoreInfo: (button)", screen);
+		Assert.Contains("NewGamePanel buttons: StartGame, ShowSouthernDLC, Cancel\n", screen.Replace("\r", ""));
 		Assert.Contains("is locked", host.Do("set ScenarioSouthern on"));
 
-		host.Do("press NewGamePanel ShowSouthernDLC");
+		host.Do("press SouthernMoreInfo");
 		screen = host.Show();
 		Assert.Contains("Title: Southern Theatre", screen);
 		Assert.Contains("purchase this DLC for $2.99", screen);

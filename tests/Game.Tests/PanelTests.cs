@@ -54,6 +54,12 @@ public class PanelTests
 		Player ally = gs.players[(int)allyOf[(int)gs.GetCurrentPlayer().faction]];
 		string[] shownCards = Commands.Find("AllyCardsContainer").transform.Cast<Transform>().Select(t => t.name).ToArray();
 		Assert.Equal(ally.cardsInHand.Select(c => c.uid + "(Clone)"), shownCards);
+		string screen = host.Show();
+		string allyList = screen.Substring(screen.IndexOf("ally cards:"), screen.IndexOf("hand of") - screen.IndexOf("ally cards:"));
+		Assert.Equal(ally.cardsInHand.Select(c => c.uid), allyList.Split('\n').Skip(1).Where(l => l.Length > 0).Select(l => l.Trim().Split(':')[0]));
+		// A hidden hand is not listed.
+		host.Do("press ToggleCardsButton");
+		Assert.DoesNotContain("hand of", host.Show());
 	}
 
 	[Fact]
@@ -141,6 +147,9 @@ public class PanelTests
 			host.Do("press ScenarioInfoPanel OnClose");
 			Assert.True(Commands.Find("TutorialPlaceReinforcements").activeSelf);
 			Assert.Equal(0f, Time.timeScale);
+			float paused = Time.unscaledTime;
+			host.Do("wait");
+			Assert.True(Time.unscaledTime - paused < 1f, "a wait went on through the pause");
 			host.Do("press TutorialPlaceReinforcements OnOk");
 			Assert.Equal(1f, Time.timeScale);
 			Assert.False(Commands.Find("TutorialPlaceReinforcements").activeSelf);
@@ -189,8 +198,14 @@ public class PanelTests
 		string faction = GameState.currentGameState.GetCurrentPlayer().faction.ToString().ToWords();
 		Assert.Contains("Text: Tap to start your turn...", host.Show());
 		Assert.Contains("FactionNameText: " + faction, host.Show());
-		host.Do("click Boston");
+		MapArea area = GameState.currentGameState.gc.GetMapAreas().First(a => a.highlighted);
+		int events = GameState.currentGameState.events.Count;
+		host.Do("click " + area.name);
 		Assert.DoesNotContain("Tap to start your turn", host.Show());
+		// The screen took the click: nothing was placed on the board.
+		Assert.Equal(events, GameState.currentGameState.events.Count);
+		host.Do("click " + area.name);
+		Assert.Equal(events + 1, GameState.currentGameState.events.Count);
 	}
 
 	[Theory]
@@ -228,14 +243,21 @@ public class PanelTests
 	}
 
 	[Fact]
-	public void TheCameraStaysWithinItsClamps()
+	public void ScrollZoomsAndDragPansTheCameraWithinItsClamps()
 	{
 		using HostSession host = StartHumanGame();
-		CameraController camera = HostSession.Find<CameraController>("CameraController");
-		camera.LerpToPosition(new Vector3(500f, 0f, -500f));
-		host.Do("wait 2");
-		Assert.Equal(camera.xClamp.y, camera.cameraOrbit.position.x);
-		Assert.Equal(camera.zClamp.x, camera.cameraOrbit.position.z);
+		string Camera() => host.Show().Split('\n').Select(l => l.TrimEnd()).First(l => l.StartsWith("camera:"));
+		host.Do("click FactionChangeButton"); // the tap-to-start screen takes touches until it is gone
+		Assert.Equal("camera: position (0.0, 0.0), zoom -255.0 (-390 to -60)", Camera());
+		host.Do("scroll 1");
+		Assert.Equal("camera: position (0.0, 0.0), zoom -240.0 (-390 to -60)", Camera());
+		host.Do("scroll -100");
+		Assert.Equal("camera: position (0.0, 0.0), zoom -390.0 (-390 to -60)", Camera());
+		// The board follows the finger: a drag to the right moves the camera left.
+		host.Do("drag 100 0");
+		Assert.StartsWith("camera: position (-", Camera());
+		host.Do("drag 5000 -5000");
+		Assert.Equal("camera: position (-60.0, 70.0), zoom -390.0 (-390 to -60)", Camera());
 	}
 
 	[Fact]
@@ -274,5 +296,18 @@ public class PanelTests
 		host.Do("wait 2");
 		Assert.True(source.isPlaying);
 		Assert.Equal(music.musicList[(index + 1) % music.musicList.Length], source.clip);
+	}
+
+	[Fact]
+	public void TheMusicVolumeSliderSetsTheVolumeOfTheTrackPlaying()
+	{
+		using HostSession host = StartHumanGame();
+		string track = HostSession.Find<MusicController>("Music").audioSource.clip.name;
+		string Music() => host.Show().Split('\n').Select(l => l.TrimEnd()).First(l => l.StartsWith("music:"));
+		Assert.Equal("music: " + track + ", volume 1", Music());
+		host.Do("press SettingsButton");
+		// Half way is -40 dB on the mixer's Music group.
+		host.Do("set MusicVolume 50");
+		Assert.Equal("music: " + track + ", volume 0.01", Music());
 	}
 }

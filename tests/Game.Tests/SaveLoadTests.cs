@@ -7,7 +7,7 @@ using Xunit;
 
 public class SaveLoadTests
 {
-	// A new game with four human players, past the scenario's info panel.
+	// A new game with four human players, past the scenario's info panel and the tap-to-start screen.
 	private static HostSession HumanGame(string scenario = "Scenario1775Short")
 	{
 		HostSession host = new HostSession();
@@ -15,6 +15,7 @@ public class SaveLoadTests
 		host.StartGame(scenario, 0, 0, 0, 0);
 		host.Do("wait");
 		host.Do("press ScenarioInfoPanel OnClose");
+		host.Do("click FactionChangeButton");
 		return host;
 	}
 
@@ -158,7 +159,8 @@ public class SaveLoadTests
 			GameState gs = GameState.currentGameState;
 			Assert.NotSame(saved, gs);
 			// The same screen: round, phase and its state, colony control or victory points, truce indicators, board, hand,
-			// history; only the undo of the placements made before the save is gone.
+			// history; only the undo of the placements made before the save is gone. The music starts a random track on each load.
+			after = after.Replace(after.Split('\n').First(l => l.StartsWith("music:")), before.Split('\n').First(l => l.StartsWith("music:")));
 			Assert.Equal(before.Substring(before.IndexOf("RoundText:")), after.Substring(after.IndexOf("RoundText:")).Replace("UndoButton: (button) (locked)", "UndoButton: (button)"));
 			foreach (string text in new[] { "RoundText: Round: 1", "PhaseImage: <Reinforcements Phase>", "units available. (",
 				"Continental Army played its truce card", "fled: 3 Native Americans", "; moving: 2 Hessians" })

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: clips, sources that play in simulated time (no sound), and the mixer's exposed parameters.
+// Stand-in for Unity's audio: clips, sources that play in simulated time (no sound) through a mixer group, and the mixer's exposed parameters.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -20,6 +20,12 @@ namespace UnityEngine
 		public bool mute;
 		public bool playOnAwake = true;
 		public AudioMixerGroup outputAudioMixerGroup;
+
+		// Stand-in only: the volume heard, after the mixer group's (0 when muted).
+		public float effectiveVolume
+		{
+			get { return mute ? 0f : volume * (outputAudioMixerGroup != null ? outputAudioMixerGroup.gain : 1f); }
+		}
 
 		bool playing;
 		bool paused;
@@ -90,6 +96,20 @@ namespace UnityEngine.Audio
 	public class AudioMixerGroup : Object
 	{
 		public AudioMixer audioMixer;
+		// Stand-in only: the exposed parameter (in dB) that is this group's volume, and the group it feeds into.
+		public string volumeParameter;
+		public AudioMixerGroup parent;
+
+		// This group's volume times those it feeds into, as a linear factor (0 dB is 1).
+		public float gain
+		{
+			get
+			{
+				float dB;
+				float own = audioMixer != null && volumeParameter != null && audioMixer.GetFloat(volumeParameter, out dB) ? Mathf.Pow(10f, dB / 20f) : 1f;
+				return own * (parent != null ? parent.gain : 1f);
+			}
+		}
 	}
 
 	// Keeps the exposed parameters the scripts set.

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: keys, mouse buttons and axes that the host sets for a frame (Engine.PressKey, Engine.Click); no touches.
+// Stand-in for UnityEngine.Input: keys, mouse buttons, axes and touches that the host sets for a frame (Engine.PressKey, Engine.Click, Scroll, Drag).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,6 +14,8 @@ namespace UnityEngine
 			public HashSet<int> mouseUp = new HashSet<int>();
 			public bool pointerSet;
 			public GameObject pointer;
+			public Dictionary<string, float> axes = new Dictionary<string, float>();
+			public List<Touch> touches = new List<Touch>();
 		}
 
 		internal static List<InputFrame> queued = new List<InputFrame>();
@@ -25,11 +27,11 @@ namespace UnityEngine
 
 		public static Vector2 mouseScrollDelta { get; set; }
 
-		public static int touchCount { get { return 0; } }
+		public static int touchCount { get { return current.touches.Count; } }
 
 		public static Touch GetTouch(int index)
 		{
-			return new Touch { fingerId = index, phase = TouchPhase.Ended };
+			return current.touches[index];
 		}
 
 		public static bool GetKeyDown(KeyCode key) { return current.keysDown.Contains(key) || IsMouse(key, current.mouseDown); }
@@ -43,13 +45,32 @@ namespace UnityEngine
 		public static float GetAxis(string axisName)
 		{
 			float v;
-			return axes.TryGetValue(axisName, out v) ? v : 0f;
+			return current.axes.TryGetValue(axisName, out v) || axes.TryGetValue(axisName, out v) ? v : 0f;
 		}
 
 		// For the host: an axis value that holds until set again.
 		public static void SetAxis(string axisName, float value)
 		{
 			axes[axisName] = value;
+		}
+
+		// For the host: the mouse wheel turned by amount (the "Mouse ScrollWheel" axis) during the next frame.
+		public static void Scroll(float amount)
+		{
+			QueueFrame(0).axes["Mouse ScrollWheel"] = amount;
+		}
+
+		// For the host: one finger down at the middle of the screen (Began), moved by (dx, dy) pixels over
+		// a few frames (Moved), then lifted (Ended), a phase a frame.
+		public static void Drag(float dx, float dy)
+		{
+			const int moves = 5;
+			Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f), step = new Vector2(dx, dy) / moves;
+			for (int i = 0; i <= moves + 1; i++)
+			{
+				TouchPhase phase = i == 0 ? TouchPhase.Began : i <= moves ? TouchPhase.Moved : TouchPhase.Ended;
+				QueueFrame(i).touches.Add(new Touch { phase = phase, position = start + step * Mathf.Min(i, moves), deltaPosition = phase == TouchPhase.Moved ? step : Vector2.zero });
+			}
 		}
 
 		static bool IsMouse(KeyCode key, HashSet<int> buttons)

@@ -163,10 +163,12 @@ namespace UnityEngine
 			}
 		}
 
-		// A ray from the camera's position along its forward.
+		// A ray from the camera's position through the screen point (a perspective of fieldOfView over the screen's height).
 		public Ray ScreenPointToRay(Vector3 position)
 		{
-			return new Ray(transform.position, transform.forward);
+			float perPixel = 2f * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) / Screen.height;
+			return new Ray(transform.position, transform.forward + transform.right * ((position.x - Screen.width / 2f) * perPixel)
+				+ transform.up * ((position.y - Screen.height / 2f) * perPixel));
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)

@@ -126,16 +126,24 @@ namespace UnityEngine
 		}
 
 		// Runs frames until nothing is pending (coroutine, Invoke, delayed destroy, scene load, queued input,
-		// component not started, busy check) or maxSeconds of unscaled simulated time have passed; true when idle.
+		// component not started, busy check), the game is paused, or maxSeconds of unscaled simulated time have passed; true when idle.
 		public static bool RunUntilIdle(float maxSeconds)
 		{
 			float end = Time.unscaledTime + maxSeconds;
-			while (!IsIdle())
+			while (!IsIdle() && !IsPaused())
 			{
 				if (Time.unscaledTime >= end) return false;
 				Step();
 			}
 			return true;
+		}
+
+		// Paused (timeScale 0) with the last act's input, scene load, destroys and new components done:
+		// what waits on game time can only go on once a player acts.
+		public static bool IsPaused()
+		{
+			return Time.timeScale == 0f && pendingScene == null && Input.queued.Count == 0 && destroyQueue.Count == 0
+				&& !allComponents.Any(c => !c.started && CanUpdate(c));
 		}
 
 		public static bool IsIdle()

@@ -1,6 +1,7 @@
 // Stand-in for Unity's uGUI (UnityEngine.UI, EventSystem, CanvasGroup): components that keep their state and call their listeners; nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -48,10 +49,13 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
 
+		// Over the UI: the object under the pointer is a UI object, or a shown raycast target is stretched over
+		// the whole screen (an overlay), which takes every click.
 		public bool IsPointerOverGameObject()
 		{
 			GameObject target = Engine.PointerTarget;
-			return target != null && target.transform is RectTransform;
+			return target != null && target.transform is RectTransform || FindObjectsOfType<UI.Graphic>().Any(g => g.raycastTarget
+				&& g.transform is RectTransform r && r.anchorMin == Vector2.zero && r.anchorMax == Vector2.one);
 		}
 
 		public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
