@@ -13,9 +13,9 @@ public static class GameScreen
 		if (gs == null || gs.gc == null || gs.players == null) return;
 		// The camera: its orbit's place over the board (x, z) and the camera's distance along it (the zoom); the music playing.
 		CameraController camera = gs.gc.cameraController;
-		output.WriteLine("camera: position " + new UnityEngine.Vector2(camera.cameraOrbit.position.x, camera.cameraOrbit.position.z) + ", zoom " + camera.mainCamera.transform.localPosition.z.ToString("F1", CultureInfo.InvariantCulture)
+		output.WriteLine("camera: position " + new Vector2(camera.cameraOrbit.position.x, camera.cameraOrbit.position.z) + ", zoom " + camera.mainCamera.transform.localPosition.z.ToString("F1", CultureInfo.InvariantCulture)
 			+ " (" + camera.zoomMin + " to " + camera.zoomMax + ")");
-		MusicController music = UnityEngine.Object.FindObjectOfType<MusicController>();
+		MusicController music = Object.FindObjectOfType<MusicController>();
 		if (music != null) output.WriteLine("music: " + (music.audioSource.isPlaying ? music.audioSource.clip.name : "none") + ", volume " + music.audioSource.effectiveVolume.ToString("0.####", CultureInfo.InvariantCulture));
 		output.WriteLine("board:");
 		foreach (MapArea area in gs.gc.GetMapAreas())
