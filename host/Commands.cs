@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -10,7 +11,7 @@ using UnityEngine.UI;
 // Turns typed commands into what a player's hands do, and prints what the screen shows.
 public class Commands
 {
-	public const string Help = "commands: press <button> | press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | scroll <amount> | drag <dx> <dy> | wait [seconds] | show | quit";
+	public const string Help = "commands: press <button> | press <object> <method> [arg] | set <object> <value> | click <map area> | key <key> | scroll <amount> | drag <dx> <dy> | pinch <amount> | wait [seconds] | show | quit";
 	private const float SettleSeconds = 5f;
 	private readonly TextWriter output;
 
@@ -37,6 +38,7 @@ public class Commands
 				case "key": Engine.PressKey(Enum.Parse<KeyCode>(words[1], true)); break;
 				case "scroll": Input.Scroll(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 				case "drag": Input.Drag(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture)); break;
+				case "pinch": Input.Pinch(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 				case "wait":
 					if (words.Length > 1) Engine.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));
 					else Engine.RunUntilIdle(3600f);
@@ -129,6 +131,14 @@ public class Commands
 			CanvasGroup group = Get<CanvasGroup>(t.gameObject);
 			if (group != null && (!group.interactable || group.alpha == 0f)) throw new InvalidOperationException(target.name + " is not shown");
 		}
+		// A shown overlay (a raycast target stretched over the whole screen) takes the clicks on what is drawn under it.
+		List<Transform> drawOrder = target.transform.root.GetComponentsInChildren<Transform>().ToList();
+		foreach (Graphic overlay in UnityEngine.Object.FindObjectsOfType<Graphic>())
+		{
+			if (overlay.raycastTarget && overlay.transform is RectTransform r && r.anchorMin == Vector2.zero && r.anchorMax == Vector2.one
+				&& !target.transform.IsChildOf(overlay.transform) && drawOrder.IndexOf(overlay.transform) > drawOrder.IndexOf(target.transform))
+				throw new InvalidOperationException(target.name + " is under " + overlay.name);
+		}
 	}
 
 	// A component the object has; unlike GetComponent, a placeholder does not make one up.
@@ -164,10 +174,11 @@ public class Commands
 	}
 
 	// The methods a panel's buttons can call; not what only the code calls (messages, Init, a shown panel's Show,
-	// the scene loads that follow a start, the store's callback, the main menu hiding for another panel).
+	// the scene loads that follow a start, the store's callback) nor Hide, which the code calls or a button calls
+	// along with another panel's Show (a panel that its Hide alone closes has a button of its own for it).
 	private static string[] Buttons(GameObject go)
 	{
-		string[] notButtons = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init", "Show", "LoadGameScene", "OnPurchaseCompleted", "MainMenuController.Hide" };
+		string[] notButtons = { "Awake", "Start", "Update", "LateUpdate", "OnDestroy", "Init", "Show", "Hide", "LoadGameScene", "OnPurchaseCompleted" };
 		return go.GetComponents<MonoBehaviour>().Where(b => !(b is Visible) && b.GetType().Assembly == typeof(Visible).Assembly)
 			.SelectMany(b => b.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly))
 			.Where(m => !m.IsSpecialName && !notButtons.Contains(m.Name) && !notButtons.Contains(m.DeclaringType.Name + "." + m.Name) && m.GetParameters().Length == 0)

@@ -14,8 +14,9 @@ public static partial class GameLayout
 }
 
 // Names a copy of a prefab once the scripts have set it up: an army panel slider "<unit type>Slider"
-// (e.g. ContinentalArmySlider), a hit selector icon "Hit<unit type>", a battle selector icon "Battle<map area>".
-// The icons' buttons call their controller's OnClick, as the prefabs' On Click lists do.
+// (e.g. ContinentalArmySlider), a hit selector icon "Hit<unit type>", a battle selector icon "Battle<map area>",
+// a status effect after its name (e.g. FreeAttackRoll). The icons' buttons call their controller's OnClick, and
+// a status effect's button shows and hides its help panel, as the prefabs' On Click lists do.
 public class CopyNamer : MonoBehaviour
 {
 	private void Awake()
@@ -24,6 +25,8 @@ public class CopyNamer : MonoBehaviour
 		if (hit != null) GetComponent<Button>().onClick.AddListener(hit.OnClick);
 		BattleSelectorIconController battle = GetComponent<BattleSelectorIconController>();
 		if (battle != null) GetComponent<Button>().onClick.AddListener(battle.OnClick);
+		StatusEffectController effect = GetComponent<StatusEffectController>();
+		if (effect != null) GetComponent<Button>().onClick.AddListener(() => effect.helpPanel.SetActive(!effect.helpPanel.activeSelf));
 	}
 
 	private void Start()
@@ -40,6 +43,8 @@ public class CopyNamer : MonoBehaviour
 		if (hit != null) name = "Hit" + Field(hit, "unitType");
 		BattleSelectorIconController battle = GetComponent<BattleSelectorIconController>();
 		if (battle != null) name = "Battle" + ((MapArea)Field(battle, "battleMapArea")).name;
+		StatusEffectController effect = GetComponent<StatusEffectController>();
+		if (effect != null) name = effect.nameText.text.Replace(" ", "");
 	}
 
 	private static object Field(object target, string field)

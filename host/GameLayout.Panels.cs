@@ -9,6 +9,9 @@ using static LayoutKit;
 // colony view), the in-game settings panel, the city name labels and the music.
 public static partial class GameLayout
 {
+	// The mixer asset: one for the run (Scenes.Register makes it), so what one game's settings set holds in the next.
+	public static AudioMixer audioMixer;
+
 	// Called before the scene wakes.
 	private static void BuildPanels(GameController gc, GameObject canvas, CameraController camera)
 	{
@@ -57,7 +60,8 @@ public static partial class GameLayout
 		roots.Remove(cameraRoot);
 		roots.Add(cameraRoot);
 
-		BuildMusic(BuildInGameSettings(canvas, camera));
+		BuildInGameSettings(canvas, camera, gc.factionChangeButton.transform.GetSiblingIndex());
+		BuildMusic();
 	}
 
 	// Called once the scene is awake.
@@ -72,14 +76,16 @@ public static partial class GameLayout
 		return button != null ? button : go.AddComponent<Button>();
 	}
 
-	private static AudioMixer BuildInGameSettings(GameObject canvas, CameraController camera)
+	// The settings button sits among the game screen's buttons (at siblingIndex), under the tap-to-start screen and the tutorials.
+	private static void BuildInGameSettings(GameObject canvas, CameraController camera, int siblingIndex)
 	{
 		InGameSettingsController settings = Hidden<InGameSettingsController>("InGameSettingsPanel", canvas);
 		GameObject panel = settings.gameObject;
 		settings.settingsButton = Child<Button>("SettingsButton", canvas);
+		settings.settingsButton.transform.SetSiblingIndex(siblingIndex);
 		settings.settingsButton.onClick.AddListener(settings.Show);
 		settings.cameraController = camera;
-		settings.audioMixer = new AudioMixer { name = "AudioMixer" };
+		settings.audioMixer = audioMixer;
 		settings.masterVolumeSlider = SettingSlider("MasterVolume", panel, 0, 100, 100);
 		settings.masterVolumeSlider.onValueChanged.AddListener(settings.MasterVolumeChanged);
 		settings.masterVolumeValueText = Label("MasterVolumeValue", panel);
@@ -96,7 +102,6 @@ public static partial class GameLayout
 		settings.cameraStyleDropdown.options = Enum.GetNames(typeof(Defines.CameraStyle)).Select(n => new Dropdown.OptionData(n)).ToList();
 		Child<Button>("SaveButton", panel).onClick.AddListener(settings.SaveAndHide);
 		Child<Button>("QuitToMainMenuButton", panel).onClick.AddListener(settings.QuitToMainMenu);
-		return settings.audioMixer;
 	}
 
 	private static Slider SettingSlider(string name, GameObject parent, float min, float max, float value)
@@ -110,8 +115,9 @@ public static partial class GameLayout
 	}
 
 	// The music: a few tracks, one after another from a random one, through the mixer's Music group (into Master).
-	private static void BuildMusic(AudioMixer mixer)
+	private static void BuildMusic()
 	{
+		AudioMixer mixer = audioMixer;
 		GameObject music = Root("Music");
 		MusicController controller = music.AddComponent<MusicController>();
 		controller.audioSource = music.AddComponent<AudioSource>();

@@ -334,6 +334,7 @@ public static partial class GameLayout
 		save.loadingPanel = gc.loadingPanel;
 		save.newGameParams = newGameParams;
 		save.saveSlots = SaveSlots(save.gameObject, "SaveSlot", 4, slot => save.Save(slot));
+		Child<Button>("SaveCancelButton", save.gameObject).onClick.AddListener(save.Hide);
 		SaveConfirmController confirm = Hidden<SaveConfirmController>("SaveConfirmPanel", canvas);
 		confirm.saveGameController = save;
 		confirm.saveText = Label("SaveText", confirm.gameObject);
@@ -468,10 +469,12 @@ public static partial class GameLayout
 			go.AddComponent<BattleSelectorIconController>().tooltip = go.AddComponent<Tooltip>();
 			go.AddComponent<CopyNamer>();
 		});
-		// A status effect in play: its icon and name; its description in a help panel, hidden until asked for.
+		// A status effect in play: its icon and name; its description in a help panel, which its button shows and hides.
 		Engine.RegisterPrefab("Prefabs/UI/StatusEffect", go =>
 		{
 			go.AddComponent<RectTransform>();
+			go.AddComponent<Button>();
+			go.AddComponent<CopyNamer>();
 			StatusEffectController effect = go.AddComponent<StatusEffectController>();
 			effect.iconImage = Part("Icon", go).AddComponent<Image>();
 			effect.nameText = Part("Name", go).AddComponent<Text>();

@@ -481,7 +481,12 @@ public class HumanTurnTests : IDisposable
 		StartBritishBattle("BR11");
 		UseCard("BR11");
 		Assert.Contains(Defines.StatusEffect.FreeAttackRoll, gs.activeStatusEffects);
-		Assert.Contains("\nName: Free Attack Roll", session.Show().Replace("\r", ""));
+		Assert.Matches("FreeAttackRoll: \\(button\\)\n(  .*\n)*  Name: Free Attack Roll", session.Show().Replace("\r", ""));
+		// The effect's button shows and hides what it does.
+		Do("press FreeAttackRoll");
+		Assert.Contains("Info: 1 free attack roll before each battle this turn.", session.Show());
+		Do("press FreeAttackRoll");
+		Assert.DoesNotContain("Info: 1 free attack roll", session.Show());
 		Do("press BattleWesternMassachusetts");
 		Assert.Equal("Free attack roll for: British", gs.gc.helpText2.text);
 		LoadDice(Defines.UnitType.BritishRegulars, Defines.DiceSide.Hit);

@@ -15,16 +15,17 @@ public class MainMenuTests
 	}
 
 	[Theory]
-	[InlineData("NewGame", "NewGamePanel", "Cancel")]
-	[InlineData("LoadGame", "LoadGamePanel", "Cancel")]
-	[InlineData("Settings", "SettingsPanel", "Back")]
-	[InlineData("Credits", "CreditsPanel", "Back")]
-	public void EachPanelOpensAndGoesBack(string open, string panel, string back)
+	[InlineData("NewGame", "NewGamePanel", "Cancel", "StartGame, ShowSouthernDLC, Cancel")]
+	[InlineData("LoadGame", "LoadGamePanel", "Cancel", "Cancel")]
+	[InlineData("Settings", "SettingsPanel", "Back", "Back")]
+	[InlineData("Credits", "CreditsPanel", "Back", "Back")]
+	public void EachPanelOpensAndGoesBack(string open, string panel, string back, string buttons)
 	{
 		using HostSession host = new HostSession();
 		host.Do("press MainMenu " + open);
 		string screen = host.Show();
-		Assert.Contains(panel + " buttons:", screen);
+		// Only what the panel's buttons call: not the Hide that the code calls.
+		Assert.Contains(panel + " buttons: " + buttons + "\n", screen.Replace("\r", ""));
 		Assert.DoesNotContain("MainMenu buttons:", screen);
 		Assert.Contains("is not shown", host.Do("press MainMenu NewGame"));
 

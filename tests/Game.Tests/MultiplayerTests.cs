@@ -105,7 +105,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 	{
 		using HostSession host = new HostSession();
 		host.Do("press MainMenu Multiplayer");
-		Assert.Contains("HWLoginPanel buttons:", host.Show());
+		Assert.Contains("HWLoginPanel buttons: Login, ForgotPassword\n", host.Show().Replace("\r", ""));
 		Register(host, "ann");
 		string screen = host.Show();
 		Assert.Contains("ListLoggedInAs: Logged in as: ann", screen);
@@ -247,6 +247,13 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		return host;
 	}
 
+	// Ends the phase as its player would: a new turn's tap-to-start screen goes with a click first.
+	private static void EndPhase(HostSession host)
+	{
+		host.Do("click FactionChangeButton");
+		host.Do("press EndPhaseButton");
+	}
+
 	private static string Board(string screen)
 	{
 		return Regex.Match(screen, "board:\n(  .*\n)*").Value.Replace(" *", "");
@@ -268,7 +275,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			for (int i = 0; i < 4 && !(screen = host.Show()).Contains("MainMenu buttons:"); i++)
 			{
 				board = Board(screen);
-				host.Do("press EndPhaseButton");
+				EndPhase(host);
 			}
 			Assert.Contains("MainMenu buttons:", host.Show());
 		}
@@ -294,14 +301,14 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		using (HostSession host = Play(american, gameId))
 		{
 			host.Do("press ScenarioInfoPanel OnClose");
-			host.Do("press EndPhaseButton");
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
+			EndPhase(host);
 		}
 		using (HostSession host = Play(british, gameId))
 		{
 			GameState.currentGameState.round = GameState.currentGameState.scenario.gameMaxTurn;
-			host.Do("press EndPhaseButton");
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
+			EndPhase(host);
 			Assert.Contains("Result: American Victory!", host.Show());
 		}
 		Assert.Equal(2, Post("games/current", american).GetProperty("gamelist")[0].GetProperty("State").GetInt32());
@@ -345,14 +352,14 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		using (HostSession host = Play(american, gameId))
 		{
 			host.Do("press ScenarioInfoPanel OnClose");
-			host.Do("press EndPhaseButton");
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
+			EndPhase(host);
 		}
 		using (HostSession host = Play(british, gameId))
 		{
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
 			DrawAmericanThenBritish();
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
 		}
 		string board;
 		using (HostSession host = Play(american, gameId))
@@ -363,7 +370,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			{
 				host.Do("click " + gs.gc.GetMapAreas().First(a => a.highlighted).name);
 			}
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
 			Card card = gs.GetCurrentPlayer().cardsInHand.First(c => c.subType == Defines.CardSubType.LandMovement && !c.isTruce);
 			host.Do("press CardHand/" + card.uid + "(Clone) OnCardClick");
 			host.Do("press CardHand/" + card.uid + "(Clone) OnTickClick");
@@ -371,7 +378,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			host.Do("set " + gs.GetCurrentPlayer().faction + "Slider 3");
 			host.Do("press CreateButton");
 			host.Do("click Boston");
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
 			host.Do("press BattleBoston");
 			for (int i = 0; i < 20 && gs.gc.helpText.text != "All battles resolved"; i++)
 			{
@@ -382,7 +389,7 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			Assert.Contains(gs.events, e => e is BattleDiceResultEvent roll && roll.sourceSide == Defines.Side.British);
 			Assert.Contains(gs.events, e => e is BattleHitEvent hit && hit.sourceSide == Defines.Side.British);
 			board = Board(host.Show());
-			host.Do("press EndPhaseButton");
+			EndPhase(host);
 			Assert.Contains("MainMenu buttons:", host.Show());
 		}
 		using (HostSession host = Play(british, gameId))

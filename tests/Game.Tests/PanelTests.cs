@@ -8,13 +8,15 @@ using Xunit;
 // turn and fled counters, the camera and the music.
 public class PanelTests
 {
-	// A short game of four human players, the tutorials already seen, at the first player's turn.
-	private static HostSession StartHumanGame()
+	// A short game of four human players, the tutorials already seen, at the first player's turn,
+	// its tap-to-start screen tapped away unless asked to stay.
+	private static HostSession StartHumanGame(bool keepTapToStart = false)
 	{
 		HostSession host = new HostSession();
 		HostSession.SeeAllTutorials();
 		host.StartGame("Scenario1775Short", 0, 0, 0, 0);
 		host.Do("press ScenarioInfoPanel OnClose");
+		if (!keepTapToStart) host.Do("click FactionChangeButton");
 		return host;
 	}
 
@@ -124,6 +126,9 @@ public class PanelTests
 		Assert.Equal(8, PlayerPrefs.GetInt(Defines.Setting.ZoomSpeed.ToString()));
 		Assert.Equal(Defines.CameraStyle.TopDown, HostSession.Find<CameraController>("CameraController").cameraStyle);
 		Assert.DoesNotContain("InGameSettingsPanel buttons", host.Show());
+		string Volume() => host.Show().Split('\n').First(l => l.StartsWith("music:")).Split(", ")[1].TrimEnd();
+		string volume = Volume();
+		Assert.NotEqual("volume 1", volume);
 
 		GameObject newGameParams = GameObject.Find(NewGameParams.gameObjectName);
 		host.Do("press SettingsButton");
@@ -133,6 +138,8 @@ public class PanelTests
 		host.StartGame("Scenario1775Short", 0, 0, 0, 0);
 		host.Do("wait");
 		Assert.Contains("ScenarioInfoPanel", host.Show());
+		// The mixer is one for the run: the next game's music keeps the volume set.
+		Assert.Equal(volume, Volume());
 		Assert.Equal(0, Debug.errorCount);
 	}
 
@@ -150,6 +157,8 @@ public class PanelTests
 			float paused = Time.unscaledTime;
 			host.Do("wait");
 			Assert.True(Time.unscaledTime - paused < 1f, "a wait went on through the pause");
+			// The tutorial takes every click on what is drawn under it until its OK.
+			Assert.Contains("! SettingsButton is under ", host.Do("press SettingsButton"));
 			host.Do("press TutorialPlaceReinforcements OnOk");
 			Assert.Equal(1f, Time.timeScale);
 			Assert.False(Commands.Find("TutorialPlaceReinforcements").activeSelf);
@@ -194,9 +203,11 @@ public class PanelTests
 	[Fact]
 	public void TapToStartHidesOnAClick()
 	{
-		using HostSession host = StartHumanGame();
+		using HostSession host = StartHumanGame(true);
 		string faction = GameState.currentGameState.GetCurrentPlayer().faction.ToString().ToWords();
 		Assert.Contains("Text: Tap to start your turn...", host.Show());
+		// The screen takes every click on what is drawn under it.
+		Assert.Contains("! SettingsButton is under FactionChangeButton", host.Do("press SettingsButton"));
 		Assert.Contains("FactionNameText: " + faction, host.Show());
 		MapArea area = GameState.currentGameState.gc.GetMapAreas().First(a => a.highlighted);
 		int events = GameState.currentGameState.events.Count;
@@ -243,19 +254,27 @@ public class PanelTests
 	}
 
 	[Fact]
-	public void ScrollZoomsAndDragPansTheCameraWithinItsClamps()
+	public void ScrollAndPinchZoomAndDragPansTheCameraWithinItsClamps()
 	{
 		using HostSession host = StartHumanGame();
 		string Camera() => host.Show().Split('\n').Select(l => l.TrimEnd()).First(l => l.StartsWith("camera:"));
-		host.Do("click FactionChangeButton"); // the tap-to-start screen takes touches until it is gone
-		Assert.Equal("camera: position (0.0, 0.0), zoom -255.0 (-390 to -60)", Camera());
-		host.Do("scroll 1");
-		Assert.Equal("camera: position (0.0, 0.0), zoom -240.0 (-390 to -60)", Camera());
-		host.Do("scroll -100");
-		Assert.Equal("camera: position (0.0, 0.0), zoom -390.0 (-390 to -60)", Camera());
-		// The board follows the finger: a drag to the right moves the camera left.
+		// The board follows the finger, right after a click: a drag to the right moves the camera left.
 		host.Do("drag 100 0");
 		Assert.StartsWith("camera: position (-", Camera());
+		Assert.EndsWith("zoom -255.0 (-390 to -60)", Camera());
+		host.Do("scroll 1");
+		Assert.EndsWith("zoom -240.0 (-390 to -60)", Camera());
+		// A pinch zooms by the Zoom speed setting: at twice the speed, twice as far.
+		Transform zoom = HostSession.Find<CameraController>("CameraController").mainCamera.transform;
+		float before = zoom.localPosition.z;
+		host.Do("pinch 400");
+		float slow = zoom.localPosition.z - before;
+		PlayerPrefs.SetInt(Defines.Setting.ZoomSpeed.ToString(), 10);
+		before = zoom.localPosition.z;
+		host.Do("pinch 400");
+		Assert.True(slow > 0f);
+		Assert.InRange(zoom.localPosition.z - before, 1.8f * slow, 2.2f * slow);
+		host.Do("scroll -100");
 		host.Do("drag 5000 -5000");
 		Assert.Equal("camera: position (-60.0, 70.0), zoom -390.0 (-390 to -60)", Camera());
 	}

@@ -139,7 +139,7 @@ public class SaveLoadTests
 			gs.UpdateTruceIndicators();
 			host.Do("press SaveGameButton");
 			host.Do("press SaveSlot2");
-			host.Do("press SaveGamePanel Hide");
+			host.Do("press SaveCancelButton");
 			host.Do("press EventHistoryButton");
 			before = host.Show();
 			history = gs.gc.eventHistoryText.text;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Input: keys, mouse buttons, axes and touches that the host sets for a frame (Engine.PressKey, Engine.Click, Scroll, Drag).
+// Stand-in for UnityEngine.Input: keys, mouse buttons, axes and touches that the host sets for a frame (Engine.PressKey, Engine.Click, Scroll, Drag, Pinch).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,7 +12,6 @@ namespace UnityEngine
 			public HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
 			public HashSet<int> mouseDown = new HashSet<int>();
 			public HashSet<int> mouseUp = new HashSet<int>();
-			public bool pointerSet;
 			public GameObject pointer;
 			public Dictionary<string, float> axes = new Dictionary<string, float>();
 			public List<Touch> touches = new List<Touch>();
@@ -20,7 +19,6 @@ namespace UnityEngine
 
 		internal static List<InputFrame> queued = new List<InputFrame>();
 		static InputFrame current = new InputFrame();
-		static bool pointerFromQueue;
 		static Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; set; } = new Vector3(960f, 540f, 0f);
@@ -60,16 +58,31 @@ namespace UnityEngine
 			QueueFrame(0).axes["Mouse ScrollWheel"] = amount;
 		}
 
-		// For the host: one finger down at the middle of the screen (Began), moved by (dx, dy) pixels over
-		// a few frames (Moved), then lifted (Ended), a phase a frame.
+		// For the host: one finger moved by (dx, dy) pixels (see Fingers).
 		public static void Drag(float dx, float dy)
 		{
+			Fingers(new Vector2(dx, dy));
+		}
+
+		// For the host: two fingers moved apart by amount pixels in all, or together when it is negative (see Fingers).
+		public static void Pinch(float amount)
+		{
+			Fingers(new Vector2(-amount / 2f, 0f), new Vector2(amount / 2f, 0f));
+		}
+
+		// Fingers down side by side, 200 pixels apart, around the middle of the screen (Began), each moved by its offset
+		// over a few frames (Moved), then lifted (Ended), a phase a frame.
+		static void Fingers(params Vector2[] offsets)
+		{
 			const int moves = 5;
-			Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f), step = new Vector2(dx, dy) / moves;
-			for (int i = 0; i <= moves + 1; i++)
+			for (int finger = 0; finger < offsets.Length; finger++)
 			{
-				TouchPhase phase = i == 0 ? TouchPhase.Began : i <= moves ? TouchPhase.Moved : TouchPhase.Ended;
-				QueueFrame(i).touches.Add(new Touch { phase = phase, position = start + step * Mathf.Min(i, moves), deltaPosition = phase == TouchPhase.Moved ? step : Vector2.zero });
+				Vector2 start = new Vector2(Screen.width / 2f + (finger - (offsets.Length - 1) / 2f) * 200f, Screen.height / 2f), step = offsets[finger] / moves;
+				for (int i = 0; i <= moves + 1; i++)
+				{
+					TouchPhase phase = i == 0 ? TouchPhase.Began : i <= moves ? TouchPhase.Moved : TouchPhase.Ended;
+					QueueFrame(i).touches.Add(new Touch { fingerId = finger, phase = phase, position = start + step * Mathf.Min(i, moves), deltaPosition = phase == TouchPhase.Moved ? step : Vector2.zero });
+				}
 			}
 		}
 
@@ -84,29 +97,18 @@ namespace UnityEngine
 			return queued[index];
 		}
 
+		// The next queued frame's input, or none; the pointer is on what that frame's input names, or on nothing.
 		internal static void BeginFrame()
 		{
-			if (queued.Count == 0)
-			{
-				current = new InputFrame();
-				if (pointerFromQueue) Engine.PointerTarget = null;
-				pointerFromQueue = false;
-				return;
-			}
-			current = queued[0];
-			queued.RemoveAt(0);
-			if (current.pointerSet)
-			{
-				Engine.PointerTarget = current.pointer;
-				pointerFromQueue = true;
-			}
+			current = queued.Count > 0 ? queued[0] : new InputFrame();
+			if (queued.Count > 0) queued.RemoveAt(0);
+			Engine.PointerTarget = current.pointer;
 		}
 
 		internal static void Clear()
 		{
 			queued.Clear();
 			current = new InputFrame();
-			pointerFromQueue = false;
 			axes.Clear();
 			mousePosition = new Vector3(960f, 540f, 0f);
 			mouseScrollDelta = Vector2.zero;

@@ -109,7 +109,6 @@ namespace UnityEngine
 			Input.InputFrame down = Input.QueueFrame(0), up = Input.QueueFrame(1);
 			down.mouseDown.Add(0);
 			up.mouseUp.Add(0);
-			down.pointerSet = up.pointerSet = true;
 			down.pointer = up.pointer = target;
 		}
 
