@@ -117,12 +117,11 @@ public static partial class GameLayout
 	// The music: a few tracks, one after another from a random one, through the mixer's Music group (into Master).
 	private static void BuildMusic()
 	{
-		AudioMixer mixer = audioMixer;
 		GameObject music = Root("Music");
 		MusicController controller = music.AddComponent<MusicController>();
 		controller.audioSource = music.AddComponent<AudioSource>();
-		AudioMixerGroup master = new AudioMixerGroup { name = "Master", audioMixer = mixer, volumeParameter = "MasterVolume" };
-		controller.audioSource.outputAudioMixerGroup = new AudioMixerGroup { name = "Music", audioMixer = mixer, volumeParameter = "MusicVolume", parent = master };
+		AudioMixerGroup master = new AudioMixerGroup { name = "Master", audioMixer = audioMixer, volumeParameter = "MasterVolume" };
+		controller.audioSource.outputAudioMixerGroup = new AudioMixerGroup { name = "Music", audioMixer = audioMixer, volumeParameter = "MusicVolume", parent = master };
 		controller.musicList = new AudioClip[3];
 		for (int i = 0; i < controller.musicList.Length; i++)
 		{
