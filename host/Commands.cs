@@ -131,12 +131,11 @@ public class Commands
 			CanvasGroup group = Get<CanvasGroup>(t.gameObject);
 			if (group != null && (!group.interactable || group.alpha == 0f)) throw new InvalidOperationException(target.name + " is not shown");
 		}
-		// A shown overlay (a raycast target stretched over the whole screen) takes the clicks on what is drawn under it.
+		// A shown overlay takes the clicks on what is drawn under it.
 		List<Transform> drawOrder = target.transform.root.GetComponentsInChildren<Transform>().ToList();
-		foreach (Graphic overlay in UnityEngine.Object.FindObjectsOfType<Graphic>())
+		foreach (Graphic overlay in UnityEngine.EventSystems.EventSystem.Overlays())
 		{
-			if (overlay.raycastTarget && overlay.transform is RectTransform r && r.anchorMin == Vector2.zero && r.anchorMax == Vector2.one
-				&& !target.transform.IsChildOf(overlay.transform) && drawOrder.IndexOf(overlay.transform) > drawOrder.IndexOf(target.transform))
+			if (!target.transform.IsChildOf(overlay.transform) && drawOrder.IndexOf(overlay.transform) > drawOrder.IndexOf(target.transform))
 				throw new InvalidOperationException(target.name + " is under " + overlay.name);
 		}
 	}

@@ -49,12 +49,17 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected) { this.selected = selected; }
 
-		// Over the UI: the object under the pointer is a UI object, or a shown raycast target is stretched over
-		// the whole screen (an overlay), which takes every click.
+		// Over the UI: the object under the pointer is a UI object, or an overlay is shown, which takes every click.
 		public bool IsPointerOverGameObject()
 		{
 			GameObject target = Engine.PointerTarget;
-			return target != null && target.transform is RectTransform || FindObjectsOfType<UI.Graphic>().Any(g => g.raycastTarget
+			return target != null && target.transform is RectTransform || Overlays().Any();
+		}
+
+		// For the host: the overlays shown, raycast targets stretched over the whole screen.
+		public static IEnumerable<UI.Graphic> Overlays()
+		{
+			return FindObjectsOfType<UI.Graphic>().Where(g => g.raycastTarget
 				&& g.transform is RectTransform r && r.anchorMin == Vector2.zero && r.anchorMax == Vector2.one);
 		}
 
