@@ -70,14 +70,15 @@ namespace UnityEngine
 			Fingers(new Vector2(-amount / 2f, 0f), new Vector2(amount / 2f, 0f));
 		}
 
-		// Fingers down side by side, 200 pixels apart, around the middle of the screen (Began), each moved by its offset
-		// over a few frames (Moved), then lifted (Ended), a phase a frame.
+		// Fingers down side by side around the middle of the screen (Began), 200 pixels apart plus however much they close in,
+		// so that they never meet, each moved by its offset over a few frames (Moved), then lifted (Ended), a phase a frame.
 		static void Fingers(params Vector2[] offsets)
 		{
 			const int moves = 5;
+			float apart = 200f + Mathf.Max(0f, offsets[0].x - offsets[offsets.Length - 1].x);
 			for (int finger = 0; finger < offsets.Length; finger++)
 			{
-				Vector2 start = new Vector2(Screen.width / 2f + (finger - (offsets.Length - 1) / 2f) * 200f, Screen.height / 2f), step = offsets[finger] / moves;
+				Vector2 start = new Vector2(Screen.width / 2f + (finger - (offsets.Length - 1) / 2f) * apart, Screen.height / 2f), step = offsets[finger] / moves;
 				for (int i = 0; i <= moves + 1; i++)
 				{
 					TouchPhase phase = i == 0 ? TouchPhase.Began : i <= moves ? TouchPhase.Moved : TouchPhase.Ended;
