@@ -49,9 +49,10 @@ public class Commands
 			}
 			Engine.RunUntilIdle(SettleSeconds);
 		}
-		catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is InvalidOperationException || e is FormatException)
+		catch (Exception e) when (e is IndexOutOfRangeException || e is ArgumentException || e is InvalidOperationException || e is FormatException
+			|| e is InvalidCastException || e is OverflowException || e is TargetInvocationException)
 		{
-			output.WriteLine("! " + e.Message);
+			output.WriteLine("! " + (e.InnerException ?? e).Message);
 		}
 	}
 

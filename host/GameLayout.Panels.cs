@@ -33,7 +33,7 @@ public static partial class GameLayout
 		gc.allyCardsButtonImage.sprite = gc.allyCardsOff;
 		gc.cityNamesButtonImage.sprite = gc.cityNamesOff;
 		gc.toggleCardsButtonImage.sprite = gc.toggleCardsOn;
-		gc.toggleColonyViewButtonImage.sprite = gc.toggleColonyViewOn;
+		gc.toggleColonyViewButtonImage.sprite = gc.toggleColonyViewOff;
 		ButtonOn(gc.objectivesButtonImage.gameObject).onClick.AddListener(gc.ToggleObjectivesPanel);
 		ButtonOn(gc.eventHistoryButtonImage.gameObject).onClick.AddListener(gc.ToggleEventHistoryPanel);
 		ButtonOn(gc.toggleCardsButtonImage.gameObject).onClick.AddListener(gc.ToggleCards);

@@ -45,6 +45,8 @@ public class MainMenuTests
 			host.Do("press MainMenu Settings");
 			host.Do("set SkipDiceRolling on");
 			host.Do("set AISpeed Fastest");
+			// An argument that does not fit the method is reported, and the session goes on.
+			Assert.Contains("! Value was either too large or too small", host.Do("press SettingsPanel AISpeedChanged 99999999999"));
 			host.Do("press SettingsPanel Back");
 			host.Do("press MainMenu Settings");
 			Assert.Contains("SkipDiceRolling: [x]", host.Show());

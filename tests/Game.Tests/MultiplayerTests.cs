@@ -144,7 +144,9 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 			host.Do("press MainMenu Multiplayer");
 			string screen = host.Show();
 			Assert.Contains("LoginUsername: \"bea\"", screen);
-			Assert.Contains("LoginPassword: \"secret\"", screen);
+			// The password is not kept on the machine.
+			Assert.Contains("LoginPassword: \"\"", screen);
+			Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(dataDir, "PlayerPrefs.txt")));
 		}
 	}
 
@@ -168,7 +170,8 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		using HostSession host = new HostSession();
 		Register(host, "dan");
 		int waiting = Create(Me(), 2, 1);
-		int mine = Create(Other("dan2"), 0, 0);
+		object[] dan2 = Other("dan2");
+		int mine = Create(dan2, 0, 0);
 		Join(Me(), mine, 1);
 		int theirs = Create(Other("dan3"), 1, 1);
 		Join(Me(), theirs, 1);
@@ -183,6 +186,15 @@ public class MultiplayerTests : IClassFixture<ServerFixture>
 		Assert.Contains("MessageText: Game Cancelled", screen);
 		Assert.DoesNotContain("Game" + waiting + ":", screen);
 		Assert.Contains("Game" + mine + ":", screen);
+
+		// A game cancelled by the opponent since the list came shows the server's error, and the list stays usable.
+		Post("games/cancel", dan2.Concat(new object[] { "gameid", mine }).ToArray());
+		host.Do("press MessageOkButton");
+		host.Do("press Game" + mine + "/ButtonContainer/PlayButton");
+		Assert.Contains("MessageText: This game was cancelled.", host.Show());
+		host.Do("press MessageOkButton");
+		Assert.Equal("", host.Do("press ListRefreshButton"));
+		Assert.DoesNotContain("Game" + mine + ":", host.Show());
 	}
 
 	[Fact]

@@ -84,10 +84,10 @@ public class PanelTests
 		Color32? control = boston.currentClearColor;
 		host.Do("press ToggleColonyViewButton");
 		Assert.Equal(ColonyData.colonyColors[Defines.Colony.Massachusetts], boston.currentClearColor);
-		Assert.Equal("Colony view off", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
+		Assert.Equal("Colony view on", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
 		host.Do("press ToggleColonyViewButton");
 		Assert.Equal(control, boston.currentClearColor);
-		Assert.Equal("Colony view on", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
+		Assert.Equal("Colony view off", HostSession.Find<Image>("ToggleColonyViewButton/Icon").sprite.name);
 	}
 
 	[Fact]
@@ -261,9 +261,9 @@ public class PanelTests
 		// The board follows the finger, right after a click: a drag to the right moves the camera left.
 		host.Do("drag 100 0");
 		Assert.StartsWith("camera: position (-", Camera());
-		Assert.EndsWith("zoom -255.0 (-390 to -60)", Camera());
+		Assert.EndsWith("zoom -225.0 (-390 to -60)", Camera());
 		host.Do("scroll 1");
-		Assert.EndsWith("zoom -240.0 (-390 to -60)", Camera());
+		Assert.EndsWith("zoom -210.0 (-390 to -60)", Camera());
 		// A pinch zooms by the Zoom speed setting: at twice the speed, twice as far.
 		Transform zoom = HostSession.Find<CameraController>("CameraController").mainCamera.transform;
 		float before = zoom.localPosition.z;
@@ -277,6 +277,12 @@ public class PanelTests
 		host.Do("scroll -100");
 		host.Do("drag 5000 -5000");
 		Assert.Equal("camera: position (-60.0, 70.0), zoom -390.0 (-390 to -60)", Camera());
+		// The arrow keys pan the camera.
+		Input.SetAxis("Horizontal", 1f);
+		host.Do("wait 0.5");
+		Input.SetAxis("Horizontal", 0f);
+		Assert.StartsWith("camera: position (-", Camera());
+		Assert.NotEqual("camera: position (-60.0, 70.0), zoom -390.0 (-390 to -60)", Camera());
 	}
 
 	[Fact]

@@ -963,7 +963,7 @@ public class GameController : MonoBehaviour
 
     public void ToggleColonyView()
     {
-        if (colonyViewEnabled)
+        if (!colonyViewEnabled)
         {
             toggleColonyViewButtonImage.sprite = toggleColonyViewOn;
         }

@@ -102,7 +102,7 @@ public class MapArea : MonoBehaviour, IComparable
 		if (highlighted)
 		{
 #if UNITY_IOS || UNITY_ANDROID
-			if (EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId)) 
+			if (Input.touchCount > 0 && EventSystem.current.IsPointerOverGameObject(Input.GetTouch(0).fingerId)) 
 			{
 				clicked = false;
 

@@ -125,6 +125,7 @@ public class HWGameListPanelController : MonoBehaviour
 	{
 		if ((int)jsonResult["success"] != 1)
 		{
+			gameObject.GetComponent<CanvasGroup>().interactable = true;
 			multiplayerManager.ShowError(jsonResult["error"].ToString());
 			return;
 		}

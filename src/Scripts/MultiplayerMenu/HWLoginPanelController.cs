@@ -39,7 +39,7 @@ public class HWLoginPanelController : MonoBehaviour
 
 		if (rememberMeToggle.isOn) {
 			PlayerPrefs.SetString ("LorreDorMP_username", usernameInput.text);
-			PlayerPrefs.SetString ("LorreDorMP_password", passwordInput.text);
+			PlayerPrefs.SetString ("LorreDorMP_password", string.Empty);
 		} else {
 			PlayerPrefs.SetString ("LorreDorMP_username", string.Empty);
 			PlayerPrefs.SetString ("LorreDorMP_password", string.Empty);

@@ -31,7 +31,7 @@ public static class NetworkController
 		form.AddField("key", NetworkData.key);
 		form.AddField("clientid", HWMultiplayerManager.clientId);
 		form.AddField("clientversion", HWMultiplayerManager.clientVersion);
-		WWW www = new WWW(serverUrl + path, form);
+		using WWW www = new WWW(serverUrl + path, form);
 		yield return www;
 		JsonData data;
 		if (www.error != null)

@@ -65,7 +65,7 @@ public class CameraController : MonoBehaviour
 		mainCamera.transform.localPosition = new Vector3 (
 			mainCamera.transform.localPosition.x,
 			mainCamera.transform.localPosition.y,
-			zoomMax + zoomMin / 2);
+			(zoomMax + zoomMin) / 2);
 		
 		cameraStyle = (Defines.CameraStyle)PlayerPrefs.GetInt (Defines.Setting.CameraStyle.ToString (), 0);
 		SetCameraStyle (cameraStyle);
@@ -102,6 +102,18 @@ public class CameraController : MonoBehaviour
 					dragStarted = true;
 				}
 			} 
+		} else if (Input.touchCount == 0) {
+			// desktop: the mouse grabs the map where a button goes down, the keys pan
+			if (Input.GetMouseButtonDown (0) || Input.GetMouseButtonDown (1) || Input.GetMouseButtonDown (2)) {
+				Ray ray1 = Camera.main.ScreenPointToRay (Input.mousePosition);
+				float rayLength;
+
+				if (groundPlane.Raycast (ray1, out rayLength)) {
+					gizmoOldPos = ray1.GetPoint (rayLength);
+				}
+			}
+
+			dragStarted = !UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject ();
 		} else {
 			dragStarted = false;
 		}

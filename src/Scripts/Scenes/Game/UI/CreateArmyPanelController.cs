@@ -31,7 +31,7 @@ public class CreateArmyPanelController : MonoBehaviour
 		else
 		{
 			specialText.text = "Unit Limit: " + totalUnitsMoving + " / " + limit;
-			if(totalUnitsMoving > limit)
+			if(totalUnitsMoving > limit || totalUnitsMoving <= 0)
 			{
 				createButton.interactable = false;
 			}
