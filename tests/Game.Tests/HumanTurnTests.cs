@@ -473,6 +473,19 @@ public class HumanTurnTests : IDisposable
 		Do("press CommandDecisionDoneButton");
 		Assert.Equal("Rolling dice for: British", gs.gc.helpText2.text);
 		Assert.Equal(before + 1, neighbour.GetUnitTypeCount(Defines.UnitType.ContinentalArmy));
+
+		// A Continental Army roll of a Flee before a Command Decision: the decision takes the die that shows it.
+		LoadDice(Defines.UnitType.BritishRegulars, Defines.DiceSide.CommandDecision);
+		Do("press RollDiceButton");
+		Do("press CommandDecisionDoneButton");
+		Dice.diceValueLookupByUnitType[Defines.UnitType.ContinentalArmy] = dieFaces[Defines.UnitType.ContinentalArmy];
+		UnityEngine.Random.InitState(17);
+		Do("press RollDiceButton");
+		Assert.Contains("last roll (American): Continental Army Flee, Continental Army Command Decision, Patriot Militia", session.Show());
+		Assert.Equal("Use command decision for Continental Army [1 available]", gs.gc.battlePanel.GetComponent<BattlePanelController>().helpText.text);
+		Do("press CommandDecisionDoneButton");
+		BattleSidePanel american = gs.gc.battlePanel.GetComponent<BattlePanelController>().panelBySide[Defines.Side.American];
+		Assert.Empty(american.battleDiceContainerByUnitType[(int)Defines.UnitType.ContinentalArmy].GetComponentsInChildren<BattlePip>());
 	}
 
 	[Fact]

@@ -244,7 +244,8 @@ public class BattleSidePanel : MonoBehaviour {
                 }
             }
 
-            Destroy(battlePip);
+            battlePipsByUnitType[unitType].Remove(battlePip);
+            Destroy(battlePip.gameObject);
             yield return new WaitForSeconds(0.5f);
         }
     }
@@ -253,7 +254,7 @@ public class BattleSidePanel : MonoBehaviour {
         Defines.UnitType? unitType, bool replace) {
         for (var i = 0; i < activePips.Count; i++) {
             BattlePip battlePip = activePips[i];
-            if (battlePip.GetDiceSide() != diceSide && (unitType == null || unitType != battlePip.GetUnitType())) {
+            if (battlePip.GetDiceSide() != diceSide || (unitType != null && unitType != battlePip.GetUnitType())) {
                 continue;
             }
 
@@ -262,7 +263,8 @@ public class BattleSidePanel : MonoBehaviour {
             }
 
             battlePip.GetComponent<RectTransform>().DOScale(0f, 0.5f);
-            Destroy(battlePip);
+            battlePipsByUnitType[battlePip.GetUnitType()].Remove(battlePip);
+            Destroy(battlePip.gameObject, 0.5f);
             activePips.Remove(battlePip);
             yield return new WaitForSeconds(0.5f);
 
@@ -325,7 +327,7 @@ public class BattleSidePanel : MonoBehaviour {
             else {
                 yield return new WaitForSeconds(0.1f);
                 reservePipsByUnitType[m.type][reservePipsByUnitType[m.type].Count - 1].overflowText.text =
-                    "+" + (battlePipCount - maxReserves + 1);
+                    "+" + (reserveCountByUnitType[m.type] - maxReserves + 1);
             }
 
             reserveCountByUnitType[m.type]++;
