@@ -79,8 +79,8 @@ public static partial class GameLayout
 		if (newGameParams == null)
 		{
 			// Started without the menu: no NewGameParams, as in Unity.
-			Object.DestroyImmediate(gc.newGameParams.gameObject);
-			Object.DestroyImmediate(gc.saveGameController.newGameParams.gameObject);
+			if (gc.newGameParams != null) Object.DestroyImmediate(gc.newGameParams.gameObject);
+			if (gc.saveGameController.newGameParams != null) Object.DestroyImmediate(gc.saveGameController.newGameParams.gameObject);
 			gc.newGameParams = null;
 			gc.saveGameController.newGameParams = null;
 		}

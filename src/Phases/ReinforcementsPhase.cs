@@ -216,7 +216,7 @@ public class ReinforcementsPhase : BasePhase
                     {
                         TutorialController.Instance.Show(Tutorial.TutorialFlags.GameManual);
                     }
-                    else if (gs.round >= 3)
+                    if (gs.round >= 3)
                     {
                         TutorialController.Instance.Show(Tutorial.TutorialFlags.AllyCards);
                     }
@@ -514,6 +514,11 @@ public class ReinforcementsPhase : BasePhase
             gc.fled.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], fledUnitsToPlace));
         }
 
+        if (reinforcementsToPlace > 0)
+        {
+            gc.reinforcements.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], reinforcementsToPlace));
+        }
+
         for (int i = 0; i < movedUnitsToRemove.Count; i++)
         {
             Destroy(movedUnitsToRemove[i]);
@@ -580,7 +585,7 @@ public class ReinforcementsPhase : BasePhase
                 UpdatePhase();
             }
         }
-        else if (stage == Defines.ReinforcementsPhaseStage.Spawn)
+        else if (stage == Defines.ReinforcementsPhaseStage.Spawn && !player.isAI)
         {
             lastPlacementMapArea.Clear();
             lastMapUnitPlaced.Clear();
@@ -989,6 +994,11 @@ public class ReinforcementsPhase : BasePhase
 
     public override void Load(ES2Reader reader)
     {
+        // the setup run before a load took these again from the saved reinforcements
+        if (reinforcementsToPlace > 0)
+        {
+            gc.reinforcements.AddMapUnit(new MapUnit(gs.playerOrder[gs.playerOrderIndex], reinforcementsToPlace));
+        }
         reinforcementsToPlace = reader.Read<int>("reinforcementsPhase_reinforcementsToPlace");
         totalReinforcements = reader.Read<int>("reinforcementsPhase_totalReinforcements");
         fledUnitsToPlace = reader.Read<int>("reinforcementsPhase_fledUnitsToPlace");

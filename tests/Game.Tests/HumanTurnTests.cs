@@ -269,11 +269,14 @@ public class HumanTurnTests : IDisposable
 	{
 		Start("Scenario1775Short", Defines.Faction.ContinentalArmy);
 		foreach (Defines.Colony colony in gs.colonyControl.Keys.ToList()) gs.colonyControl[colony] = Defines.Side.British;
+		int pool = gs.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.ContinentalArmy);
 		gs.phaseLookup[gs.currentPhase].SetupPhase(true);
 		Assert.Contains("HelpText: No valid locations to add reinforcements", session.Show());
 		Assert.Empty(Highlighted());
 		Do("press EndPhaseButton");
 		Assert.Equal(Defines.Phase.Movement, gs.currentPhase);
+		// The reinforcements the phase took and could not place go back to the pool.
+		Assert.Equal(pool, gs.gc.reinforcements.GetUnitTypeCount(Defines.UnitType.ContinentalArmy));
 	}
 
 	[Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class NewGameTests
@@ -207,5 +208,36 @@ public class NewGameTests
 			Assert.True(battle.CheckResolved());
 			Assert.Equal(i == 3, Social.reported.Any(r => r.Key == AchievementManager.decimate));
 		}
+	}
+
+	[Fact]
+	public void TheGameSceneStartedWithoutTheMenuSetsUpTheFullScenarioForComputerPlayers()
+	{
+		using HostSession host = new HostSession();
+		UnityEngine.Object.DestroyImmediate(GameObject.Find(NewGameParams.gameObjectName));
+		SceneManager.LoadScene("Game");
+		Engine.RunFrames(1);
+		Assert.Contains("ScenarioName: 1775 Campaign Scenario", host.Show());
+		Assert.All(GameState.currentGameState.players, p => Assert.True(p.isAI));
+		Assert.Equal(0, Debug.errorCount);
+	}
+
+	[Fact]
+	public void AClickWhereAComputerPlayerPlacesItsSpawnCardsUnitsLeavesThemToIt()
+	{
+		using HostSession host = new HostSession();
+		HostSession.SeeAllTutorials();
+		UnityEngine.Random.InitState(6);
+		host.StartGame("Scenario1775Short", Human, Human, Easy, Human);
+		host.Do("wait");
+		GameState gs = GameState.currentGameState;
+		gs.players[2].cardsInHand[0] = CardDeck.fullCardDeck.GetCardByUID("CA11");
+		HostSession.Find<ScenarioInfoPanelController>("ScenarioInfoPanel").OnClose();
+		Assert.Equal(Defines.Faction.ContinentalArmy, gs.playerOrder[0]);
+		ReinforcementsPhase phase = (ReinforcementsPhase)gs.phaseLookup[Defines.Phase.Reinforcements];
+		for (int i = 0; i < 1000 && (phase.stage != Defines.ReinforcementsPhaseStage.Spawn || !gs.gc.GetMapAreas().Any(a => a.highlighted)); i++) Engine.RunFrames(1);
+		host.Do("click " + gs.gc.GetMapAreas().First(a => a.highlighted).name);
+		host.Do("wait 20");
+		Assert.Equal(0, Debug.errorCount);
 	}
 }

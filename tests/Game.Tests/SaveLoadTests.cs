@@ -122,6 +122,7 @@ public class SaveLoadTests
 	{
 		string dataDir, before, history;
 		GameState saved;
+		int reinforcements;
 		using (HostSession host = HumanGame(scenario))
 		{
 			dataDir = host.dataDir;
@@ -144,6 +145,7 @@ public class SaveLoadTests
 			before = host.Show();
 			history = gs.gc.eventHistoryText.text;
 			saved = gs;
+			reinforcements = gs.gc.reinforcements.GetUnitTypeCount((Defines.UnitType)gs.GetCurrentPlayer().faction);
 		}
 
 		using (HostSession host = new HostSession(dataDir))
@@ -169,6 +171,7 @@ public class SaveLoadTests
 			}
 			Assert.Equal(saved.playerOrder, gs.playerOrder);
 			Assert.Equal(saved.playerOrderIndex, gs.playerOrderIndex);
+			Assert.Equal(reinforcements, gs.gc.reinforcements.GetUnitTypeCount((Defines.UnitType)gs.GetCurrentPlayer().faction));
 			Assert.Equal(saved.colonyControl, gs.colonyControl);
 			for (int i = 0; i < 4; i++)
 			{

@@ -1236,6 +1236,7 @@ public class BattlePhase : BasePhase
         {
             gc.HideCancelButton();
             stage = Defines.BattlePhaseStage.Pick;
+            followUpAreaSelected = false;
             UpdatePhase();
         }
         else if (stage == Defines.BattlePhaseStage.FollowUpMoveArmy)

@@ -168,7 +168,7 @@ public class Scenario
 			}
 			if(newGameParams == null)
 			{
-				gs.players[i] = new Player(gc, side, faction, fullAI, newGameParams.playerType[i]);
+				gs.players[i] = new Player(gc, side, faction, fullAI, Defines.AIDifficulty.Normal);
 			}
 			else
 			{
@@ -204,7 +204,7 @@ public class Scenario
 			gs.players[i].CheckCards();
 		}
 
-		gs.isMultiplayer = newGameParams.isMultiplayer;
+		gs.isMultiplayer = newGameParams != null && newGameParams.isMultiplayer;
 		if(gs.isMultiplayer)
 		{
 			gs.mpFirstSide = newGameParams.mpSide;

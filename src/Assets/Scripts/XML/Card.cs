@@ -182,8 +182,8 @@ public class Card
 						string temp = description;
 						description = temp + " with " + ur.newUnit.count + " "
 						+ ur.newUnit.type.ToString ().ToWords ();
-						description += " in any one area.";
 					}
+					description += " in any one area.";
 
 					break;
 				}
