@@ -155,7 +155,7 @@ public class NewGameTests
 	[InlineData(false)]
 	public void BattlesEndInRealRolls(bool skipDice)
 	{
-		using HostSession host = NewGame("Scenario1775Short", 3, skipDice, Easy, Easy, Easy, Easy);
+		using HostSession host = NewGame("Scenario1775Short", 4, skipDice, Easy, Easy, Easy, Easy);
 		host.Do("press ScenarioInfoPanel OnClose");
 		GameState gs = GameState.currentGameState;
 		List<DiceResult> rolls = new List<DiceResult>();
@@ -185,6 +185,52 @@ public class NewGameTests
 		gs.EndGame();
 		Assert.Equal(reported, Social.reported.Any(r => r.Key == AchievementManager.americanWin && r.Value == 100.0));
 		Assert.DoesNotContain(Social.reported, r => r.Key == AchievementManager.britishWin);
+	}
+
+	// A computer player reckons with what each side holds: in a simulated battle the natives' hits fall on the other side,
+	// an army bonus card adds to a movement card's weight, an army takes no unit its area lacks, a boat army holds at most
+	// three units, and of the areas that can send a boat army to the boat card's fixed target the best weighted sends it.
+	[Fact]
+	public void AComputerPlayerWeighsBattlesCardsAndArmiesByWhatTheyHold()
+	{
+		using HostSession host = NewGame("Scenario1775", 6, true, Human, Human, Human, Human);
+		host.Do("press ScenarioInfoPanel OnClose");
+		GameState gs = GameState.currentGameState;
+		Player player = gs.GetCurrentPlayer();
+		BaseAI ai = player.ai = new FullAI(gs);
+		player.isAI = true;
+		List<MapUnit> units = new List<MapUnit> { new MapUnit(Defines.Side.American, Defines.UnitType.French, 1), new MapUnit(Defines.Side.British, Defines.UnitType.NativeAmericans, 4) };
+		Assert.True(ai.GetSimulatedCombatSuccessChance(Defines.Side.American, units, 100) < 1);
+
+		Army army = new Army();
+		army.sourceMapArea = gs.gc.GetMapAreas().First(a => a.GetUnitTypeCount(player.side) > 0 && a.GetUnitTypeCount((Defines.UnitType)player.faction) == 0);
+		ai.AddOptimizedUnits(army);
+		Assert.DoesNotContain(army.GetUnits(), u => u.type == (Defines.UnitType)player.faction);
+
+		gs.currentPhase = Defines.Phase.Movement;
+		MovementPhase phase = (MovementPhase)gs.phaseLookup[Defines.Phase.Movement];
+		phase.SetupPhase(false);
+		Card card = player.cardsInHand.First(c => c.type == Defines.CardType.Movement);
+		UnityEngine.Random.InitState(7);
+		int weight = ai.GetMovementCardWeight(phase, card);
+		UnityEngine.Random.InitState(7);
+		Assert.True(ai.GetMovementCardWeight(phase, card, CardDeck.fullCardDeck.GetCardByUID("BR13")) > weight);
+
+		Card boat = CardDeck.fullCardDeck.GetCardByUID("BR08");
+		phase.selectedCard = boat;
+		phase.stage = Defines.MovementPhaseStage.CreateArmy;
+		phase.UpdateMovementNumbers();
+		phase.fixedTargetMapArea = gs.gc.GetMapArea("NewHaven");
+		phase.HighlightCreateArmyMapAreas(boat, gs.gc.mapColorClear);
+		foreach (MapArea area in phase.validArmyCreateMapAreaList) area.AddMapUnit(new MapUnit(player.faction, 6));
+		player.aiDifficulty = Defines.AIDifficulty.Easy;
+		ai.ProcessMovementPhase().MoveNext();
+		Assert.True(phase.currentArmy.GetUnitCount() <= MovementPhase.boatUnitLimit);
+		player.aiDifficulty = Defines.AIDifficulty.Hard;
+		MapArea best = phase.validArmyCreateMapAreaList.OrderByDescending(a => ai.GetWeightedArmy(boat, a, phase.fixedTargetMapArea).weight).First();
+		phase.UpdatePhase();
+		for (int frame = 0; frame < 2000 && !gs.events.OfType<MoveArmyEvent>().Any(); frame++) Engine.RunFrames(1);
+		Assert.Same(best, gs.events.OfType<MoveArmyEvent>().First().army.sourceMapArea);
 	}
 
 	[Fact]

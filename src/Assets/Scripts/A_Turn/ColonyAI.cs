@@ -639,7 +639,7 @@ public class ColonyAI : BaseAI
                     gc.WriteDebug("# Target area is empty");
 
                     // Choose a random combination and move into the target map area!
-                    Army potentialArmy = potentialArmyList[UnityEngine.Random.Range(0, potentialArmyList.Count - 1)];
+                    Army potentialArmy = potentialArmyList[UnityEngine.Random.Range(0, potentialArmyList.Count)];
                     Army army = new Army();
                     army.sourceMapArea = potentialArmy.sourceMapArea;
                     army.targetMapArea = targetMapArea;
@@ -661,7 +661,7 @@ public class ColonyAI : BaseAI
                 gc.WriteDebug("# Target area is native controlled");
 
                 // Choose a random combination and move into the target map area!
-                Army potentialArmy = potentialArmyList[UnityEngine.Random.Range(0, potentialArmyList.Count - 1)];
+                Army potentialArmy = potentialArmyList[UnityEngine.Random.Range(0, potentialArmyList.Count)];
                 Army army = new Army();
                 army.sourceMapArea = potentialArmy.sourceMapArea;
                 army.targetMapArea = targetMapArea;
@@ -728,7 +728,7 @@ public class ColonyAI : BaseAI
                             // Check the maximum we can have (if we have a maximumj)
                             if (maxUnits.HasValue)
                             {
-                                if (maxUnits.HasValue && testArmy.GetUnitCount() + i >= maxUnits)
+                                if (maxUnits.HasValue && testArmy.GetUnitCount() + i > maxUnits)
                                 {
                                     break;
                                 }
@@ -1219,7 +1219,7 @@ public class ColonyAI : BaseAI
                             // Check the maximum we can have (if we have a maximumj)
                             if (maxUnits.HasValue)
                             {
-                                if (maxUnits.HasValue && testArmy.GetUnitCount() + i2 >= maxUnits)
+                                if (maxUnits.HasValue && testArmy.GetUnitCount() + i2 > maxUnits)
                                 {
                                     break;
                                 }

@@ -210,7 +210,7 @@ public class BaseAI {
                                 {
                                     // Assume the AI was smart, since it can pick which units it kills first
                                     Defines.UnitType killUnitType = unitKillOrderBySide[currentSide][y];
-                                    MapUnit findUnit = workingArray.Find(u => u.type == killUnitType);
+                                    MapUnit findUnit = workingArray.Find(u => u.type == killUnitType && u.side == currentSide);
                                     if (findUnit != null && findUnit.count > 0)
                                     {
                                         findUnit.count--;
@@ -587,12 +587,12 @@ public class BaseAI {
         Dictionary<Defines.UnitType, int> mapUnitDictionary = new Dictionary<Defines.UnitType, int>();
         List<Defines.UnitType> useUnitTypeList = GameController.unitTypeListBySide[player.side];
 
-        // Always add the player's faction if set from AI setting
+        // Always add the player's faction if set from AI setting and held in the source area
         Defines.UnitType unitType;
         for (int i = 0; i < useUnitTypeList.Count; i++)
         {
             unitType = useUnitTypeList[i];
-            if(unitType != (Defines.UnitType)player.faction)
+            if(unitType != (Defines.UnitType)player.faction || army.sourceMapArea.GetUnitTypeCount(unitType) <= 0)
             {
                 continue;
             }
@@ -731,10 +731,10 @@ public class BaseAI {
         if (eventCard != null)
         {
             // add weight for extra armies and / or army multiplier
-            totalWeight += (int)((totalWeight) * (card.armyBonus * 0.25f));
-            if (card.armyMultiplier > 1)
+            totalWeight += (int)((totalWeight) * (eventCard.armyBonus * 0.25f));
+            if (eventCard.armyMultiplier > 1)
             {
-                totalWeight += (int)((totalWeight) * ((card.armyMultiplier - 1) * 0.25f));
+                totalWeight += (int)((totalWeight) * ((eventCard.armyMultiplier - 1) * 0.25f));
             }
         }
         return totalWeight;

@@ -517,7 +517,10 @@ public class FullAI : BaseAI {
                 for (int i = 0; i < phase.validArmyCreateMapAreaList.Count; i++) {
                     MapArea mapArea = phase.validArmyCreateMapAreaList[i];
                     if (phase.selectedCard.subType == Defines.CardSubType.BoatMovement && phase.fixedTargetMapArea != null) {
-                        tempArmy = GetWeightedArmy(phase.selectedCard, mapArea, phase.fixedTargetMapArea);
+                        Army boatArmy = GetWeightedArmy(phase.selectedCard, mapArea, phase.fixedTargetMapArea);
+                        if (boatArmy != null && (tempArmy == null || boatArmy.weight > tempArmy.weight)) {
+                            tempArmy = boatArmy;
+                        }
                     } else {
                         Army fakeArmy = new Army();
                         fakeArmy.sourceMapArea = mapArea;
@@ -546,7 +549,7 @@ public class FullAI : BaseAI {
 
                 // Add units
                 if (phase.selectedCard.subType == Defines.CardSubType.BoatMovement) {
-                    AddOptimizedUnits(bestArmy, 3);
+                    AddOptimizedUnits(bestArmy, (int?)3);
                 } else {
                     AddOptimizedUnits(bestArmy, null);
                 }
