@@ -158,8 +158,7 @@ public class Card
 						description += " to your Reinforcements.";
 					} else {
 						MapArea ma = gc.GetMapArea(unitToSpawn.mapArea);
-						string temp = description;
-						description = temp + " into " + ma.cityName + ", " + ma.colony.ToString ().ToWords () + " - even if enemy occupied.";
+						description += " into " + ma.cityName + ", " + ma.colony.ToString ().ToWords () + " - even if enemy occupied.";
 					}
 
 					break;
@@ -179,8 +178,7 @@ public class Card
 						ur = unitReplaceList [i];
 
 						description += ur.oldUnit.count + " " + ur.oldUnit.type.ToString ().ToWords ();
-						string temp = description;
-						description = temp + " with " + ur.newUnit.count + " "
+						description += " with " + ur.newUnit.count + " "
 						+ ur.newUnit.type.ToString ().ToWords ();
 					}
 					description += " in any one area.";
@@ -195,15 +193,13 @@ public class Card
 				}
 			case Defines.CardSubType.MovementBonus:
 				{
-					string temp = description;
-					description = temp + "Plus " + movementBonus
+					description += "Plus " + movementBonus
 					+ " movement to all armies moved this turn. This card cannot be played with Boat Movement.";
 					break;
 				}
 			case Defines.CardSubType.Flee:
 				{
-					string temp = description;
-					description = temp + "Flee all " + unitFlee.unitType.ToString ().ToWords ()
+					description += "Flee all " + unitFlee.unitType.ToString ().ToWords ()
 					+ " in the province of " + unitFlee.colony.ToString ().ToWords ()
 					+ ", except " + unitFlee.amountToLeavePerArea + " unit per area.";
 					break;
@@ -212,12 +208,10 @@ public class Card
 				{
 					// Free Movement & Unlimited Movement
 					if (armyBonus > 0) {
-						string temp = description;
-						description = temp + "Move " + armyBonus
+						description += "Move " + armyBonus
 						+ " more Armies than the number depicted on this turn's movement card. This card cannot be played with Warship Movement.";
 					} else {
-						string temp = description;
-						description = temp + "Move up to " + armyMultiplier
+						description += "Move up to " + armyMultiplier
 						+ "x the number of armies depicted on this turn's Movement Card. This card cannot be played with Boat Movement.";
 					}
 					break;
