@@ -114,7 +114,7 @@ public class MapArea : MonoBehaviour, IComparable
 			
 			if (GetComponent<MeshCollider>().Raycast(ray, out hit, 1000f))
 			{
-				Texture2D uv = ((MeshRenderer)GetComponent<MeshRenderer>()).material.mainTexture as Texture2D;
+				Texture2D uv = GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
 				
 				Color32 pixelUV =  uv.GetPixelBilinear(hit.textureCoord.x, hit.textureCoord.y);
 				
@@ -150,7 +150,7 @@ public class MapArea : MonoBehaviour, IComparable
 			
 			if (GetComponent<MeshCollider>().Raycast (ray, out hit, 1000f))
 			{
-				Texture2D uv = ((MeshRenderer)GetComponent<MeshRenderer>()).material.mainTexture as Texture2D;
+				Texture2D uv = GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
 				
 				Color32 pixelUV =  uv.GetPixelBilinear(hit.textureCoord.x, hit.textureCoord.y);
 				
