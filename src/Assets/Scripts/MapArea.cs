@@ -402,18 +402,18 @@ public class MapArea : MonoBehaviour, IComparable
 		}
 
 		//checks to see if there isn't anyone native left
-		bool countNativesOnly = false;
+		bool nonNativesPresent = false;
 		
 		for(int i = 0; i < mapUnits.Count; i++)
 		{
 			if (mapUnits[i].type != Defines.UnitType.NativeAmericans)
 			{
-				countNativesOnly = true;
+				nonNativesPresent = true;
 				break;
 			}
 		}
 		
-		if (!countNativesOnly)
+		if (!nonNativesPresent)
 		{
 			for(int i = 0; i < mapUnits.Count; i++)
 			{
