@@ -676,17 +676,17 @@ public class GameState
                     {
                         if (playerSide == Defines.Side.American)
                         {
-                            bool hasHumanOpponent = true;
+                            bool noHumanOpponent = true;
                             for (int i = 0; i < players.Length; i++)
                             {
                                 Player player = players[i];
                                 if (player.side == Defines.Side.British && player.isAI == false)
                                 {
-                                    hasHumanOpponent = false;
+                                    noHumanOpponent = false;
                                     break;
                                 }
                             }
-                            if (hasHumanOpponent)
+                            if (noHumanOpponent)
                             {
                                 AchievementManager.Unlock(AchievementManager.americanWin);
                             }
@@ -696,17 +696,17 @@ public class GameState
                     {
                         if (playerSide == Defines.Side.British)
                         {
-                            bool hasHumanOpponent = true;
+                            bool noHumanOpponent = true;
                             for (int i = 0; i < players.Length; i++)
                             {
                                 Player player = players[i];
                                 if (player.side == Defines.Side.American && player.isAI == false)
                                 {
-                                    hasHumanOpponent = false;
+                                    noHumanOpponent = false;
                                     break;
                                 }
                             }
-                            if (hasHumanOpponent)
+                            if (noHumanOpponent)
                             {
                                 AchievementManager.Unlock(AchievementManager.britishWin);
                             }
