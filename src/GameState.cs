@@ -144,13 +144,13 @@ public class GameState
         gc = GameObject.Find(GameController.gameObjectName).GetComponent<GameController>();
 
         // Setup an easy lookup for the game phases.
-        phaseLookup[Defines.Phase.AdditionalUnits] = GameObject.Find("Phases").GetComponent<AdditionalUnitsPhase>() as BasePhase;
+        phaseLookup[Defines.Phase.AdditionalUnits] = GameObject.Find("Phases").GetComponent<AdditionalUnitsPhase>();
         phaseLookup[Defines.Phase.AdditionalUnits].Init(this);
-        phaseLookup[Defines.Phase.Reinforcements] = GameObject.Find("Phases").GetComponent<ReinforcementsPhase>() as BasePhase;
+        phaseLookup[Defines.Phase.Reinforcements] = GameObject.Find("Phases").GetComponent<ReinforcementsPhase>();
         phaseLookup[Defines.Phase.Reinforcements].Init(this);
-        phaseLookup[Defines.Phase.Movement] = GameObject.Find("Phases").GetComponent<MovementPhase>() as BasePhase;
+        phaseLookup[Defines.Phase.Movement] = GameObject.Find("Phases").GetComponent<MovementPhase>();
         phaseLookup[Defines.Phase.Movement].Init(this);
-        phaseLookup[Defines.Phase.Battle] = GameObject.Find("Phases").GetComponent<BattlePhase>() as BasePhase;
+        phaseLookup[Defines.Phase.Battle] = GameObject.Find("Phases").GetComponent<BattlePhase>();
         phaseLookup[Defines.Phase.Battle].Init(this);
 
         if (!stats.ContainsKey(Defines.Side.American))
@@ -485,7 +485,7 @@ public class GameState
             for (int i = 0; i < mapAreas.Count; i++)
             {
                 MapArea m = mapAreas[i];
-                if (m.colony == (Defines.Colony)c)
+                if (m.colony == colony)
                 {
                     int americanUnitCount = 0;
                     americanUnitCount += m.GetUnitTypeCount(Defines.UnitType.ContinentalArmy);
@@ -649,7 +649,7 @@ public class GameState
         {
             if (gc.newGameParams.mpSide == Defines.Side.American)
             {
-                if (wonAsAmerican == true) AchievementManager.Unlock(AchievementManager.multiplayerWin);
+                if (wonAsAmerican) AchievementManager.Unlock(AchievementManager.multiplayerWin);
             }
             else
             {
