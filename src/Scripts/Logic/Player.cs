@@ -27,7 +27,7 @@ public class Player
 		this.gc = gc;
 		this.ai = ai;
 		this.aiType = (ai != null ? ai.GetType().Name : null);
-		this.isAI = (ai != null ? true : false);
+		this.isAI = ai != null;
 		this.side = side;
 		this.faction = faction;
 		if(ai != null)
@@ -132,9 +132,8 @@ public class Player
 		{
 			Card card = cardsInHand[i];
 			
-			GameObject prefab = gc.cardHand;
-			GameObject cardObject = Utils.Instantiate2D(gc.GetCardController(card.uid).gameObject, prefab);
-			RectTransform cardRT = (RectTransform)cardObject.GetComponent<RectTransform>();
+			GameObject cardObject = Utils.Instantiate2D(gc.GetCardController(card.uid).gameObject, gc.cardHand);
+			RectTransform cardRT = cardObject.GetComponent<RectTransform>();
 			cardRT.localRotation = Quaternion.Euler(CardController.cardHandRotations[i]);
 			cardRT.anchoredPosition = CardController.cardHandOffsets[i];
 			cardRT.localScale = CardController.cardHandScale;
