@@ -66,9 +66,9 @@ public class Scenario
 	// Here we deserialize it back into its original form
 	public static Scenario Load(TextAsset textAsset)
 	{
-		XmlDocument x = new XmlDocument();
-		x.XmlResolver = null;
-		x.Load(new StringReader(textAsset.text));
+		XmlDocument document = new XmlDocument();
+		document.XmlResolver = null;
+		document.Load(new StringReader(textAsset.text));
 		
 		XmlSerializer serializer = new XmlSerializer(typeof(Scenario));
 		StringReader reader = new StringReader (textAsset.ToString());
@@ -215,7 +215,6 @@ public class Scenario
 		gs.gc.CreateReinforcementStockpile();
 
 		Debug.Log("# Showing Game Start Panel");
-		ScenarioInfoPanelController sipc = gs.gc.scenarioInfoPanel;
-		sipc.Show(name, history, victoryConditions);
+		gs.gc.scenarioInfoPanel.Show(name, history, victoryConditions);
 	}
 }
