@@ -28,10 +28,10 @@ public class Army
     {
         for (int i = 0; i < units.Count; i++)
         {
-            MapUnit mapUnit2 = units[i];
-            if (mapUnit2.type == mapUnit.type)
+            MapUnit existingUnit = units[i];
+            if (existingUnit.type == mapUnit.type)
             {
-                mapUnit2.count += mapUnit.count;
+                existingUnit.count += mapUnit.count;
                 return;
             }
         }
@@ -42,13 +42,13 @@ public class Army
     {
         for (int i = 0; i < units.Count; i++)
         {
-            MapUnit mapUnit2 = units[i];
-            if (mapUnit2.type == mapUnit.type)
+            MapUnit existingUnit = units[i];
+            if (existingUnit.type == mapUnit.type)
             {
-                mapUnit2.count -= mapUnit.count;
-                if (mapUnit2.count <= 0)
+                existingUnit.count -= mapUnit.count;
+                if (existingUnit.count <= 0)
                 {
-                    units.Remove(mapUnit2);
+                    units.Remove(existingUnit);
                 }
                 return;
             }
@@ -63,10 +63,10 @@ public class Army
             bool found = false;
             for (int j = 0; j < units.Count; j++)
             {
-                MapUnit mapUnit2 = units[j];
-                if (mapUnit2.type == mapUnit.type)
+                MapUnit existingUnit = units[j];
+                if (existingUnit.type == mapUnit.type)
                 {
-                    mapUnit2.count += mapUnit.count;
+                    existingUnit.count += mapUnit.count;
                     found = true;
                     break;
                 }
@@ -80,12 +80,12 @@ public class Army
 
     public int GetUnitCount()
     {
-        int num = 0;
+        int count = 0;
         for (int i = 0; i < units.Count; i++)
         {
-            num += units[i].count;
+            count += units[i].count;
         }
-        return num;
+        return count;
     }
 
     public List<MapUnit> GetUnits()
