@@ -187,7 +187,7 @@ public class BattleSidePanel : MonoBehaviour {
                         (GameObject) Resources.Load("Prefabs/MapUnits/" + (gs.gc.unitStyle == Defines.UnitStyle.Cubes
                                                       ? MapUnit.cubePrefabs[(int) m.type]
                                                       : MapUnit.modelPrefabs[(int) m.type])),
-                        GameObject.Find("MapUnits").gameObject);
+                        GameObject.Find("MapUnits"));
                     selectedMapArea.RemoveMapUnit(m);
                     Destroy(selectedMapArea.currentUnitAttackingSymbolOverlay);
 
@@ -292,7 +292,7 @@ public class BattleSidePanel : MonoBehaviour {
             battlePip.GetComponent<Image>().color = GameController.colorByUnitType[unitType];
             RectTransform pipRectTransform = battlePip.gameObject.GetComponent<RectTransform>();
             pipRectTransform.localScale = new Vector2(reserveScale, reserveScale);
-            pipRectTransform.anchoredPosition = new Vector2(reserveXOffset, -180f);
+            pipRectTransform.anchoredPosition = new Vector2(reserveXOffset, spawnYOffset);
 
             pipRectTransform.DOAnchorPosY(reserveYSpacing * i, reserveBattlePipMoveTime);
             yield return new WaitForSeconds(reserveBattlePipMoveTime);
@@ -317,7 +317,7 @@ public class BattleSidePanel : MonoBehaviour {
                 battlePip.GetComponent<Image>().color = GameController.colorByUnitType[m.type];
                 RectTransform pipRectTransform = battlePip.gameObject.GetComponent<RectTransform>();
                 pipRectTransform.localScale = new Vector2(reserveScale, reserveScale);
-                pipRectTransform.anchoredPosition = new Vector2(reserveXOffset, -180f);
+                pipRectTransform.anchoredPosition = new Vector2(reserveXOffset, spawnYOffset);
 
                 pipRectTransform.DOAnchorPosY(reserveYSpacing * battlePipCount, 0.4f);
                 yield return new WaitForSeconds(0.1f);
