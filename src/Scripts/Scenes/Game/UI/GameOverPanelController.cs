@@ -15,8 +15,8 @@ public class GameOverPanelController : MonoBehaviour
 	
 	public void Init(GameState gs)
 	{
-		int americanCount = gs.colonyCountValue[1];
-		int britishCount = gs.colonyCountValue[0];
+		int americanCount = gs.colonyCountValue[(int)Defines.Side.American];
+		int britishCount = gs.colonyCountValue[(int)Defines.Side.British];
 		americanColonyCount.text = americanCount.ToString();
 		britishColonyCount.text = britishCount.ToString();
 
@@ -42,8 +42,8 @@ public class GameOverPanelController : MonoBehaviour
 			}
 			
 			GameObject go = Utils.Instantiate2D(statRowPrefab, americanStatsContainer.gameObject);
-			StatRowController src = go.GetComponent<StatRowController>();
-			src.Init(stat.ToString().ToWords(), value.ToString());
+			StatRowController statRow = go.GetComponent<StatRowController>();
+			statRow.Init(stat.ToString().ToWords(), value.ToString());
 			
 			value = 0;
 			if(gs.stats[Defines.Side.British].ContainsKey(stat))
@@ -52,8 +52,8 @@ public class GameOverPanelController : MonoBehaviour
 			}
 			
 			go = Utils.Instantiate2D(statRowPrefab, britishStatsContainer.gameObject);
-			src = go.GetComponent<StatRowController>();
-			src.Init(stat.ToString().ToWords(), value.ToString());
+			statRow = go.GetComponent<StatRowController>();
+			statRow.Init(stat.ToString().ToWords(), value.ToString());
 		}
 	}
 }
