@@ -17,7 +17,7 @@ public class BattleSelectorController : MonoBehaviour
 	public void AddBattle(MapArea battleMapArea)
 	{
 		GameObject go = Utils.Instantiate2D(battleSelectorIconPrefab, battleSelectorContainer.gameObject);
-		BattleSelectorIconController bsic = go.GetComponent<BattleSelectorIconController>();
-		bsic.Init(battleMapArea, battleMapArea.colony.ToString().ToWords());
+		BattleSelectorIconController icon = go.GetComponent<BattleSelectorIconController>();
+		icon.Init(battleMapArea, battleMapArea.colony.ToString().ToWords());
 	}
 }

@@ -12,15 +12,15 @@ public class CreateArmySliderController : MonoBehaviour
 
 	public void OnValueChanged(float v)
 	{
-		Slider s = gameObject.GetComponent<Slider>();
+		Slider slider = gameObject.GetComponent<Slider>();
 		
 		int newValue = (int)v;
 		int difference = newValue - previousValue;
 		createArmyPanelController.totalUnitsMoving += difference;
 		previousValue = newValue;
 		
-		unitsOnArea.text = (s.maxValue - s.value).ToString();
-		unitsToMove.text = s.value.ToString();
+		unitsOnArea.text = (slider.maxValue - slider.value).ToString();
+		unitsToMove.text = slider.value.ToString();
 		
 		MovementPhase mp = (MovementPhase)GameState.currentGameState.phaseLookup[Defines.Phase.Movement];
 		if(mp.selectedCard != null && mp.selectedCard.subType == Defines.CardSubType.BoatMovement)
