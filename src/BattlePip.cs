@@ -15,7 +15,7 @@ public class BattlePip : MonoBehaviour {
     private bool isShowingSide;
 
     void Start() {
-        icon.sprite = diceSideSprites[2];
+        icon.sprite = diceSideSprites[(int)Defines.DiceSide.CommandDecision];
         overflowText.text = string.Empty;
     }
 
