@@ -103,13 +103,11 @@ public class BattlePanelController : MonoBehaviour {
     }
 
     public IEnumerator Add(MapUnit m) {
-        BattleSidePanel battlePanelSide = panelBySide[m.side];
-        yield return StartCoroutine(battlePanelSide.Add(m));
+        yield return StartCoroutine(panelBySide[m.side].Add(m));
     }
 
     public IEnumerator Remove(MapUnit m) {
-        BattleSidePanel battlePanelSide = panelBySide[m.side];
-        yield return StartCoroutine(battlePanelSide.Remove(m));
+        yield return StartCoroutine(panelBySide[m.side].Remove(m));
     }
 
     public void OnRollDiceClick() {
