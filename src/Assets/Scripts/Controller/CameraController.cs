@@ -92,11 +92,11 @@ public class CameraController : MonoBehaviour
 			if (touch.phase == TouchPhase.Began) {
 				if (!UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject (Input.GetTouch (0).fingerId)) {
 					
-					Ray ray1 = Camera.main.ScreenPointToRay (Input.GetTouch (0).position);
+					Ray grabRay = Camera.main.ScreenPointToRay (Input.GetTouch (0).position);
 					float rayLength;
 
-					if (groundPlane.Raycast (ray1, out rayLength)) {
-						gizmoOldPos = ray1.GetPoint (rayLength);
+					if (groundPlane.Raycast (grabRay, out rayLength)) {
+						gizmoOldPos = grabRay.GetPoint (rayLength);
 					}
 
 					dragStarted = true;
@@ -105,11 +105,11 @@ public class CameraController : MonoBehaviour
 		} else if (Input.touchCount == 0) {
 			// desktop: the mouse grabs the map where a button goes down, the keys pan
 			if (Input.GetMouseButtonDown (0) || Input.GetMouseButtonDown (1) || Input.GetMouseButtonDown (2)) {
-				Ray ray1 = Camera.main.ScreenPointToRay (Input.mousePosition);
+				Ray grabRay = Camera.main.ScreenPointToRay (Input.mousePosition);
 				float rayLength;
 
-				if (groundPlane.Raycast (ray1, out rayLength)) {
-					gizmoOldPos = ray1.GetPoint (rayLength);
+				if (groundPlane.Raycast (grabRay, out rayLength)) {
+					gizmoOldPos = grabRay.GetPoint (rayLength);
 				}
 			}
 
@@ -149,8 +149,7 @@ public class CameraController : MonoBehaviour
 			if (!UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject (touchZero.fingerId) &&
 				!UnityEngine.EventSystems.EventSystem.current.IsPointerOverGameObject (touchOne.fingerId)) {
 				
-				Defines.Setting setting = Defines.Setting.ZoomSpeed;
-				float ZoomSpeed = PlayerPrefs.GetInt (setting.ToString (), 5) * 0.00025f;
+				float touchZoomSpeed = PlayerPrefs.GetInt (Defines.Setting.ZoomSpeed.ToString (), 5) * 0.00025f;
 
 				// zoom mobile
 				Vector2 touchZeroPrevious = touchZero.position - touchZero.deltaPosition;
@@ -165,7 +164,7 @@ public class CameraController : MonoBehaviour
 				float distance = magsPrevious - mags;
 
 				zoomTowardsCharacter = true;
-				zoom = -distance * ZoomSpeed;
+				zoom = -distance * touchZoomSpeed;
 			}
 		}
 		
