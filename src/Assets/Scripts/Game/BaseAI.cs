@@ -302,8 +302,7 @@ public class BaseAI {
             for (int j = 0; j < mapArea.landNeighbours.Count; j++)
             {
                 MapArea neighbourMapArea = mapArea.landNeighbours[j].GetComponent<MapArea>();
-                double neigbourValue = neighbourMapArea.GetWeight(enemySide);
-                neighbourWeight += neigbourValue;
+                neighbourWeight += neighbourMapArea.GetWeight(enemySide);
             }
             double thisValue = neighbourWeight - mapArea.GetWeight(side);
             if (weakestMapArea == null || thisValue > weakestValue)
@@ -552,13 +551,13 @@ public class BaseAI {
         // Determine how many units to leave based on number of friendly and neutral units. Leave one of each if it exists
         Player player = gs.GetCurrentPlayer();
         int amountToLeave = 1;
-        int nativeAmericansCount = army.sourceMapArea.GetUnitTypeCount(player.side);
-        if (nativeAmericansCount > 8)
+        int friendlyUnitCount = army.sourceMapArea.GetUnitTypeCount(player.side);
+        if (friendlyUnitCount > 8)
         {
             amountToLeave = 2;
         }
-        int enemyNeutralCount = army.sourceMapArea.GetUnitTypeCount(Defines.UnitType.NativeAmericans, player.side);
-        if (enemyNeutralCount-nativeAmericansCount == 1)
+        int nativeAmericansCount = army.sourceMapArea.GetUnitTypeCount(Defines.UnitType.NativeAmericans, player.side);
+        if (nativeAmericansCount-friendlyUnitCount == 1)
         {
             amountToLeave = 0;
         }
@@ -747,7 +746,7 @@ public class BaseAI {
         // Determine what units are more deadly
         for (int i = 0; i < unitKillOrderBySide[targetSide].Count; i++)
         {
-            Defines.UnitType thisUnitType = (Defines.UnitType)unitKillOrderBySide[targetSide][i];
+            Defines.UnitType thisUnitType = unitKillOrderBySide[targetSide][i];
             if (phase.selectedMapArea.GetUnitTypeCount(thisUnitType, targetSide) > Dice.maxDiceByUnitType[thisUnitType])
             {
                 yield return phase.StartCoroutine(phase.AssignHitToUnit(targetSide, thisUnitType));
