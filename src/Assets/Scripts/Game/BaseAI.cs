@@ -394,10 +394,10 @@ public class BaseAI {
                 {
                     totalArmySize += mapUnitsClone[i].count;
                 }
-                if (totalArmySize > 3)
+                if (totalArmySize > MovementPhase.boatUnitLimit)
                 {
                     int index = 0;
-                    while (totalArmySize > 3)
+                    while (totalArmySize > MovementPhase.boatUnitLimit)
                     {
                         if (mapUnitsClone[index].type == (Defines.UnitType)player.faction && mapUnitsClone[index].count <= 1)
                         {
@@ -462,7 +462,7 @@ public class BaseAI {
             if (card != null && card.subType == Defines.CardSubType.BoatMovement)
             {
                 // Return all boats from boat land movement card
-                AddOptimizedUnits(army, (int?)3);
+                AddOptimizedUnits(army, (int?)MovementPhase.boatUnitLimit);
             }
             else
             {

@@ -895,7 +895,7 @@ public class ColonyAI : BaseAI
         int? maxUnits = null;
         if (card.subType == Defines.CardSubType.BoatMovement)
         {
-            maxUnits = 3;
+            maxUnits = MovementPhase.boatUnitLimit;
         }
 
         // List A is always checked on Hard, 90% of the time on Normal and 60% of the time on Easy.
@@ -1957,7 +1957,7 @@ public class ColonyAI : BaseAI
             int? maxUnits = null;
             if (selectedMovementPlan.card.subType == Defines.CardSubType.BoatMovement)
             {
-                maxUnits = 3;
+                maxUnits = MovementPhase.boatUnitLimit;
             }
 
             AddOptimizedUnits(phase.currentArmy, maxUnits);

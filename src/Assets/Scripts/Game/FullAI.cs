@@ -549,7 +549,7 @@ public class FullAI : BaseAI {
 
                 // Add units
                 if (phase.selectedCard.subType == Defines.CardSubType.BoatMovement) {
-                    AddOptimizedUnits(bestArmy, (int?)3);
+                    AddOptimizedUnits(bestArmy, (int?)MovementPhase.boatUnitLimit);
                 } else {
                     AddOptimizedUnits(bestArmy, null);
                 }
