@@ -265,9 +265,9 @@ public class FullAI : BaseAI {
                 // Get all units at colony
                 Dictionary<Defines.UnitType, int> colonyUnits = new Dictionary<Defines.UnitType, int>();
                 for (int i = 0; i < colonyData.mapAreas.Count; i++) {
-                    MapArea temp = colonyData.mapAreas[i];
-                    for (int k = 0; k < temp.mapUnits.Count; k++) {
-                        MapUnit mapUnit = temp.mapUnits[k];
+                    MapArea mapArea = colonyData.mapAreas[i];
+                    for (int k = 0; k < mapArea.mapUnits.Count; k++) {
+                        MapUnit mapUnit = mapArea.mapUnits[k];
                         if (colonyUnits.ContainsKey(mapUnit.type) == true) {
                             colonyUnits[mapUnit.type] = colonyUnits[mapUnit.type] + mapUnit.count;
                         } else {
@@ -282,19 +282,19 @@ public class FullAI : BaseAI {
                     // Clear mapAreaUnits 
                     newUnitsByMapArea.Clear();
                     for (int i = 0; i < colonyData.mapAreas.Count; i++) {
-                        MapArea temp = colonyData.mapAreas[i];
-                        newUnitsByMapArea[temp] = new Dictionary<Defines.UnitType, int>();
+                        MapArea mapArea = colonyData.mapAreas[i];
+                        newUnitsByMapArea[mapArea] = new Dictionary<Defines.UnitType, int>();
                     }
                     
                     // Reassign units randomly
                     foreach (KeyValuePair<Defines.UnitType, int> kvp in colonyUnits) {
                         for (int i = 0; i < kvp.Value; i++) {
                             int index = UnityEngine.Random.Range(0, colonyData.mapAreas.Count);
-                            MapArea temp = colonyData.mapAreas[index];
-                            if (newUnitsByMapArea[temp].ContainsKey(kvp.Key) == false) {
-                                newUnitsByMapArea[temp][kvp.Key] = 1;
+                            MapArea newMapArea = colonyData.mapAreas[index];
+                            if (newUnitsByMapArea[newMapArea].ContainsKey(kvp.Key) == false) {
+                                newUnitsByMapArea[newMapArea][kvp.Key] = 1;
                             } else {
-                                newUnitsByMapArea[temp][kvp.Key]++;
+                                newUnitsByMapArea[newMapArea][kvp.Key]++;
                             }
                         }
                     }
@@ -702,8 +702,7 @@ public class FullAI : BaseAI {
             }
             List<MapArea> validMapAreas = new List<MapArea>();
             for (int i = 0; i < phase.selectedMapArea.landNeighbours.Count; i++) {
-                MapArea temp = phase.selectedMapArea.landNeighbours[i].GetComponent<MapArea>();
-                validMapAreas.Add(temp);
+                validMapAreas.Add(phase.selectedMapArea.landNeighbours[i].GetComponent<MapArea>());
             }
 
             if (validMapAreas.Count == 0) {
