@@ -1198,7 +1198,7 @@ public class ColonyAI : BaseAI
 
                     AddOptimizedUnits(candidateArmy, maxUnits);
 
-                    int i2 = 0;
+                    int reinforcementCount = 0;
                     bool validArmy = false;
 
                     gc.WriteDebug("    # Check if this area can be reinforced");
@@ -1214,12 +1214,12 @@ public class ColonyAI : BaseAI
                         AddOptimizedUnits(testArmy, maxUnits);
 
                         gc.WriteDebug("# Test Army: " + testArmy);
-                        for (; i2 <= totalUnitsToReinforce - movementPlanning.reinforcementsUsed; i2++)
+                        for (; reinforcementCount <= totalUnitsToReinforce - movementPlanning.reinforcementsUsed; reinforcementCount++)
                         {
                             // Check the maximum we can have (if we have a maximumj)
                             if (maxUnits.HasValue)
                             {
-                                if (maxUnits.HasValue && testArmy.GetUnitCount() + i2 > maxUnits)
+                                if (maxUnits.HasValue && testArmy.GetUnitCount() + reinforcementCount > maxUnits)
                                 {
                                     break;
                                 }
@@ -1233,12 +1233,12 @@ public class ColonyAI : BaseAI
                             // Load the enemy army
                             combatUnitList.AddRange(ObjectCopier.Clone(enemyArea.mapUnits));
 
-                            gc.WriteDebug("  # Testing with " + i2 + " reinforcements added");
+                            gc.WriteDebug("  # Testing with " + reinforcementCount + " reinforcements added");
 
                             // Add our reinforcements
-                            if (i2 > 0)
+                            if (reinforcementCount > 0)
                             {
-                                combatUnitList.Add(new MapUnit(player.side, (Defines.UnitType) player.faction, i2));
+                                combatUnitList.Add(new MapUnit(player.side, (Defines.UnitType) player.faction, reinforcementCount));
                             }
 
                             // Simulate the battle
@@ -1290,12 +1290,12 @@ public class ColonyAI : BaseAI
                         Army validatedArmy = new Army();
                         validatedArmy.sourceMapArea = candidateArmy.sourceMapArea;
                         validatedArmy.targetMapArea = enemyArea;
-                        validatedArmy.planningDebug = "Random battle the AI can win [Reinforcements = " + i2 + "]";
+                        validatedArmy.planningDebug = "Random battle the AI can win [Reinforcements = " + reinforcementCount + "]";
 
-                        validatedArmy.reinforcementsAddedCount = i2;
+                        validatedArmy.reinforcementsAddedCount = reinforcementCount;
                         AddOptimizedUnits(validatedArmy, maxUnits);
 
-                        validatedArmy.AddUnit(new MapUnit(player.side, (Defines.UnitType) player.faction, i2));
+                        validatedArmy.AddUnit(new MapUnit(player.side, (Defines.UnitType) player.faction, reinforcementCount));
 
                         gc.WriteDebug("  # Potential Army: " + validatedArmy);
 
@@ -2627,7 +2627,7 @@ public class ColonyAI : BaseAI
 
                         if (area.GetUnitTypeCount(enemySide) > 0 || area.GetUnitTypeCount(Defines.Side.Neutral) > 0)
                         {
-                            bool foundGoZone = false;
+                            bool areaTargeted = false;
 
                             // Check the plan to see if we are attacking this area
                             for (int m = 0; m < attackPlanning.armies.Count; m++)
@@ -2636,13 +2636,13 @@ public class ColonyAI : BaseAI
 
                                 if (army.targetMapArea == area)
                                 {
-                                    foundGoZone = true;
+                                    areaTargeted = true;
                                     foundColonyTakeover = true;
                                     break;
                                 }
                             }
 
-                            if (!foundGoZone)
+                            if (!areaTargeted)
                             {
                                 colonyCompleted = false;
                             }
