@@ -23,29 +23,29 @@ public class HWCreateAccountPanelController : MonoBehaviour
 
     public void Show()
     {
-        base.gameObject.GetComponent<Visible>().SetVisible(true);
+        gameObject.GetComponent<Visible>().SetVisible(true);
     }
 
     public void Hide()
     {
-        base.gameObject.GetComponent<Visible>().SetVisible(false);
+        gameObject.GetComponent<Visible>().SetVisible(false);
     }
 
     public void CreateAccount()
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = false;
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("username", usernameInput.text);
-        wWWForm.AddField("password", passwordInput.text);
-        wWWForm.AddField("displayname", displayNameInput.text);
-        wWWForm.AddField("email", emailInput.text);
-        wWWForm.AddField("joinlist", mailinglistToggle.isOn ? 1 : 0);
-        StartCoroutine(NetworkController.Send("login/register", wWWForm, CreateAccountCallback));
+        gameObject.GetComponent<CanvasGroup>().interactable = false;
+        WWWForm wForm = new WWWForm();
+        wForm.AddField("username", usernameInput.text);
+        wForm.AddField("password", passwordInput.text);
+        wForm.AddField("displayname", displayNameInput.text);
+        wForm.AddField("email", emailInput.text);
+        wForm.AddField("joinlist", mailinglistToggle.isOn ? 1 : 0);
+        StartCoroutine(NetworkController.Send("login/register", wForm, CreateAccountCallback));
     }
 
-    public void CreateAccountCallback(LitJson.JsonData jsonResult)
+    public void CreateAccountCallback(JsonData jsonResult)
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = true;
+        gameObject.GetComponent<CanvasGroup>().interactable = true;
         if ((int)jsonResult["success"] != 1)
         {
             multiplayerManager.ShowError(jsonResult["error"].ToString());

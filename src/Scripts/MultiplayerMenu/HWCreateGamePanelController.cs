@@ -36,40 +36,39 @@ public class HWCreateGamePanelController : MonoBehaviour
         {
             scenarioSouthern.interactable = true;
         }
-        base.gameObject.GetComponent<Visible>().SetVisible(true);
+        gameObject.GetComponent<Visible>().SetVisible(true);
     }
 
     public void Hide()
     {
-        base.gameObject.GetComponent<Visible>().SetVisible(false);
+        gameObject.GetComponent<Visible>().SetVisible(false);
     }
 
     public void CreateGame()
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = false;
-        int num = 0;
+        gameObject.GetComponent<CanvasGroup>().interactable = false;
+        int gameTypeId = 0;
         if (scenario1775Short.isOn)
         {
-            num = 1;
+            gameTypeId = 1;
         }
         if (scenarioQuebec.isOn)
         {
-            num = 2;
+            gameTypeId = 2;
         }
         if (scenarioSouthern.isOn)
         {
-            num = 3;
+            gameTypeId = 3;
         }
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("gametypeid", num);
-        int num2 = (sideAmerican.isOn ? 1 : 0);
-        wWWForm.AddField("side", num2);
-        StartCoroutine(NetworkController.Send("games/create", wWWForm, CreateGameCallback));
+        WWWForm wForm = new WWWForm();
+        wForm.AddField("gametypeid", gameTypeId);
+        wForm.AddField("side", sideAmerican.isOn ? 1 : 0);
+        StartCoroutine(NetworkController.Send("games/create", wForm, CreateGameCallback));
     }
 
-    public void CreateGameCallback(LitJson.JsonData jsonResult)
+    public void CreateGameCallback(JsonData jsonResult)
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = true;
+        gameObject.GetComponent<CanvasGroup>().interactable = true;
         if ((int)jsonResult["success"] != 1)
         {
             multiplayerManager.ShowError(jsonResult["error"].ToString());

@@ -18,25 +18,25 @@ public class HWForgotPasswordController : MonoBehaviour
 
     public void Show()
     {
-        base.gameObject.GetComponent<Visible>().SetVisible(true);
+        gameObject.GetComponent<Visible>().SetVisible(true);
     }
 
     public void Hide()
     {
-        base.gameObject.GetComponent<Visible>().SetVisible(false);
+        gameObject.GetComponent<Visible>().SetVisible(false);
     }
 
     public void ForgotPassword()
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = false;
-        WWWForm wWWForm = new WWWForm();
-        wWWForm.AddField("username", usernameInput.text);
-        StartCoroutine(NetworkController.Send("login/forgotten", wWWForm, ForgotPasswordCallback));
+        gameObject.GetComponent<CanvasGroup>().interactable = false;
+        WWWForm wForm = new WWWForm();
+        wForm.AddField("username", usernameInput.text);
+        StartCoroutine(NetworkController.Send("login/forgotten", wForm, ForgotPasswordCallback));
     }
 
-    public void ForgotPasswordCallback(LitJson.JsonData jsonResult)
+    public void ForgotPasswordCallback(JsonData jsonResult)
     {
-        base.gameObject.GetComponent<CanvasGroup>().interactable = true;
+        gameObject.GetComponent<CanvasGroup>().interactable = true;
         if ((int)jsonResult["success"] != 1)
         {
             multiplayerManager.ShowError(jsonResult["error"].ToString());
