@@ -26,18 +26,18 @@ public class SaveGameController : MonoBehaviour
     {
         for (int i = 0; i < saveSlots.Length; i++)
         {
-            string text = i + ".save";
+            string fileName = i + ".save";
             saveSlots[i].GetComponent<Button>().interactable = true;
-            if (ES2.Exists(text))
+            if (ES2.Exists(fileName))
             {
-                using (ES2Reader eS2Reader = ES2Reader.Create(text))
+                using (ES2Reader reader = ES2Reader.Create(fileName))
                 {
-                    string value = eS2Reader.Read<string>("time");
-                    string value2 = eS2Reader.Read<string>("scenarioName");
-                    int value3 = eS2Reader.Read<int>("round");
-                    saveSlots[i].transform.Find("Save/Time").GetComponent<Text>().text = value;
-                    saveSlots[i].transform.Find("Save/ScenarioName").GetComponent<Text>().text = value2;
-                    saveSlots[i].transform.Find("Save/Round").GetComponent<Text>().text = "Round: " + value3;
+                    string time = reader.Read<string>("time");
+                    string scenarioName = reader.Read<string>("scenarioName");
+                    int round = reader.Read<int>("round");
+                    saveSlots[i].transform.Find("Save/Time").GetComponent<Text>().text = time;
+                    saveSlots[i].transform.Find("Save/ScenarioName").GetComponent<Text>().text = scenarioName;
+                    saveSlots[i].transform.Find("Save/Round").GetComponent<Text>().text = "Round: " + round;
                 }
                 saveSlots[i].transform.Find("NoSave").gameObject.SetActive(false);
                 saveSlots[i].transform.Find("Save").gameObject.SetActive(true);
@@ -78,25 +78,25 @@ public class SaveGameController : MonoBehaviour
             return;
         }
         GameState gameState = GameState.currentGameState;
-        using (ES2Writer eS2Writer = ES2Writer.Create(slot + ".save"))
+        using (ES2Writer writer = ES2Writer.Create(slot + ".save"))
         {
-            eS2Writer.Write(NewGameParams.saveVersion, "saveVersion");
-            eS2Writer.Write(System.DateTime.Now.ToShortTimeString() + " " + System.DateTime.Now.ToShortDateString(), "time");
-            eS2Writer.Write(gameState.scenario.name, "scenarioName");
-            eS2Writer.Write(gameState.scenarioXMLName, "scenarioXMLName");
-            eS2Writer.Write(gameState.round, "round");
-            eS2Writer.Write(GameState.currentGameState, "gameState");
+            writer.Write(NewGameParams.saveVersion, "saveVersion");
+            writer.Write(System.DateTime.Now.ToShortTimeString() + " " + System.DateTime.Now.ToShortDateString(), "time");
+            writer.Write(gameState.scenario.name, "scenarioName");
+            writer.Write(gameState.scenarioXMLName, "scenarioXMLName");
+            writer.Write(gameState.round, "round");
+            writer.Write(GameState.currentGameState, "gameState");
             List<MapArea> mapAreas = gameState.gc.GetMapAreas();
             for (int i = 0; i < mapAreas.Count; i++)
             {
                 MapArea mapArea = mapAreas[i];
-                eS2Writer.Write<MapUnit>(mapArea.mapUnits, "mapArea_" + mapArea.name + "_mapUnits");
-                eS2Writer.Write<MapUnit>(mapArea.movingUnits, "mapArea_" + mapArea.name + "_movingUnits");
+                writer.Write<MapUnit>(mapArea.mapUnits, "mapArea_" + mapArea.name + "_mapUnits");
+                writer.Write<MapUnit>(mapArea.movingUnits, "mapArea_" + mapArea.name + "_movingUnits");
             }
-            eS2Writer.Write(gameState.gc.GetMapAreaFled().mapUnits, "mapArea_fled_mapUnits");
-            eS2Writer.Write(gameState.gc.GetMapAreaReinforcements().mapUnits, "mapArea_reinforcements_mapUnits");
-            gameState.phaseLookup[gameState.currentPhase].Save(eS2Writer);
-            eS2Writer.Save();
+            writer.Write(gameState.gc.GetMapAreaFled().mapUnits, "mapArea_fled_mapUnits");
+            writer.Write(gameState.gc.GetMapAreaReinforcements().mapUnits, "mapArea_reinforcements_mapUnits");
+            gameState.phaseLookup[gameState.currentPhase].Save(writer);
+            writer.Save();
         }
         if (refreshSlots)
         {
@@ -111,22 +111,22 @@ public class SaveGameController : MonoBehaviour
     public void Load(int slot)
     {
         Debug.Log("LOADING");
-        string text = slot + ".save";
-        if (ES2.Exists(text))
+        string fileName = slot + ".save";
+        if (ES2.Exists(fileName))
         {
-            using (ES2Reader eS2Reader = ES2Reader.Create(text))
+            using (ES2Reader reader = ES2Reader.Create(fileName))
             {
-                int num = eS2Reader.Read<int>("saveVersion");
-                if (num != NewGameParams.saveVersion)
+                int saveVersion = reader.Read<int>("saveVersion");
+                if (saveVersion != NewGameParams.saveVersion)
                 {
                     Debug.Log("Save Version was not compatible");
-                    ES2.Delete(text);
+                    ES2.Delete(fileName);
                     RefreshSlots(false);
                     saveIncompatiblePanel.SetActive(true);
                     return;
                 }
-                eS2Reader.Read<string>("scenarioName");
-                eS2Reader.Read<string>("scenarioXMLName");
+                reader.Read<string>("scenarioName");
+                reader.Read<string>("scenarioXMLName");
                 newGameParams.loadSaveId = slot;
                 StartCoroutine(LoadGameScene());
             }
