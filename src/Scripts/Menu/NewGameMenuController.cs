@@ -55,10 +55,10 @@ public class NewGameMenuController : MonoBehaviour
 			newGameParams.scenario = "Southern";
 		}
 
-		newGameParams.playerType[2] = (Defines.AIDifficulty)(int)armyContinentalArmy.value;
-		newGameParams.playerType[3] = (Defines.AIDifficulty)(int)armyPatriotMilitia.value;
-		newGameParams.playerType[0] = (Defines.AIDifficulty)(int)armyBritishRegulars.value;
-		newGameParams.playerType[1] = (Defines.AIDifficulty)(int)armyLoyalistMilitia.value;
+		newGameParams.playerType[(int)Defines.Faction.ContinentalArmy] = (Defines.AIDifficulty)(int)armyContinentalArmy.value;
+		newGameParams.playerType[(int)Defines.Faction.PatriotMilitia] = (Defines.AIDifficulty)(int)armyPatriotMilitia.value;
+		newGameParams.playerType[(int)Defines.Faction.BritishRegulars] = (Defines.AIDifficulty)(int)armyBritishRegulars.value;
+		newGameParams.playerType[(int)Defines.Faction.LoyalistMilitia] = (Defines.AIDifficulty)(int)armyLoyalistMilitia.value;
 
 		newGameParams.loadSaveId = -1;
 
