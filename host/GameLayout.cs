@@ -34,7 +34,7 @@ public static partial class GameLayout
 		GameObject map = Root("Map");
 		map.AddComponent<Map>();
 		GameObject mapAreaContainer = Obj("MapAreas", map);
-		List<MapArea> mapAreas = BuildBoard(mapAreaContainer);
+		BuildBoard(mapAreaContainer);
 		MapArea fled = SpecialArea("Fled");
 		MapArea reinforcements = SpecialArea("Reinforcements");
 		Root("MapUnits");
