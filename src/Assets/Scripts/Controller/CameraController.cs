@@ -198,7 +198,7 @@ public class CameraController : MonoBehaviour
 		if (zoomTowardsCharacter) {
 			newPos = cameraOrbit.transform.position;
 		} else {
-			newPos = Vector3.MoveTowards (cameraOrbit.transform.position, mouseGizmo.position, targetZoom * 1);
+			newPos = Vector3.MoveTowards (cameraOrbit.transform.position, mouseGizmo.position, targetZoom);
 		} 
 
 		mainCamera.transform.DOLocalMoveZ (Mathf.Clamp (mainCamera.transform.localPosition.z + targetZoom * 6, zoomMin, zoomMax), tweenSpeed);
